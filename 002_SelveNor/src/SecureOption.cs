@@ -1,0 +1,12 @@
+namespace SelveNor {
+	/// <summary>
+	/// Sets who may access a secure message.
+	/// </summary>
+	public enum SecureOption {
+		Anyone,
+		AnyAuthenticated,
+		SpecifiedAndLocal,
+		SpecifiedOnly,
+		SpecifiedAndDomainUsers
+	}
+}

@@ -1,0 +1,10 @@
+namespace SelveNor {
+	/// <summary>
+	/// Server SAML support, ranging from unsupported to required.
+	/// </summary>
+	public enum ServerSAML {
+		Unsupported,
+		Supported,
+		Required
+	}
+}

@@ -1,0 +1,10 @@
+namespace SelveNor {
+	/// <summary>
+	/// Outcome of showing the configuration, with user cancel kept apart from no change.
+	/// </summary>
+	public enum ShowConfigResult {
+		ConfigChanged,
+		ConfigNotChanged,
+		UserCanceled
+	}
+}

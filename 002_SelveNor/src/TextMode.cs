@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace SelveNor {
+	/// <summary>
+	/// Body format, which also affects where injected text is placed.
+	/// </summary>
+	public enum TextMode {
+		PlainText,
+		Html,
+	}
+}

@@ -1,0 +1,18 @@
+namespace SelveNor {
+	/// <summary>
+	/// The error code of a failed upload attempt.
+	/// </summary>
+	public enum UploadErrorCode {
+		/// <summary>
+		/// None is the default value and means no error.
+		/// </summary>
+		None,
+		InvalidApiKey,
+		NoApiKey,
+		InvalidUrl,
+		InvalidPassword,
+		ApiDisabled,
+		ResourceNotFound,
+		UnknownError,
+	}
+}

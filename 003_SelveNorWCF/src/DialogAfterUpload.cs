@@ -1,0 +1,12 @@
+namespace SelveNor.WCF
+{
+    /// <summary>
+    /// Which dialog, if any, follows a finished upload.
+    /// </summary>
+    public enum DialogAfterUpload
+    {
+        NoDialog,
+        SendEmail,
+        CreateFileLink
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SelveNor.WCF
+{
+    /// <summary>
+    /// Per-file result of starting an upload; Error carries the failure text alongside State.
+    /// </summary>
+    [SerializablePortable]
+    public struct UploadInitializedStatusFile
+    {
+        [DataMember]
+        public string SourceFilePath { get; set; }
+
+        [DataMember]
+        public Guid ElementId { get; set; }
+
+        [DataMember]
+        public string Error { get; set; }
+
+        [DataMember]
+        public UploadingState State { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+namespace SelveNor.WCF
+{
+    /// <summary>
+    /// Session with its new files and files to resend; these members carry no DataMember
+    /// attributes.
+    /// </summary>
+    [SerializablePortable]
+    public struct UploadSessionInfo
+    {
+        public SessionInfo SessionInfo { get; set; }
+
+        public ResendFileInfo[] ResendFiles { get; set; }
+
+        public FileSourceInfo[] Files { get; set; }
+    }
+}

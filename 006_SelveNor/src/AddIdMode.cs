@@ -1,0 +1,12 @@
+namespace SelveNor
+{
+    /// <summary>
+    /// How an id is added when a progress window is requested.
+    /// </summary>
+    public enum AddIdMode
+    {
+        NeverAdd,
+        AddIfOverridden,
+        Add,
+    }
+}

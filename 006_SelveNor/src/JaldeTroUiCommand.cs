@@ -1,0 +1,16 @@
+namespace SelveNor
+{
+    /// <summary>
+    /// Commands exposed on the mail UI.
+    /// </summary>
+    public enum JaldeTroUiCommand
+    {
+        AttachFile,
+        AttachFolder,
+        AttachAll,
+        SecureSend,
+        Resend,
+        FileRequest,
+        Options
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelveNor
+{
+    /// <summary>
+    /// Lifecycle of one metadata processing run.
+    /// </summary>
+    public enum ProcessingState
+    {
+        NotStarted,
+        InProgress,
+        Finished,
+        Canceled,
+        Error
+    }
+}

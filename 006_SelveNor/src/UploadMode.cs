@@ -1,0 +1,12 @@
+namespace SelveNor
+{
+    /// <summary>
+    /// Result of waiting for an upload before sending.
+    /// </summary>
+    public enum UploadMode
+    {
+        UploadNotRequired,
+        Ready,
+        Canceled
+    }
+}
