@@ -47,7 +47,8 @@ namespace SelveNor
 	{
 		[XmlEnum] NoAction = 0,
 		[XmlEnum] AllowDisplayForm = 1,
-		[XmlEnum] AllowAutoUpload = 2
+		[XmlEnum] AllowAutoUpload = 2,
+		None = NoAction
 	}
 
 	public enum AutoUploadRuleMode
@@ -66,7 +67,9 @@ namespace SelveNor
 	public enum ExceptionType
 	{
 		TransparentException = 0,
-		ServerException = 1
+		ServerException = 1,
+		Transparent = TransparentException,
+		ClientReported = ServerException
 	}
 
 	#endregion

@@ -25,5 +25,9 @@ namespace SelveNor {
 		/// This is the last retry of TryConnectAttempt.
 		/// </summary>
 		TryConnectLastAttempt,
+
+		ShortAuthenticate = TryConnectAttempt,
+
+		ActualAuthenticate = TryConnectLastAttempt,
 	}
 }

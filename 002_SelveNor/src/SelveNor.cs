@@ -556,6 +556,8 @@ namespace SelveNor {
                                     // conversion, so multi-valued policies can fill a string
                                     // property.
                                     if (value is string[] lst) value = string.Join(Environment.NewLine, lst);
+                                    // A text default of a string array property, e.g. "PDF,ZIP", is split the same way.
+                                    else if (value is string text && targetType == typeof(string[])) value = text.Split(SettingsHelper.DEFAULT_STRINGARRAY_SEPARATORS.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                                     // General fail back - try convert type.
                                     if (!targetType.IsAssignableFrom(value.GetType()))

@@ -485,7 +485,7 @@ namespace SelveNor
 			}
 			set
 			{
-				FromXmlEnum(value, v => ApiKeySource = v);
+				FromXmlEnum<ApiKeySource>(value, v => ApiKeySource = v);
 			}
 		}
 		#endregion

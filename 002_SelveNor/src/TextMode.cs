@@ -7,5 +7,7 @@ namespace SelveNor {
 	public enum TextMode {
 		PlainText,
 		Html,
+		Unknown,
+		Text = PlainText,
 	}
 }

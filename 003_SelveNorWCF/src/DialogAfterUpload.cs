@@ -7,6 +7,8 @@ namespace SelveNor.WCF
     {
         NoDialog,
         SendEmail,
-        CreateFileLink
+        CreateFileLink,
+        No = NoDialog,
+        Yes = SendEmail
     }
 }

@@ -2,7 +2,7 @@ namespace SelveNor.WCF
 {
     using System;
     using System.Runtime.Serialization;
-    using SelveNor.Utils;
+    using static SelveNor.Utils;
 
     [DataContract]
     [SerializablePortable]

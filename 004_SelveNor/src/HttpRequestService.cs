@@ -270,8 +270,9 @@ namespace SelveNor
         public HttpResponseData? GetErrorResponse(Exception ex)
         {
             WebException webException = ex as WebException;
-            // Only a WebException can carry a server response; any other exception gives null.
-            if (webException == null)
+            // Only a WebException with a response carries a server response; anything else
+            // (another exception, or a connection that failed) gives null.
+            if (webException == null || webException.Response == null)
             {
                 return null;
             }

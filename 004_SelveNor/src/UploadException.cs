@@ -3,7 +3,6 @@
 #endif
 
 using System;
-using SelveNor.Road.Infrastructure;
 
 #if SIMPLENET
 using SelveNor.WinCF.SystemClasses;

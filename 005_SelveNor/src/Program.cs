@@ -9,8 +9,6 @@ using System.Security;
 using System.Text;
 using SelveNor.Documentation;
 using SelveNor.FTA;
-using PM.GenericServices;
-using PM.WindowsAgent.BaseTypes;
 using SelveNor.Settings;
 using System.Net;
 
@@ -650,7 +648,7 @@ namespace SelveNor
                                             // sent_in_the_last and sent_after are mutually
                                             // exclusive. Whichever comes first sets the filter,
                                             // and the second is rejected.
-                                            if (worker.DownloadMessageRequestFilter != null)
+                                            if (worker.DownloadMessageRequestFilter.HasValue)
                                             {
                                                 WriteError(Format("ERROR: {0} cannot be specified as download filter parameter has already been set. Use either sent_in_the_last OR sent_after, not both",
                                                     parName), errorCode: ErrorCode.WrongParameters);
@@ -677,7 +675,7 @@ namespace SelveNor
                                                     parName, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
-                                            if (worker.DownloadMessageRequestFilter != null)
+                                            if (worker.DownloadMessageRequestFilter.HasValue)
                                             {
                                                 WriteError(Format("ERROR: {0} cannot be specified as download filter parameter has already been set. Use either sent_in_the_last OR sent_after, not both",
                                                     parName), errorCode: ErrorCode.WrongParameters);

@@ -490,7 +490,7 @@ namespace SelveNor
 			long? chunkLength = chunkLengthSet ? ChunkLength : Settings.ChunkLengthToUpload;
 			if ( chunkLength != null )
 			{
-				session = currentUploader.UploadStateFactory.PickOrCreateSession( fileInfo.SourceFilePath, fileAlias );
+				session = currentUploader.UploadStateFactory.PickOrCreateSession( fileInfo.SourceFilePath, fileAlias, false );
 				session.ChunkLengthInBytes = chunkLength.Value;
 			}
 			else
@@ -501,7 +501,7 @@ namespace SelveNor
 				session.FileAlias = fileAlias;
 			}
 
-			string attachmentId = currentUploader.UploadAttachment( session, callback );
+			string attachmentId = currentUploader.UploadAttachment( session, callback, null );
 			// The progress callback writes lines, so a blank line separates them from the result
 			// below.
 			if ( callback != null )

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using SelveNor.Settings;
+using Xunit;
+
+namespace SelveNor.Tests
+{
+    [Collection("ClassFactory")]
+    public class ClassFactoryTests
+    {
+        public interface IService
+        {
+        }
+
+        public class Service : IService, IDisposable
+        {
+            public bool Disposed;
+            public string Tag;
+
+            public void Dispose()
+            {
+                Disposed = true;
+            }
+        }
+
+        public class OtherService : IService
+        {
+        }
+
+        public class Consumer
+        {
+            public Consumer(IService service, IFactory<IService> serviceFactory, ClassUtilities utilities)
+            {
+                Service = service;
+                ServiceFactory = serviceFactory;
+                Utilities = utilities;
+            }
+
+            public IService Service { get; }
+            public IFactory<IService> ServiceFactory { get; }
+            public ClassUtilities Utilities { get; }
+
+            [DependencyInjection]
+            public IService Injected { get; set; }
+        }
+
+        public class Built
+        {
+            [DependencyInjection]
+            public IService Injected { get; set; }
+
+            [DependencyInjection]
+            public ISettingsProvider Provider { get; set; }
+        }
+
+        private static ClassFactory NewFactory()
+        {
+            return new ClassFactory(new SettingsProviderStatic(new SharedSettings()), null);
+        }
+
+        [Fact]
+        public void SingletonsAreCachedAndDisposed()
+        {
+            var factory = NewFactory();
+            factory.Register<IService, Service>();
+            Assert.NotSame(factory.CreatePolicy<IService>(), factory.CreatePolicy<IService>());
+
+            factory.OverrideExistingServicesWhenRegister = true;
+            factory.Register<IService, Service>(true);
+            var singleton = (Service)factory.CreatePolicy<IService>();
+            Assert.Same(singleton, factory.CreatePolicy<IService>());
+            Assert.NotSame(singleton, factory.CreatePolicy<IService>(true));
+
+            factory.Dispose();
+            Assert.True(singleton.Disposed);
+        }
+
+        [Fact]
+        public void ExistingServiceKeptUnlessOverrideButDefaultsReplaced()
+        {
+            var factory = NewFactory();
+            factory.Register<IService, Service>();
+            factory.Register<IService, OtherService>();
+            Assert.IsType<Service>(factory.CreatePolicy<IService>());
+            factory.OverrideExistingServicesWhenRegister = true;
+            factory.Register<IService, OtherService>();
+            Assert.IsType<OtherService>(factory.CreatePolicy<IService>());
+
+            var storage = factory.CreatePolicy<IApiKeyStorage>();
+            Assert.NotNull(storage);
+            factory.OverrideExistingServicesWhenRegister = false;
+            factory.Register<IApiKeyStorage>(c => null);
+            Assert.Null(factory.CreatePolicy<IApiKeyStorage>());
+        }
+
+        [Fact]
+        public void InitializersRunOnCreatedServices()
+        {
+            var factory = NewFactory();
+            factory.RegisterInitializer<IService, Service>((c, s) => s.Tag = "first");
+            factory.RegisterInitializer<IService>((c, s) => ((Service)s).Tag += "+second");
+            Assert.Equal("first+second", ((Service)factory.CreatePolicy<IService>()).Tag);
+        }
+
+        [Fact]
+        public void ConstructorAndPropertyInjection()
+        {
+            var factory = NewFactory();
+            factory.Register<IService, Service>();
+
+            var consumer = factory.CreatePolicy<Consumer>();
+            Assert.IsType<Service>(consumer.Service);
+            Assert.IsType<Service>(consumer.Injected);
+            Assert.IsType<Service>(consumer.ServiceFactory.Create());
+            Assert.IsType<Service>(consumer.Utilities.Create<IService>());
+
+            var built = new Built();
+            factory.Buildup(built);
+            Assert.IsType<Service>(built.Injected);
+            Assert.Same(factory.SettingsProvider, built.Provider);
+
+            Assert.Null(NewFactory().CreatePolicy<IFactory<IService>>());
+        }
+
+        [Fact]
+        public void CloneResolvesOtherSettingsWithSameRegistrations()
+        {
+            var factory = NewFactory();
+            factory.Register<IService, Service>(true);
+            var settings = new SharedSettings();
+            var provider = new SettingsProviderStatic(settings);
+
+            var clone = factory.CloneWithSettings(provider);
+            Assert.Same(provider, clone.SettingsProvider);
+            Assert.Same(settings, clone.CreatePolicy<SharedSettings>());
+            Assert.Same(settings, clone.CreatePolicy<ISelveNorerviceRequestSettings>());
+            Assert.IsType<Service>(clone.CreatePolicy<IService>());
+            Assert.NotSame(factory.SettingsProvider, clone.SettingsProvider);
+            Assert.NotSame(settings, factory.CreatePolicy<SharedSettings>());
+        }
+
+        private class Bootstrapper : IClassFactoryBootstrapper, IClassFactoryAssemblyService
+        {
+            private readonly string name;
+            private readonly List<string> log;
+            private readonly Func<IClassFactoryBootstrapper[]> dependencies;
+
+            public Bootstrapper(string name, List<string> log, Func<IClassFactoryBootstrapper[]> dependencies)
+            {
+                this.name = name;
+                this.log = log;
+                this.dependencies = dependencies;
+            }
+
+            public IEnumerable<IClassFactoryBootstrapper> Dependencies
+            {
+                get { return dependencies(); }
+            }
+
+            public IEnumerable<IClassFactoryAssemblyService> AllFactoryAssemblyServices
+            {
+                get { yield return this; }
+            }
+
+            public void Preregister()
+            {
+                log.Add("pre " + name);
+            }
+
+            public void Register(IClassFactory factory)
+            {
+                Assert.Same(ClassFactory.Instance, factory);
+                log.Add("reg " + name);
+            }
+        }
+
+        // Bootstrappers are told apart by type, as the real ones are created anew on each access.
+        private class Core : Bootstrapper
+        {
+            public Core(List<string> log) : base("core", log, () => new IClassFactoryBootstrapper[0]) { }
+        }
+
+        private class Ui : Bootstrapper
+        {
+            public Ui(List<string> log) : base("ui", log, () => new IClassFactoryBootstrapper[] { new Core(log) }) { }
+        }
+
+        private class App : Bootstrapper
+        {
+            public App(List<string> log) : base("app", log, () => new IClassFactoryBootstrapper[] { new Core(log), new Ui(log) }) { }
+        }
+
+        [Fact]
+        public void BootstrapRunsDependenciesFirstAndOnce()
+        {
+            var previous = ClassFactory.Instance;
+            var log = new List<string>();
+            ClassFactory.Instance = null;
+            try
+            {
+                ClassFactory.Bootstrap(new App(log));
+                Assert.True(ClassFactory.HasInstance);
+                Assert.Equal(new[] { "pre core", "pre ui", "pre app", "reg core", "reg ui", "reg app" }, log);
+            }
+            finally
+            {
+                ClassFactory.Shutdown();
+                ClassFactory.Instance = previous;
+            }
+        }
+    }
+}

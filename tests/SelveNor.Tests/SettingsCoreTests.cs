@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using SelveNor.Integration;
+using Xunit;
+
+namespace SelveNor.Tests
+{
+    public class SettingsCoreTests
+    {
+        [Fact]
+        public void UrlWithoutProtocolDefaultsToHttps()
+        {
+            var url = UrlAndProtocol.Parse("files.example.com/");
+
+            Assert.Equal("", url.Protocol);
+            Assert.Equal("files.example.com", url.Fragment);
+            Assert.Equal("https://files.example.com", url.Combine());
+            Assert.Equal("files.example.com", url.ToString());
+            Assert.True(url.IsValid());
+        }
+
+        [Fact]
+        public void UrlKeepsExplicitProtocolAndSubPath()
+        {
+            var url = UrlAndProtocol.Parse("http://127.0.0.1:8080/app/");
+
+            Assert.Equal("http", url.Protocol);
+            Assert.Equal("127.0.0.1:8080/app/", url.Fragment);
+            Assert.Equal(new Uri("http://127.0.0.1:8080/app/"), url.ToUri());
+            Assert.False(UrlAndProtocol.Parse("  ").IsValid());
+        }
+
+        [Fact]
+        public void GetUriJoinsRelativePathToBaseUrl()
+        {
+            var settings = new SharedSettingsData { DefaultBaseUrl = "files.example.com/" };
+            Assert.Equal(new Uri("https://files.example.com/message/attachments/5"), settings.GetUri("/message/attachments/5"));
+
+            settings.DefaultBaseUrl = "http://127.0.0.1:8080/app/";
+            Assert.Equal(new Uri("http://127.0.0.1:8080/app/api/user"), settings.GetUri("api/user"));
+        }
+
+        [Fact]
+        public void GetUriRewritesFileDropPathsAndHonoursRegisteredUri()
+        {
+            var settings = new SharedSettingsData { DefaultBaseUrl = "http://127.0.0.1:8080/filedrop/box/" };
+            Assert.Equal(new Uri("http://127.0.0.1:8080/filedrop/box/attachments/5"), settings.GetUri("message/attachments/5"));
+
+            settings.RegisterUri("session/api/logout", new Uri("http://127.0.0.1:9090/logout"));
+            Assert.Equal(new Uri("http://127.0.0.1:9090/logout"), settings.GetUri("session/api/logout"));
+
+            Assert.Throws<InvalidOperationException>(() => new SharedSettingsData().GetUri("api/user"));
+        }
+
+        [Fact]
+        public void EmailParserSplitsAndValidatesAddresses()
+        {
+            var parser = new EmailParser(new LocalFileSystemContentDownloader());
+
+            Assert.Equal(new[] { "ann@example.com", "bob@example.org", "not-an-address" },
+                parser.ParseEmails(" ann@example.com; Bob <bob@example.org>,,not-an-address "));
+            Assert.Equal("bob@example.org", parser.ParseEmail("Bob <bob@example.org>"));
+            Assert.Null(parser.ParseEmail("bob at example.org"));
+            Assert.Empty(parser.ParseEmails(""));
+        }
+
+        [Fact]
+        public void EmailParserReadsAddressesFromFile()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllLines(path, new[] { "ann@example.com", "bob@example.org" });
+                var parser = new EmailParser(new LocalFileSystemContentDownloader { AllowLocalFileSystem = true });
+
+                Assert.Equal(new[] { "ann@example.com", "bob@example.org" }, parser.ParseEmails(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using SelveNor.Settings;
+using Xunit;
+
+namespace SelveNor.Tests
+{
+    /// <summary>
+    /// The Windows services of SelveNor.Windows. Settings and logs go to a fresh folder named by
+    /// XDG_CONFIG_HOME / XDG_DATA_HOME (Mono's ApplicationData / LocalApplicationData), never
+    /// into the user's ~/.config.
+    /// </summary>
+    public class WindowsServicesTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "selvenor-windows-" + Guid.NewGuid().ToString("N"));
+        private readonly string configHome;
+
+        public WindowsServicesTests()
+        {
+            configHome = Path.Combine(folder, "config");
+            Directory.CreateDirectory(configHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
+            ClassFactory.Bootstrap(new WindowsBootstrapper());
+        }
+
+        public void Dispose()
+        {
+            // The server document is held process-wide; leave an empty one behind.
+            new SettingsProviderFile(new SettingsProviderWorker()).UpdateFromServerResponse(
+                new ResponseContentParserJson("{}"), new Uri("http://127.0.0.1/"));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void BootstrapServesSettingsRequestsAndTracing()
+        {
+            var provider = ClassFactory.Instance.CreatePolicy<ISettingsProvider>();
+            Assert.IsType<SettingsProviderFile>(provider);
+            Assert.NotNull(provider.CurrentSettings.Settings);
+
+            var request = ClassFactory.Instance.CreatePolicy<IHttpRequestServiceFactory>()
+                .Create(new Uri("http://127.0.0.1:1/api/user"), provider.CurrentSettings.Settings);
+            Assert.NotNull(request);
+
+            var tracing = ClassFactory.Instance.TracingModule;
+            var marker = "marker " + Guid.NewGuid();
+            using (tracing.StartTracing(null))
+            {
+                Trace.TraceInformation(marker);
+            }
+            Assert.Contains(marker, File.ReadAllText(Path.Combine(tracing.CoreTraceFolder, "selvenor.log")));
+        }
+
+        [Fact]
+        public void SettingsFileRoundTrip()
+        {
+            var first = new SettingsProviderFile(new SettingsProviderWorker());
+            var settings = first.CurrentSettings;
+            settings.DefaultBaseUrl = "http://127.0.0.1:8080/";
+            settings.UserName = "u@x.test";
+            settings.PersistedApiKey = "KEY1";
+            settings.LastPanelWidth = 321;
+            settings.AgentKeepSelectedFilesVisibleAfter = TimeSpan.FromSeconds(42);
+            first.Save();
+
+            Assert.Equal(Path.Combine(configHome, "SelveNor"), first.DataFolder);
+            Assert.True(File.Exists(Path.Combine(first.DataFolder, "liquid.xml")));
+
+            var reloaded = new SettingsProviderFile(new SettingsProviderWorker()).CurrentSettings;
+            Assert.Equal("http://127.0.0.1:8080/", reloaded.DefaultBaseUrl);
+            Assert.Equal("u@x.test", reloaded.UserName);
+            Assert.Equal("KEY1", reloaded.PersistedApiKey);
+            Assert.Equal(321, reloaded.LastPanelWidth);
+            Assert.Equal(TimeSpan.FromSeconds(42), reloaded.AgentKeepSelectedFilesVisibleAfter);
+        }
+
+        [Fact]
+        public void ServerSettingsDocumentAppliesThroughAttributes()
+        {
+            var provider = new SettingsProviderFile(new SettingsProviderWorker());
+            provider.CurrentSettings.DefaultBaseUrl = "http://127.0.0.1:8080/";
+            provider.Save();
+            Assert.True(provider.CurrentSettings.CanUseFileLinks);
+
+            provider.UpdateFromServerResponse(new ResponseContentParserJson(
+                "{\"user\":{\"email\":\"srv@x.test\",\"can_use_filelinks\":false,\"blocked_extensions\":[\"exe\",\"js\"]," +
+                "\"custom_settings\":\"ApiKeyCutOffValidityMinutes = 7\"}}"), new Uri("http://127.0.0.1:8080/api/user"));
+
+            // A fresh provider reads the server document kept beside liquid.xml.
+            var settings = new SettingsProviderFile(new SettingsProviderWorker()).CurrentSettings;
+            Assert.Equal("srv@x.test", settings.DefaultUserEmail);
+            Assert.False(settings.CanUseFileLinks);
+            Assert.Equal(new[] { "exe", "js" }, settings.BlockedExtensionsArray);
+            Assert.Equal(7, settings.ApiKeyCutOffValidityMinutes);
+        }
+
+        [Fact]
+        public void ParsersReadErrors()
+        {
+            Assert.Equal(new[] { "e1", "e2", "e3" },
+                new ResponseContentParserJson("{\"errors\":[\"e1\",\" e1 \",\"e2\"],\"error\":\"e3\"}").ReadErrors());
+            Assert.Null(new ResponseContentParserJson("{\"user\":{}}").ReadErrors());
+
+            var doc = new XmlDocument();
+            doc.LoadXml("<errors><error>a</error><error>b</error></errors>");
+            Assert.Equal(new[] { "a", "b" }, new ResponseContentParserXml(doc).ReadErrors());
+            doc.LoadXml("<error><code>InvalidApiKey</code><message>m</message></error>");
+            Assert.Equal(new[] { "m" }, new ResponseContentParserXml(doc).ReadErrors());
+        }
+    }
+}
