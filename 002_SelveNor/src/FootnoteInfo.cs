@@ -14,5 +14,10 @@ namespace SelveNor
 
         [DataMember]
         public string Html { get; set; }
+
+        public override string ToString()
+        {
+            return Plaintext ?? Html;
+        }
     }
 }

@@ -40,6 +40,8 @@ namespace SelveNor
             {
                 wr.Proxy = proxy.ProxyObject;
             }
+            // The service point (of the proxy, when one is set) sends the Expect header.
+            wr.ServicePoint.Expect100Continue = false;
         }
 
         public bool UseWindowsLoginCredentials
@@ -111,8 +113,8 @@ namespace SelveNor
                 // A value set explicitly wins. Otherwise the policy setting decides, and an absent
                 // setting gives HTTP/1.1.
                 return protocolVersion ?? (
-                    GetBoolPolicySetting("UploadUseHttpVersion10") ?? true
-                        ? HttpVersion.Version11 : HttpVersion.Version10);    
+                    GetBoolPolicySetting("UploadUseHttpVersion10") ?? false
+                        ? HttpVersion.Version10 : HttpVersion.Version11);    
             }
             set { protocolVersion = value; }
         }

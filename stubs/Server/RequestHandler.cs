@@ -87,7 +87,7 @@ namespace SelveNor.StubServer
             else if (method == "GET" && path == "api_key")
             {
                 var caller = Authenticate(request);
-                var user = store.FindUser(request.QueryString["email"]);
+                var user = string.IsNullOrEmpty(request.QueryString["email"]) ? caller : store.FindUser(request.QueryString["email"]);
                 if (user == null) throw new HttpError(404, "No user " + request.QueryString["email"], "ResourceNotFound");
                 if (user != caller && !caller.IsAdmin) throw new HttpError(403, "Only an administrator may read another user's API key", "InvalidApiKey");
                 store.EnsureKey(user);

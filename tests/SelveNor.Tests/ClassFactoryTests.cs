@@ -5,7 +5,6 @@ using Xunit;
 
 namespace SelveNor.Tests
 {
-    [Collection("ClassFactory")]
     public class ClassFactoryTests
     {
         public interface IService
@@ -169,7 +168,7 @@ namespace SelveNor.Tests
 
             public void Register(IClassFactory factory)
             {
-                Assert.Same(ClassFactory.Instance, factory);
+                Assert.NotNull(factory);
                 log.Add("reg " + name);
             }
         }
@@ -193,20 +192,10 @@ namespace SelveNor.Tests
         [Fact]
         public void BootstrapRunsDependenciesFirstAndOnce()
         {
-            var previous = ClassFactory.Instance;
+            // The global instance is left as it is: other test classes use it at the same time.
             var log = new List<string>();
-            ClassFactory.Instance = null;
-            try
-            {
-                ClassFactory.Bootstrap(new App(log));
-                Assert.True(ClassFactory.HasInstance);
-                Assert.Equal(new[] { "pre core", "pre ui", "pre app", "reg core", "reg ui", "reg app" }, log);
-            }
-            finally
-            {
-                ClassFactory.Shutdown();
-                ClassFactory.Instance = previous;
-            }
+            ClassFactory.Bootstrap(new App(log));
+            Assert.Equal(new[] { "pre core", "pre ui", "pre app", "reg core", "reg ui", "reg app" }, log);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Xml;
+using SelveNor.FTA;
 using SelveNor.Settings;
 using Xunit;
 
@@ -95,6 +97,30 @@ namespace SelveNor.Tests
             Assert.False(settings.CanUseFileLinks);
             Assert.Equal(new[] { "exe", "js" }, settings.BlockedExtensionsArray);
             Assert.Equal(7, settings.ApiKeyCutOffValidityMinutes);
+        }
+
+        [Fact]
+        public void UploadSessionResumesFromStoredChunks()
+        {
+            var file = Path.Combine(folder, "f.bin");
+            File.WriteAllBytes(file, new byte[10000]);
+            var store = ClassFactory.Instance.CreatePolicy<IFactory<IUploadAttachmentState>>();
+            var state = store.Create();
+            var session = state.PickOrCreateSession(file, "f.bin", false);
+            session.ChunkLengthInBytes = 4000;
+            var chunks = session.CalculateChunks(ClassFactory.Instance.CreatePolicy<ILocalFileProvider>());
+            session.SetChunkState(chunks[0].Element, ChunkUploadState.Uploaded);
+            state.RecordUploadAttempt(session, chunks[1].Element);
+
+            // Another store (a later run) picks the same session; the interrupted chunk starts again.
+            var resumed = store.Create().PickOrCreateSession(file, "f.bin", false);
+            Assert.Equal(session.Id, resumed.Id);
+            Assert.Equal(new[] { ChunkUploadState.Uploaded, ChunkUploadState.NotUploaded, ChunkUploadState.NotUploaded },
+                resumed.Chunks.OrderBy(c => c.Element.Id).Select(c => c.State).ToArray());
+
+            // A changed file drops its sessions.
+            File.WriteAllBytes(file, new byte[10001]);
+            Assert.Empty(store.Create().GetAllSessions(file));
         }
 
         [Fact]
