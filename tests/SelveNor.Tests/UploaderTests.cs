@@ -8,7 +8,6 @@ namespace SelveNor.Tests
 {
     public class UploaderTests : IDisposable
     {
-        private static readonly string ConfigFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "selvenor-tests-config")).FullName;
         private readonly StubServer server = new StubServer().AddUser("u@x.test", "pw", "KEY1").Start();
         private readonly string folder = Path.Combine(Path.GetTempPath(), "selvenor-uploader-" + Guid.NewGuid().ToString("N"));
         private readonly SharedSettings settings;
@@ -17,8 +16,7 @@ namespace SelveNor.Tests
         public UploaderTests()
         {
             Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigFolder);
-            ClassFactory.Bootstrap(new WindowsBootstrapper());
+            WindowsServicesTests.BootstrapInTestRunFolder();
             settings = new SharedSettings { DefaultBaseUrl = server.BaseUrl };
             var provider = new SettingsProviderStatic(settings, ClassFactory.Instance.CreatePolicy<SettingsProviderWorker>());
             settings.PersistedApiKey = "KEY1";

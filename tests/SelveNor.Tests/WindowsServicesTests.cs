@@ -10,21 +10,28 @@ using Xunit;
 namespace SelveNor.Tests
 {
     /// <summary>
-    /// The Windows services of SelveNor.Windows. Settings and logs go to a fresh folder named by
-    /// XDG_CONFIG_HOME / XDG_DATA_HOME (Mono's ApplicationData / LocalApplicationData), never
-    /// into the user's ~/.config.
+    /// The Windows services of SelveNor.Windows. Settings and logs go to a folder of this test run
+    /// named by XDG_CONFIG_HOME / XDG_DATA_HOME (Mono's ApplicationData / LocalApplicationData), never
+    /// into the user's ~/.config. The folder stays for the run: the process-wide settings provider
+    /// keeps the folder it first saw.
     /// </summary>
     public class WindowsServicesTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "selvenor-windows-" + Guid.NewGuid().ToString("N"));
-        private readonly string configHome;
+        private static readonly string TestRunFolder = Path.Combine(Path.GetTempPath(), "selvenor-tests-" + Guid.NewGuid().ToString("N"));
+        private static readonly string configHome = Path.Combine(TestRunFolder, "config");
 
         public WindowsServicesTests()
         {
-            configHome = Path.Combine(folder, "config");
+            Directory.CreateDirectory(folder);
+            BootstrapInTestRunFolder();
+        }
+
+        internal static void BootstrapInTestRunFolder()
+        {
             Directory.CreateDirectory(configHome);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TestRunFolder, "data"));
             ClassFactory.Bootstrap(new WindowsBootstrapper());
         }
 
