@@ -8,8 +8,6 @@ namespace SelveNor {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal Messages() {
         }
         
@@ -26,27 +24,13 @@ namespace SelveNor {
                 return resourceMan;
             }
         }
-        
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
 
         /// <summary>
         ///   Looks up a localized string similar to SelveNor.
         /// </summary>
         public static string ApplicationName {
             get {
-                return ResourceManager.GetString("ApplicationName", resourceCulture);
+                return ResourceManager.GetString("ApplicationName");
             }
         }
 
@@ -55,7 +39,7 @@ namespace SelveNor {
         /// </summary>
         public static string CannotParseXmlResponseNoReason {
             get {
-                return ResourceManager.GetString("CannotParseXmlResponseNoReason", resourceCulture);
+                return ResourceManager.GetString("CannotParseXmlResponseNoReason");
             }
         }
 
@@ -64,7 +48,7 @@ namespace SelveNor {
         /// </summary>
         public static string CannotParseXmlResponseWithReason {
             get {
-                return ResourceManager.GetString("CannotParseXmlResponseWithReason", resourceCulture);
+                return ResourceManager.GetString("CannotParseXmlResponseWithReason");
             }
         }
 
@@ -73,7 +57,7 @@ namespace SelveNor {
         /// </summary>
         public static string DefaultMessageBody {
             get {
-                return ResourceManager.GetString("DefaultMessageBody", resourceCulture);
+                return ResourceManager.GetString("DefaultMessageBody");
             }
         }
 
@@ -82,7 +66,7 @@ namespace SelveNor {
         /// </summary>
         public static string DefaultSubjectLine {
             get {
-                return ResourceManager.GetString("DefaultSubjectLine", resourceCulture);
+                return ResourceManager.GetString("DefaultSubjectLine");
             }
         }
 
@@ -91,7 +75,7 @@ namespace SelveNor {
         /// </summary>
         public static string FileSize_Bytes {
             get {
-                return ResourceManager.GetString("FileSize_Bytes", resourceCulture);
+                return ResourceManager.GetString("FileSize_Bytes");
             }
         }
 
@@ -100,7 +84,7 @@ namespace SelveNor {
         /// </summary>
         public static string FileSize_KB {
             get {
-                return ResourceManager.GetString("FileSize_KB", resourceCulture);
+                return ResourceManager.GetString("FileSize_KB");
             }
         }
 
@@ -109,7 +93,7 @@ namespace SelveNor {
         /// </summary>
         public static string FileSize_MB {
             get {
-                return ResourceManager.GetString("FileSize_MB", resourceCulture);
+                return ResourceManager.GetString("FileSize_MB");
             }
         }
 
@@ -118,7 +102,7 @@ namespace SelveNor {
         /// </summary>
         public static string FullDetailsMask {
             get {
-                return ResourceManager.GetString("FullDetailsMask", resourceCulture);
+                return ResourceManager.GetString("FullDetailsMask");
             }
         }
 
@@ -127,7 +111,7 @@ namespace SelveNor {
         /// </summary>
         public static string InvalidResponse {
             get {
-                return ResourceManager.GetString("InvalidResponse", resourceCulture);
+                return ResourceManager.GetString("InvalidResponse");
             }
         }
 
@@ -136,7 +120,7 @@ namespace SelveNor {
         /// </summary>
         public static string TimeLeft_HoursMin {
             get {
-                return ResourceManager.GetString("TimeLeft_HoursMin", resourceCulture);
+                return ResourceManager.GetString("TimeLeft_HoursMin");
             }
         }
 
@@ -145,7 +129,7 @@ namespace SelveNor {
         /// </summary>
         public static string TimeLeft_Min {
             get {
-                return ResourceManager.GetString("TimeLeft_Min", resourceCulture);
+                return ResourceManager.GetString("TimeLeft_Min");
             }
         }
 
@@ -154,7 +138,7 @@ namespace SelveNor {
         /// </summary>
         public static string TimeLeft_Sec {
             get {
-                return ResourceManager.GetString("TimeLeft_Sec", resourceCulture);
+                return ResourceManager.GetString("TimeLeft_Sec");
             }
         }
     }

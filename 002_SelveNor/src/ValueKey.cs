@@ -9,19 +9,18 @@ namespace SelveNor
     /// </summary>
     public struct ValueKey
     {
+        private readonly string name;
+        private readonly string xpath;
+
         public ValueKey(string name) : this(name, null)
         {
         }
 
         public ValueKey(string name, string xpath)
         {
-            Name = name;
-            XPath = xpath;
+            this.name = name;
+            this.xpath = xpath;
         }
-
-        public string Name { get; }
-
-        public string XPath { get; }
 
         /// <summary>
         /// Gets the keys to look up, in order: the XPath, then the name.
@@ -31,8 +30,8 @@ namespace SelveNor
             get
             {
                 var keys = new List<string>(2);
-                if (!string.IsNullOrEmpty(XPath)) keys.Add(XPath);
-                if (!string.IsNullOrEmpty(Name) && !string.Equals(Name, XPath, StringComparison.OrdinalIgnoreCase)) keys.Add(Name);
+                if (!string.IsNullOrEmpty(xpath)) keys.Add(xpath);
+                if (!string.IsNullOrEmpty(name) && !string.Equals(name, xpath, StringComparison.OrdinalIgnoreCase)) keys.Add(name);
                 return keys;
             }
         }
@@ -44,7 +43,7 @@ namespace SelveNor
 
         public override string ToString()
         {
-            return string.IsNullOrEmpty(XPath) || string.Equals(Name, XPath, StringComparison.OrdinalIgnoreCase) ? Name : Name + " (" + XPath + ")";
+            return string.IsNullOrEmpty(xpath) || string.Equals(name, xpath, StringComparison.OrdinalIgnoreCase) ? name : name + " (" + xpath + ")";
         }
     }
 }

@@ -10,17 +10,11 @@ namespace CredentialStore
 {
 	public enum CredentialType
 	{
-		None = 0,
-		Generic = 1,
-		DomainPassword = 2,
-		DomainCertificate = 3,
-		DomainVisiblePassword = 4
+		Generic = 1
 	}
 
 	public enum PersistanceType
 	{
-		Session = 1,
-		LocalComputer = 2,
 		Enterprise = 3
 	}
 
@@ -40,7 +34,7 @@ namespace CredentialStore
 		/// <summary>
 		/// The file holding the credentials.
 		/// </summary>
-		public static string StorePath
+		private static string StorePath
 		{
 			get
 			{
@@ -50,7 +44,7 @@ namespace CredentialStore
 		}
 
 		/// <summary>
-		/// Reads the user name and password stored for Target; false when there is none.
+		/// Reads the user name and password stored for Target; false, with no password, when there is none.
 		/// </summary>
 		public bool Load()
 		{
@@ -59,6 +53,7 @@ namespace CredentialStore
 				XmlElement entry = Find(Read(), this.Target, this.Type);
 				if (entry == null)
 				{
+					this.Password = null;
 					return false;
 				}
 				this.Username = entry.GetAttribute("username");

@@ -7,57 +7,66 @@
 //         and prints "Listening on http://127.0.0.1:PORT/" once ready.
 //
 // Wire format: JSON in, JSON out ({"..."} objects, Content-Type application/json), as the client's
-// default encoding (ContentEncodingServiceJson) reads it. Errors: HTTP 401 (no or wrong credentials),
-// 403 (unknown or expired API key), 404, 410 (expired link), 422 (refused data), body
-// {"errors":["text"],"error":{"code":"<UploadErrorCode name>"}}.
+// default encoding (ContentEncodingServiceJson) reads it. Errors: HTTP 400 (body not JSON), 401 (no
+// or wrong credentials), 403 (unknown or expired API key), 404, 410 (expired link), 422 (refused
+// data), 500 (a fault in the stand-in), body {"errors":["text"],"error":{"code":"<UploadErrorCode
+// name>"}}.
 //
 // Names the client code fixes (shared/notes/protocol.md sections 1-3): the upload URL and query
-// (message/attachments/upload?filename=&name=[&chunks=&chunk=&content_type=], also attachments/upload,
-// */binary_upload and the same under /filedrop/DROPID/), the attachment fields (attachment/id,
-// filename, size, content_type, checksum, assembled, available, processed, av_scanned), the settings
-// document {"user":{...}} with user/* names, the message list and message documents
-// ({"messages":[...]}, {"message":{...}} with id, sender, recipients, subject, message, size,
-// created_at "yyyy-MM-dd HH:mm:ss", expires_at "yyyy-MM-dd", authorization, attachments[].url).
+// (message/attachments/upload?filename=&name=[&chunks=&chunk=&content_type=]; under a drop
+// filedrop/DROPID/attachments/upload; the settings send no version_numeric, so no other upload URL
+// is used), the attachment fields (attachment/id, filename, size, content_type, checksum,
+// assembled, available, processed, av_scanned), the settings document {"user":{...}} with user/*
+// names, the message list and message documents ({"messages":[...]}, {"message":{...}} with id,
+// sender, recipients, subject, message, size, created_at "yyyy-MM-dd HH:mm:ss", expires_at
+// "yyyy-MM-dd", authorization, attachments[].url).
 //
 // Names chosen here (the client code leaves them free):
 //   Authorization: Bearer APIKEY                 every call made with a key
-//   Authorization: Basic base64(email:password)  logging in (GET user); base64(email:APIKEY) works too
+//   Authorization: Basic base64(email:password)  logging in (GET user)
 //   GET    user                      the settings document; with a password it issues a key if the
 //                                    user has none valid: user/api_key, user/api_key_expires_at (UTC)
-//   GET    api_key?email=E           {"user":{"api_key":K,...}}: own key, or any user's key for an admin
+//   GET    api_key?email=E           {"user":{"api_key":K,...}}: own key (also with no email), or any
+//                                    user's key for an admin (a key is issued if the user has none)
 //   POST   recipients/validate       {"recipients":[..]} -> {"errors":[..]} (empty when all are valid)
 //   POST   messages                  {"message":{"recipients","cc","bcc","sender","subject","message",
 //                                    "attachments":[ids],"expires_at","expires_after","authorization",
 //                                    "notify","private_message"}} -> {"message":{"id",
-//                                    "footnote":{"plaintext","html"}}}
+//                                    "footnote":{"plaintext"}}} (the message, its files, its expiry)
 //   GET    message/attachments/ID    attachment info; DELETE deletes it (owner only)
 //   GET    messages.json?sent_in_the_last=H | ?sent_after=yyyy-MM-dd   messages sent to the user
 //   GET    messages/ID.json          one message, for its sender or recipients
 //   DELETE messages/ID/attachments   deletes that message's files (recipient or sender)
 //   GET    download/ATTACHMENTID     the file's bytes (owner, or a sender/recipient of its message)
 //   POST   filelinks                 {"filelink":{"attachment_id","expires_at","password",
-//                                    "require_authentication","download_receipt"}} -> {"filelink":{"url"}}
+//                                    "require_authentication","download_receipt"}} -> {"filelink":{"id","url"}}
 //   GET    filelinks/TOKEN           the file's bytes; a password link answers 401 (Basic) until the
 //                                    password comes as the Basic password or ?password=; a link
 //                                    requiring authentication wants a user's key or password
 //   POST   filerequests              {"filerequest":{"recipient","subject","message","send_email",
-//                                    "expires_at","bcc_myself","multiuse"}} -> {"filerequest":{"url"}}
+//                                    "expires_at","bcc_myself","multiuse"}} -> {"filerequest":{"id","url"}}
 //   GET    filerequests/ID           the recorded file request
 //   GET    filedrop/DROPID/ (and filedrop/DROPID/user)   the drop's settings document (no key
 //                                    needed; email = the drop's owner)
+//   GET    filedrop/DROPID/attachments/ID   info on a file uploaded to that drop
 //   POST   filedrop/DROPID/messages  {"message":{"sender","subject","message","cc","attachments":[ids]}}:
-//                                    a message from sender to the drop's owner
-// Limits given in the settings document: message_max_size 2048 (MB), message_max_expiration 365 (days).
+//                                    a message from sender to the drop's owner -> {"message":{"id"}}
+// Limits given in the settings document: message_max_size 2048 (MB), message_max_expiration 365 (days),
+// message_default_expiration 14 (days; also the server's default for a message or link).
 // Keys issued at login live 24 hours; keys given at start live 365 days.
 //
 // Data folder (everything a test may check lies on disk):
-//   attachments/ID.json           attachment record (id, owner, filename, size, content_type, checksum
-//                                 = SHA1 hex upper case, assembled, created_at, path)
+//   attachments/ID.json           attachment record (id, owner = email or "filedrop:DROPID", filename,
+//                                 size, content_type, checksum = SHA1 hex upper case, assembled,
+//                                 created_at, path; upload_key and chunks for a chunked upload)
 //   attachments/ID/FILENAME       the file's bytes, reassembled from its chunks
 //   chunks/ID/N                   chunk N of an upload not yet assembled
 //   messages/ID.json              message record (id, sender, recipients, cc, bcc, subject, message,
-//                                 created_at, expires_at, authorization, attachments: [attachment ids])
-//   filelinks/TOKEN.json, filerequests/ID.json   the records of links and requests
+//                                 created_at, expires_at, authorization, attachments: [attachment ids],
+//                                 and from_user, expires_after, notify, private_message, or filedrop)
+//   filelinks/TOKEN.json          link record (id, owner, attachment_id, expires_at, password,
+//                                 require_authentication, download_receipt, downloads, created_at)
+//   filerequests/ID.json          the request's fields as sent, with id, owner, created_at
 using System;
 using System.IO;
 using System.Net;

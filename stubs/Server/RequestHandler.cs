@@ -99,14 +99,14 @@ namespace SelveNor.StubServer
                 var errors = ValidateEmails(Strings(ReadBody(request).Get("recipients")));
                 WriteJson(context, 200, new Dictionary<string, object> { { "errors", errors } });
             }
-            else if (method == "POST" && Regex.IsMatch(path, "^(message/)?attachments/(binary_)?upload$"))
+            else if (method == "POST" && path == "message/attachments/upload")
             {
                 Upload(context, Authenticate(request).Email);
             }
-            else if ((m = Regex.Match(path, "^(message/)?attachments/([^/]+)$")).Success && (method == "GET" || method == "DELETE"))
+            else if ((m = Regex.Match(path, "^message/attachments/([^/]+)$")).Success && (method == "GET" || method == "DELETE"))
             {
                 var user = Authenticate(request);
-                var attachment = store.Get("attachments", m.Groups[2].Value);
+                var attachment = store.Get("attachments", m.Groups[1].Value);
                 if (attachment == null || (string)attachment["owner"] != user.Email) throw NotFound("attachment");
                 if (method == "DELETE") DeleteAttachment(attachment);
                 WriteJson(context, 200, new Dictionary<string, object> { { "attachment", AttachmentInfo(attachment) } });
@@ -258,13 +258,13 @@ namespace SelveNor.StubServer
             {
                 WriteJson(context, 200, UserDocument(owner, false));
             }
-            else if (request.HttpMethod == "POST" && Regex.IsMatch(path, "^(message/)?attachments/(binary_)?upload$"))
+            else if (request.HttpMethod == "POST" && path == "attachments/upload")
             {
                 Upload(context, dropOwner);
             }
-            else if (request.HttpMethod == "GET" && (m = Regex.Match(path, "^(message/)?attachments/([^/]+)$")).Success)
+            else if (request.HttpMethod == "GET" && (m = Regex.Match(path, "^attachments/([^/]+)$")).Success)
             {
-                var attachment = store.Get("attachments", m.Groups[2].Value);
+                var attachment = store.Get("attachments", m.Groups[1].Value);
                 if (attachment == null || (string)attachment["owner"] != dropOwner) throw NotFound("attachment");
                 WriteJson(context, 200, new Dictionary<string, object> { { "attachment", AttachmentInfo(attachment) } });
             }
@@ -516,7 +516,7 @@ namespace SelveNor.StubServer
         }
 
         /// <summary>
-        /// Bearer KEY, or Basic email:password (email:KEY also works).
+        /// Bearer KEY, or Basic email:password.
         /// </summary>
         private User Authenticate(HttpListenerRequest request, out bool byPassword)
         {
@@ -537,7 +537,6 @@ namespace SelveNor.StubServer
                     byPassword = true;
                     return user;
                 }
-                if (user != null && user == store.FindUserByKey(credentials.Value.Value)) return user;
                 throw new HttpError(401, "Invalid email or password", "InvalidPassword");
             }
             throw new HttpError(401, "An API key is required", "NoApiKey");

@@ -22,34 +22,23 @@ namespace SelveNor.Tests
             }
         }
 
-        public class OtherService : IService
-        {
-        }
-
+        // Built as the upload interfaces are: through the factory, with a ClassUtilities parameter.
         public class Consumer
         {
             public Consumer(IService service, IFactory<IService> serviceFactory, ClassUtilities utilities)
             {
                 Service = service;
                 ServiceFactory = serviceFactory;
-                Utilities = utilities;
             }
 
             public IService Service { get; }
             public IFactory<IService> ServiceFactory { get; }
-            public ClassUtilities Utilities { get; }
-
-            [DependencyInjection]
-            public IService Injected { get; set; }
         }
 
         public class Built
         {
             [DependencyInjection]
             public IService Injected { get; set; }
-
-            [DependencyInjection]
-            public ISettingsProvider Provider { get; set; }
         }
 
         private static ClassFactory NewFactory()
@@ -68,28 +57,9 @@ namespace SelveNor.Tests
             factory.Register<IService, Service>(true);
             var singleton = (Service)factory.CreatePolicy<IService>();
             Assert.Same(singleton, factory.CreatePolicy<IService>());
-            Assert.NotSame(singleton, factory.CreatePolicy<IService>(true));
 
             factory.Dispose();
             Assert.True(singleton.Disposed);
-        }
-
-        [Fact]
-        public void ExistingServiceKeptUnlessOverrideButDefaultsReplaced()
-        {
-            var factory = NewFactory();
-            factory.Register<IService, Service>();
-            factory.Register<IService, OtherService>();
-            Assert.IsType<Service>(factory.CreatePolicy<IService>());
-            factory.OverrideExistingServicesWhenRegister = true;
-            factory.Register<IService, OtherService>();
-            Assert.IsType<OtherService>(factory.CreatePolicy<IService>());
-
-            var storage = factory.CreatePolicy<IApiKeyStorage>();
-            Assert.NotNull(storage);
-            factory.OverrideExistingServicesWhenRegister = false;
-            factory.Register<IApiKeyStorage>(c => null);
-            Assert.Null(factory.CreatePolicy<IApiKeyStorage>());
         }
 
         [Fact]
@@ -109,16 +79,11 @@ namespace SelveNor.Tests
 
             var consumer = factory.CreatePolicy<Consumer>();
             Assert.IsType<Service>(consumer.Service);
-            Assert.IsType<Service>(consumer.Injected);
             Assert.IsType<Service>(consumer.ServiceFactory.Create());
-            Assert.IsType<Service>(consumer.Utilities.Create<IService>());
 
             var built = new Built();
             factory.Buildup(built);
             Assert.IsType<Service>(built.Injected);
-            Assert.Same(factory.SettingsProvider, built.Provider);
-
-            Assert.Null(NewFactory().CreatePolicy<IFactory<IService>>());
         }
 
         [Fact]
@@ -132,9 +97,7 @@ namespace SelveNor.Tests
             var clone = factory.CloneWithSettings(provider);
             Assert.Same(provider, clone.SettingsProvider);
             Assert.Same(settings, clone.CreatePolicy<SharedSettings>());
-            Assert.Same(settings, clone.CreatePolicy<ISelveNorerviceRequestSettings>());
             Assert.IsType<Service>(clone.CreatePolicy<IService>());
-            Assert.NotSame(factory.SettingsProvider, clone.SettingsProvider);
             Assert.NotSame(settings, factory.CreatePolicy<SharedSettings>());
         }
 

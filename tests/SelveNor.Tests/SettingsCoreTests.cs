@@ -7,26 +7,15 @@ namespace SelveNor.Tests
 {
     public class SettingsCoreTests
     {
+        // Building the URI from a parsed URL is covered by the GetUri tests below.
         [Fact]
-        public void UrlWithoutProtocolDefaultsToHttps()
+        public void UrlKeepsWhatWasTypedAndValidates()
         {
             var url = UrlAndProtocol.Parse("files.example.com/");
-
-            Assert.Equal("", url.Protocol);
-            Assert.Equal("files.example.com", url.Fragment);
-            Assert.Equal("https://files.example.com", url.Combine());
             Assert.Equal("files.example.com", url.ToString());
             Assert.True(url.IsValid());
-        }
 
-        [Fact]
-        public void UrlKeepsExplicitProtocolAndSubPath()
-        {
-            var url = UrlAndProtocol.Parse("http://127.0.0.1:8080/app/");
-
-            Assert.Equal("http", url.Protocol);
-            Assert.Equal("127.0.0.1:8080/app/", url.Fragment);
-            Assert.Equal(new Uri("http://127.0.0.1:8080/app/"), url.ToUri());
+            Assert.Equal("http://127.0.0.1:8080/app/", UrlAndProtocol.Parse("http://127.0.0.1:8080/app/").ToString());
             Assert.False(UrlAndProtocol.Parse("  ").IsValid());
         }
 
@@ -53,19 +42,7 @@ namespace SelveNor.Tests
         }
 
         [Fact]
-        public void EmailParserSplitsAndValidatesAddresses()
-        {
-            var parser = new EmailParser(new LocalFileSystemContentDownloader());
-
-            Assert.Equal(new[] { "ann@example.com", "bob@example.org", "not-an-address" },
-                parser.ParseEmails(" ann@example.com; Bob <bob@example.org>,,not-an-address "));
-            Assert.Equal("bob@example.org", parser.ParseEmail("Bob <bob@example.org>"));
-            Assert.Null(parser.ParseEmail("bob at example.org"));
-            Assert.Empty(parser.ParseEmails(""));
-        }
-
-        [Fact]
-        public void EmailParserReadsAddressesFromFile()
+        public void EmailParserReadsListsAndFiles()
         {
             var path = Path.GetTempFileName();
             try
@@ -73,6 +50,9 @@ namespace SelveNor.Tests
                 File.WriteAllLines(path, new[] { "ann@example.com", "bob@example.org" });
                 var parser = new EmailParser(new LocalFileSystemContentDownloader { AllowLocalFileSystem = true });
 
+                // An entry without a valid address is kept as typed, for the recipient check to report.
+                Assert.Equal(new[] { "ann@example.com", "bob@example.org", "not-an-address" },
+                    parser.ParseEmails(" ann@example.com; Bob <bob@example.org>,,not-an-address "));
                 Assert.Equal(new[] { "ann@example.com", "bob@example.org" }, parser.ParseEmails(path));
             }
             finally

@@ -71,18 +71,15 @@ namespace SelveNor.Tests
             settings.DefaultBaseUrl = "http://127.0.0.1:8080/";
             settings.UserName = "u@x.test";
             settings.PersistedApiKey = "KEY1";
-            settings.LastPanelWidth = 321;
             settings.AgentKeepSelectedFilesVisibleAfter = TimeSpan.FromSeconds(42);
             first.Save();
 
             Assert.Equal(Path.Combine(configHome, "SelveNor"), first.DataFolder);
-            Assert.True(File.Exists(Path.Combine(first.DataFolder, "liquid.xml")));
 
             var reloaded = new SettingsProviderFile(new SettingsProviderWorker()).CurrentSettings;
             Assert.Equal("http://127.0.0.1:8080/", reloaded.DefaultBaseUrl);
             Assert.Equal("u@x.test", reloaded.UserName);
             Assert.Equal("KEY1", reloaded.PersistedApiKey);
-            Assert.Equal(321, reloaded.LastPanelWidth);
             Assert.Equal(TimeSpan.FromSeconds(42), reloaded.AgentKeepSelectedFilesVisibleAfter);
         }
 

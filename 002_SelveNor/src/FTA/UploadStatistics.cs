@@ -1,18 +1,16 @@
 namespace SelveNor.FTA
 {
     /// <summary>
-    /// Throughput sample of an upload: bytes sent since the last sample and the rate.
+    /// Throughput sample of an upload: the rate in bytes per second. The transferred count its
+    /// caller passes is not kept: nothing reads it.
     /// </summary>
     [SerializablePortable]
     public class UploadStatistics
     {
         public UploadStatistics(long transferred, long bytesPerSecond)
         {
-            Transferred = transferred;
             BytesPerSecond = bytesPerSecond;
         }
-
-        public long Transferred { get; private set; }
 
         public long BytesPerSecond { get; private set; }
     }

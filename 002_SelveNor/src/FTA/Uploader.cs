@@ -134,11 +134,12 @@ namespace SelveNor.FTA
 
 		/// <summary>
 		/// Reads the settings of an anonymous file drop from its absolute URL; the result's base URL
-		/// is the drop's, so uploads and messages go to the drop.
+		/// is the drop's (with a trailing slash, so relative paths go under it), so uploads and
+		/// messages go to the drop.
 		/// </summary>
 		public SharedSettings GetFileDropInfo(Uri fileDropUrl)
 		{
-			var settings = new SharedSettings { DefaultBaseUrl = fileDropUrl.ToString() };
+			var settings = new SharedSettings { DefaultBaseUrl = fileDropUrl.ToString().TrimEnd('/') + "/" };
 			SettingsProvider.SettingsWorker.Update(settings);
 			var response = Send("GET", fileDropUrl, RequestType.NormalRequest, null, null);
 			ApplySettingsDocument(Encoding.CreateParser(response), fileDropUrl, settings);

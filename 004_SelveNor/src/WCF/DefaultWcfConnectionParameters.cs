@@ -10,7 +10,7 @@ namespace SelveNor.WCF
 	/// </summary>
 	public class DefaultWcfConnectionParameters : IWcfConnectionParameters
 	{
-		public const int DefaultPort = 48717;
+		private const int DefaultPort = 48717;
 
 		private readonly ISharedSettingsValueProvider _settings;
 

@@ -4,14 +4,10 @@ using System.Collections.Generic;
 namespace SelveNor.WinUI.Localization
 {
 	/// <summary>
-	/// A set of localized values read by name.
+	/// A set of localized values.
 	/// </summary>
 	public interface IDataResourceSet
 	{
-		/// <summary>
-		/// Returns the value stored under the name (ignoring case), or null.
-		/// </summary>
-		object GetValue(string name);
 	}
 
 	/// <summary>
@@ -29,12 +25,6 @@ namespace SelveNor.WinUI.Localization
 		public void SetValue(string name, object value)
 		{
 			values[name] = value;
-		}
-
-		public object GetValue(string name)
-		{
-			object value;
-			return values.TryGetValue(name, out value) ? value : null;
 		}
 	}
 }
