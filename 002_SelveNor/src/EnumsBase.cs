@@ -26,13 +26,18 @@ namespace SelveNor
 		[XmlEnum] SAML = 2,
 		[XmlEnum] WinAuthProxy = 3,
         [XmlEnum] Session = 4,
+		Saml = SAML,
+		WebLogin = Session,
+		UserCredentials = Manual,
+		AutoMigrate = WinAuthProxy,
 	}
 
 	public enum AppModule
 	{
 		Unknown = 0,
 		OutlookAddin = 1,
-		WindowsExternalUploaderAgent = 2
+		WindowsExternalUploaderAgent = 2,
+		SelveNorWindowsAgent = WindowsExternalUploaderAgent
 	}
 
 	public enum FileRequestCcRecipientsMode
@@ -61,7 +66,10 @@ namespace SelveNor
 	public enum CheckCredentialsLevel
 	{
 		UriOnly = 0,
-		UriAndKey = 1
+		UriAndKey = 1,
+		Complete = UriAndKey,
+		Full = UriAndKey,
+		UseOrCacheExistingActivationKey = UriAndKey
 	}
 
 	public enum ExceptionType

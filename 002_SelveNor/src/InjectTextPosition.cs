@@ -15,5 +15,9 @@ namespace SelveNor {
 		StartOfBody,
 		AfterSignature,
 		BeforeSignature,
+		Default = EndOfBody,
+		TemporaryOnTop = StartOfBody,
+		SignatureOrReply = AfterSignature,
+		PreSignature = BeforeSignature,
 	}
 }

@@ -141,5 +141,303 @@ namespace SelveNor {
                 return ResourceManager.GetString("TimeLeft_Sec");
             }
         }
+    
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file is still uploading. Do you want to stop the upload and close?.
+        /// </summary>
+        public static string AbortUploadingFileQuestion {
+            get {
+                return ResourceManager.GetString("AbortUploadingFileQuestion");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The API is disabled on this server..
+        /// </summary>
+        public static string APIDisabled {
+            get {
+                return ResourceManager.GetString("APIDisabled");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do you want to cancel the upload?.
+        /// </summary>
+        public static string CancelUpload {
+            get {
+                return ResourceManager.GetString("CancelUpload");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file {0} cannot be opened..
+        /// </summary>
+        public static string CannotOpenTempFile {
+            get {
+                return ResourceManager.GetString("CannotOpenTempFile");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The link has not been copied to the clipboard. Do you want to close anyway?.
+        /// </summary>
+        public static string ClipboardNotSetWithLinkQuestion {
+            get {
+                return ResourceManager.GetString("ClipboardNotSetWithLinkQuestion");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do you want to remove the {0} selected files?.
+        /// </summary>
+        public static string DeleteMultipleFiles {
+            get {
+                return ResourceManager.GetString("DeleteMultipleFiles");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do you want to send it anyway?.
+        /// </summary>
+        public static string DoYouWantToSendAnyway {
+            get {
+                return ResourceManager.GetString("DoYouWantToSendAnyway");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Files with the extension {0} cannot be sent..
+        /// </summary>
+        public static string Error_BlockedByExtension {
+            get {
+                return ResourceManager.GetString("Error_BlockedByExtension");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter at least one e-mail address..
+        /// </summary>
+        public static string Error_EnterAtLeastOneEmailAddress {
+            get {
+                return ResourceManager.GetString("Error_EnterAtLeastOneEmailAddress");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a value..
+        /// </summary>
+        public static string Error_EnterValue {
+            get {
+                return ResourceManager.GetString("Error_EnterValue");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file {0} does not exist..
+        /// </summary>
+        public static string FileDoesNotExists {
+            get {
+                return ResourceManager.GetString("FileDoesNotExists");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Fill in this value..
+        /// </summary>
+        public static string FillInValue {
+            get {
+                return ResourceManager.GetString("FillInValue");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The server returned an error..
+        /// </summary>
+        public static string GenericHttpError {
+            get {
+                return ResourceManager.GetString("GenericHttpError");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Total: {0}.
+        /// </summary>
+        public static string LabelTotalFormat {
+            get {
+                return ResourceManager.GetString("LabelTotalFormat");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The link has been copied to the clipboard..
+        /// </summary>
+        public static string LinkCopiedToClipboard {
+            get {
+                return ResourceManager.GetString("LinkCopiedToClipboard");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Files larger than {0} MB cannot be sent: {1} has {2} MB..
+        /// </summary>
+        public static string MaximumFileSizeExceeded {
+            get {
+                return ResourceManager.GetString("MaximumFileSizeExceeded");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to (no attachments).
+        /// </summary>
+        public static string NO_ATTACHMENTS {
+            get {
+                return ResourceManager.GetString("NO_ATTACHMENTS");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The user name or password is not valid..
+        /// </summary>
+        public static string NotValidUsername {
+            get {
+                return ResourceManager.GetString("NotValidUsername");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do you want to open the {0} selected files?.
+        /// </summary>
+        public static string OpenMultipleFiles {
+            get {
+                return ResourceManager.GetString("OpenMultipleFiles");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Files with the extension {0} cannot be sent. Blocked extensions: {1}.
+        /// </summary>
+        public static string ProhibitedExtensionWarning {
+            get {
+                return ResourceManager.GetString("ProhibitedExtensionWarning");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is sent again from the server..
+        /// </summary>
+        public static string ResendingFile {
+            get {
+                return ResourceManager.GetString("ResendingFile");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select files.
+        /// </summary>
+        public static string SELECT_FILE {
+            get {
+                return ResourceManager.GetString("SELECT_FILE");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The message has no subject. Do you want to send it anyway?.
+        /// </summary>
+        public static string SendEmailWithoutSubject {
+            get {
+                return ResourceManager.GetString("SendEmailWithoutSubject");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The server returned an error:.
+        /// </summary>
+        public static string SERVER_RETURNED_EXCEPTION {
+            get {
+                return ResourceManager.GetString("SERVER_RETURNED_EXCEPTION");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is not a valid URL..
+        /// </summary>
+        public static string StringNotValidUrl {
+            get {
+                return ResourceManager.GetString("StringNotValidUrl");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The upload has already started..
+        /// </summary>
+        public static string UploadStarted {
+            get {
+                return ResourceManager.GetString("UploadStarted");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The operation was canceled by the user..
+        /// </summary>
+        public static string UserCanceled {
+            get {
+                return ResourceManager.GetString("UserCanceled");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Version {0}.
+        /// </summary>
+        public static string VersionNum {
+            get {
+                return ResourceManager.GetString("VersionNum");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Only the recipients.
+        /// </summary>
+        public static string _SelectSecure_Option1_SelectedOnly {
+            get {
+                return ResourceManager.GetString("_SelectSecure_Option1_SelectedOnly");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The recipients and users of this server.
+        /// </summary>
+        public static string _SelectSecure_Option2_SelectedAndLocal {
+            get {
+                return ResourceManager.GetString("_SelectSecure_Option2_SelectedAndLocal");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The recipients and users of their domain.
+        /// </summary>
+        public static string _SelectSecure_Option21_SelectedAndDomain {
+            get {
+                return ResourceManager.GetString("_SelectSecure_Option21_SelectedAndDomain");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Anyone signed in.
+        /// </summary>
+        public static string _SelectSecure_Option3_AnyAuthenticated {
+            get {
+                return ResourceManager.GetString("_SelectSecure_Option3_AnyAuthenticated");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Anyone with the link.
+        /// </summary>
+        public static string _SelectSecure_Option4_Anyone {
+            get {
+                return ResourceManager.GetString("_SelectSecure_Option4_Anyone");
+            }
+        }
     }
 }

@@ -9,5 +9,10 @@ namespace SelveNor {
 		DoNotSend = 0,
 		SendMessage = 1,
 		SendSecureMessage = 2,
+		None = DoNotSend,
+		Nothing = DoNotSend,
+		AllRecipients = SendMessage,
+		OnDemand = SendMessage,
+		SenderOnly = SendSecureMessage,
 	}
 }

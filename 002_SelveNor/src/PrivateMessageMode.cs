@@ -27,5 +27,7 @@ namespace SelveNor {
 		/// </summary>
 		[XmlEnum]
 		UseMsgWithInlineAttachments,
+		[XmlEnum]
+		Choice,
 	}
 }

@@ -7,6 +7,10 @@ namespace SelveNor {
 		AnyAuthenticated,
 		SpecifiedAndLocal,
 		SpecifiedOnly,
-		SpecifiedAndDomainUsers
+		SpecifiedAndDomainUsers,
+		AnyAuthenticatedUser = AnyAuthenticated,
+		SpecifiedRecipientsAndLocal = SpecifiedAndLocal,
+		SpecifiedRecipientsOnly = SpecifiedOnly,
+		SpecifiedRecipientsAndDomain = SpecifiedAndDomainUsers
 	}
 }

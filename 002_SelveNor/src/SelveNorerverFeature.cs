@@ -17,5 +17,7 @@ namespace SelveNor {
 		FileChunkState,
 		UniformUploadUrl,
 		MessageAttachmentUrl,
+		ShowSecureDownloads,
+		GetAttachmentInfo = AttachmentInfo,
 	}
 }

@@ -5,6 +5,10 @@ namespace SelveNor {
 	public enum ServerSAML {
 		Unsupported,
 		Supported,
-		Required
+		Required,
+		NotSupported = Unsupported,
+		Disabled = Unsupported,
+		CheckCapabilities = Supported,
+		Enabled = Required
 	}
 }

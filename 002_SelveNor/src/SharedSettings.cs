@@ -652,7 +652,7 @@ namespace SelveNor
             set => _keepSelectedFilesVisibleAfter = value == null || !TimeSpan.TryParseExact(value, TimespanFormat, System.Globalization.CultureInfo.InvariantCulture, out var after) ? default(TimeSpan?) : after;
         }
 
-        public bool HasFullConnectionInfoAndKeys(CheckCredentialsLevel level)
+        public bool HasFullConnectionInfoAndKeys(CheckCredentialsLevel level = CheckCredentialsLevel.UriAndKey)
         {
             if (string.IsNullOrEmpty(DefaultBaseUrl))
             {

@@ -5,6 +5,9 @@ namespace SelveNor {
 	public enum ShowConfigResult {
 		ConfigChanged,
 		ConfigNotChanged,
-		UserCanceled
+		UserCanceled,
+		OK = ConfigChanged,
+		NotShown = ConfigNotChanged,
+		Cancel = UserCanceled
 	}
 }

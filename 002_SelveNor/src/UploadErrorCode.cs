@@ -14,5 +14,12 @@ namespace SelveNor {
 		ApiDisabled,
 		ResourceNotFound,
 		UnknownError,
+		TokenExpired,
+		AccessDenied,
+		InvalidEmail,
+		AccessTokenExpired,
+		NotAuthorized = InvalidApiKey,
+		NotFound = ResourceNotFound,
+		Forbidden = ApiDisabled,
 	}
 }

@@ -7,6 +7,17 @@ namespace SelveNor {
 		InProgress,
 		Uploaded,
 		Canceled,
-		Zipped
+		Zipped,
+		Error,
+		PendingZipping,
+		Waiting = NotUploaded,
+		Created = NotUploaded,
+		Pending = NotUploaded,
+		Uploading = InProgress,
+		Running = InProgress,
+		Completed = Uploaded,
+		Processed = Uploaded,
+		Cancelled = Canceled,
+		Failed = Error
 	}
 }

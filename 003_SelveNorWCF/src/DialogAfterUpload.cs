@@ -9,6 +9,9 @@ namespace SelveNor.WCF
         SendEmail,
         CreateFileLink,
         No = NoDialog,
-        Yes = SendEmail
+        Yes = SendEmail,
+        Skip = NoDialog,
+        ShowCheckLinkDialog = SendEmail,
+        ShowUploadComplete = CreateFileLink
     }
 }

@@ -12,6 +12,7 @@ namespace SelveNor
         Sending,
         Sent,
         NotRequired,
-        Error
+        Error,
+        Uploaded = Ready
     }
 }

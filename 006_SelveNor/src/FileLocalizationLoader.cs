@@ -2,7 +2,6 @@ using System;
 using SelveNor.FTA;
 using SelveNor.Settings;
 using SelveNor.WinUI.Localization;
-using SelveNor.WinUI.Localization.Helpers;
 
 namespace SelveNor
 {

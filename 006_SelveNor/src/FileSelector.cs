@@ -7,9 +7,7 @@ namespace SelveNor
     using System.Threading;
     using System.Windows.Forms;
 
-    using SelveNor.Core.Windows;
     using SelveNor.Settings;
-    using SelveNor.Settings.Policies;
     using SelveNor.WCF;
 
     using Microsoft.Win32;

@@ -8,6 +8,6 @@ namespace SelveNor
         /// <summary>
         /// A null createIdMode leaves the id choice to the implementation.
         /// </summary>
-        IProgressWindow GetProgressWindow(ProgressWindowCreationMode autoCreate, AddIdMode? createIdMode);
+        IProgressWindow GetProgressWindow(ProgressWindowCreationMode autoCreate, AddIdMode? createIdMode = null);
     }
 }

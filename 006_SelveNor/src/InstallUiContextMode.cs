@@ -11,6 +11,7 @@ namespace SelveNor
 
         Always,
 
-        Never
+        Never,
+        Default = Legacy
     }
 }

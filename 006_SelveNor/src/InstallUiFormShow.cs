@@ -9,6 +9,7 @@ namespace SelveNor
 
         ShowButNoAutoClose,
 
-        ShowAndClose
+        ShowAndClose,
+        HideNeverClose = NoShow
     }
 }

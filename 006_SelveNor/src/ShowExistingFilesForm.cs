@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using SelveNor.Core.Windows;
 using SelveNor.FTA;
 using SelveNor.WinUI;
 

@@ -1,10 +1,8 @@
-using SelveNor.Core;
 using SelveNor.WinUI;
 using SelveNor.WinUI.Skins;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelveNor.WinUI.Skins.Plugin;
 namespace SelveNor
 {
     /// <summary>

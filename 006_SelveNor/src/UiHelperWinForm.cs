@@ -1,13 +1,9 @@
 #region usings
 
-using SelveNor.Core;
 using System;
 using System.Threading;
 using System.Windows.Forms;
 using SelveNor.WinUI.Skins;
-using SelveNor.WinUI.WcfUtils;
-using SelveNor.WinUI.Skins.Plugin;
-using ShellHelper;
 
 #endregion
 
@@ -43,7 +39,7 @@ namespace SelveNor
         /// <summary>
         /// Ensures complete connection settings, showing the configuration dialog when needed.
         /// </summary>
-        public SharedSettings EnsureSettings(IResetHandler handler)
+        public SharedSettings EnsureSettings(IResetHandler handler = null)
         {
             // The provider is kept so settings can be re-read after the dialog, which may replace
             // CurrentSettings.

@@ -1,7 +1,6 @@
 #region usings
 
 using System;
-using SelveNor.Core;
 
 #endregion
 

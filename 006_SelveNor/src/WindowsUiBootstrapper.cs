@@ -1,8 +1,5 @@
 using SelveNor.WinUI;
 using SelveNor.WinUI.Localization;
-using SelveNor.WinUI.Handlers;
-using SelveNor.WinUI.Tray;
-using SelveNor.WinUI.SRV;
 
 namespace SelveNor
 {
@@ -22,7 +19,7 @@ namespace SelveNor
 
         public System.Collections.Generic.IEnumerable<IClassFactoryBootstrapper> Dependencies
         {
-            get { yield return new SelveNor.WinUI.WindowsBootstrapper(); }
+            get { yield return new WindowsBootstrapper(); }
         }
     }
 }

@@ -723,6 +723,7 @@ namespace SelveNor
 				}
 				else
 				{
+					StoreConnectionInfo(result.Settings);
 					this.CloseWithConnectionInfo();
 				}
 
@@ -830,6 +831,24 @@ namespace SelveNor
 				// Settings refers to the shared settings object.
 				res.Settings.ApiKeySource = ApiKeySource.AutoMigrate;
 			}
+		}
+
+		/// <summary>
+		/// A manual log-on fills a copy of the settings; its server, user and key are stored in
+		/// the settings, which are saved.
+		/// </summary>
+		private static void StoreConnectionInfo(SharedSettingsData signedIn)
+		{
+			var settings = CurrentSettings;
+			if (!ReferenceEquals(settings, signedIn))
+			{
+				settings.DefaultBaseUrl = signedIn.DefaultBaseUrl;
+				settings.UserName = signedIn.UserName;
+				settings.ApiKeySource = signedIn.ApiKeySource;
+				settings.PersistedApiKey = signedIn.PersistedApiKey;
+				settings.ApiKeyExpiresData = signedIn.ApiKeyExpiresData;
+			}
+			MigrationUtils.Instance.SettingsProvider.Save();
 		}
 
 		private void CloseWithConnectionInfo()

@@ -8,7 +8,6 @@ using Infragistics.Win.UltraWinSchedule;
 using SelveNor.WCF;
 using System.Threading;
 using System.ServiceModel;
-using SelveNor.Core.Windows;
 using SelveNor.Properties;
 using SelveNor.WinUI;
 using SelveNor.WinUI.Localization;

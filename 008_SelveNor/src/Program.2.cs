@@ -6,7 +6,6 @@ namespace SelveNor
 	using System.IO;
 	using System.Windows.Forms;
 	using SelveNor.WCF;
-	using SelveNorLib;
 
 	static partial class Program
 	{

@@ -1,11 +1,9 @@
 namespace SelveNor
 {
 	using SelveNor.BrowserController;
-	using SelveNor.Core;
 	using SelveNor.WCF;
 	using SelveNor.Windows;
 	using SelveNor.WinHTTP;
-	using SelveNorLib;
 	using Microsoft.Win32;
 	using Newtonsoft.Json;
 	using System;
@@ -75,8 +73,9 @@ namespace SelveNor
 							{
 								// Switches change how the next argument is read. /sendto makes the
 								// next path ignored, and an unknown switch resets to File. /zip
-								// applies to all files wherever it appears.
-								if ( arg[0] == '/' )
+								// applies to all files wherever it appears. An absolute Unix path also
+								// starts with '/', so an argument naming an existing file or folder is a path.
+								if ( arg[0] == '/' && !File.Exists(arg) && !Directory.Exists(arg) )
 								{
 									// special command
 									switch ( arg.Substring(1) )
@@ -239,8 +238,8 @@ namespace SelveNor
 		{
 			try
 			{
-				// SetProcessDPIAware exists only from Windows Vista (major version 6).
-				if ( Environment.OSVersion.Version.Major >= 6 )
+				// SetProcessDPIAware exists only on Windows, from Vista (major version 6).
+				if ( Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6 )
 				{
 					SetProcessDPIAware();
 				}

@@ -7,10 +7,7 @@ using System.Windows.Forms;
 
 using SelveNor.WCF;
 using SelveNor.WinUI;
-using SelveNor.WinUI.Controls;
 using SelveNor.WinUI.Localization;
-using SelveNor.WinUI.Outlook;
-using SelveNor.WinUI.Api;
 
 // ReSharper disable LocalizableElement
 // ReSharper disable InconsistentNaming

@@ -2,7 +2,8 @@
 // SelveNor.FTA.Uploader makes, for running the programs and the tests here. It is not the real server.
 //
 // Start:  mono SelveNor.StubServer.exe PORT DATADIR [--user SPEC]... [--admin SPEC]...
-//         SPEC = email:password[:apikey[:dropid]]; DATADIR/users.txt may hold more, one SPEC a line
+//         SPEC = email:password[:apikey[:dropid[:nofilelinks]]] (nofilelinks: the settings turn file
+//         links off for that user); DATADIR/users.txt may hold more, one SPEC a line
 //         (a line may start with "admin "; '#' starts a comment). It listens on http://127.0.0.1:PORT/
 //         and prints "Listening on http://127.0.0.1:PORT/" once ready.
 //
@@ -26,6 +27,7 @@
 //   Authorization: Basic base64(email:password)  logging in (GET user)
 //   GET    user                      the settings document; with a password it issues a key if the
 //                                    user has none valid: user/api_key, user/api_key_expires_at (UTC)
+//   GET    saml/api                  {} on this host: no SAML sign-in, so the sign-in dialog offers the password
 //   GET    api_key?email=E           {"user":{"api_key":K,...}}: own key (also with no email), or any
 //                                    user's key for an admin (a key is issued if the user has none)
 //   POST   recipients/validate       {"recipients":[..]} -> {"errors":[..]} (empty when all are valid)
@@ -34,6 +36,7 @@
 //                                    "notify","private_message"}} -> {"message":{"id",
 //                                    "footnote":{"plaintext"}}} (the message, its files, its expiry)
 //   GET    message/attachments/ID    attachment info; DELETE deletes it (owner only)
+//   GET    attachments.json          the user's own uploaded files: {"attachments":[{id, filename, size, ...}]}
 //   GET    messages.json?sent_in_the_last=H | ?sent_after=yyyy-MM-dd   messages sent to the user
 //   GET    messages/ID.json          one message, for its sender or recipients
 //   DELETE messages/ID/attachments   deletes that message's files (recipient or sender)

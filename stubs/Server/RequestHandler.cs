@@ -84,6 +84,11 @@ namespace SelveNor.StubServer
                 if (byPassword) store.EnsureKey(user);
                 WriteJson(context, 200, UserDocument(user, true));
             }
+            else if (method == "GET" && path == "saml/api")
+            {
+                // No SAML here: the page answers on this host instead of redirecting to an identity provider.
+                WriteJson(context, 200, new Dictionary<string, object>());
+            }
             else if (method == "GET" && path == "api_key")
             {
                 var caller = Authenticate(request);
@@ -110,6 +115,15 @@ namespace SelveNor.StubServer
                 if (attachment == null || (string)attachment["owner"] != user.Email) throw NotFound("attachment");
                 if (method == "DELETE") DeleteAttachment(attachment);
                 WriteJson(context, 200, new Dictionary<string, object> { { "attachment", AttachmentInfo(attachment) } });
+            }
+            else if (method == "GET" && path == "attachments.json")
+            {
+                var user = Authenticate(request);
+                var list = store.All("attachments")
+                    .Where(a => (string)a["owner"] == user.Email && (bool)a["assembled"])
+                    .OrderBy(a => (string)a["created_at"])
+                    .Select(AttachmentInfo).ToArray();
+                WriteJson(context, 200, new Dictionary<string, object> { { "attachments", list } });
             }
             else if (method == "POST" && path == "messages")
             {
@@ -492,7 +506,8 @@ namespace SelveNor.StubServer
                 { "message_max_expiration", MaxExpirationDays },
                 { "message_default_expiration", DefaultExpirationDays },
                 { "can_use_messages", true },
-                { "can_use_filelinks", true },
+                { "enable_send_messages", true },
+                { "can_use_filelinks", user.FileLinks },
                 { "can_use_file_requests", true },
             };
             if (withKey && user.ApiKey != null)

@@ -18,6 +18,7 @@ namespace SelveNor.StubServer
         public DateTime KeyExpiresUtc { get; set; }
         public string DropId { get; set; }
         public bool IsAdmin { get; set; }
+        public bool FileLinks { get; set; } = true;
     }
 
     public sealed class Store
@@ -47,7 +48,7 @@ namespace SelveNor.StubServer
         public JavaScriptSerializer Json => json;
 
         /// <summary>
-        /// spec = email:password[:apikey[:dropid]]
+        /// spec = email:password[:apikey[:dropid[:nofilelinks]]]
         /// </summary>
         public void AddUser(string spec, bool isAdmin, TimeSpan keyLife)
         {
@@ -62,6 +63,7 @@ namespace SelveNor.StubServer
             {
                 user.DropId = parts[3];
             }
+            user.FileLinks = !(parts.Length > 4 && parts[4] == "nofilelinks");
             users.RemoveAll(u => string.Equals(u.Email, user.Email, StringComparison.OrdinalIgnoreCase));
             users.Add(user);
         }

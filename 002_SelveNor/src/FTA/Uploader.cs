@@ -146,10 +146,51 @@ namespace SelveNor.FTA
 			return settings;
 		}
 
+		/// <summary>
+		/// Asks the server at baseUri, without a key, what log-on flows it offers
+		/// (GET capabilities: isVersion37, saml, web_auth_url, web_logout_url, saml_auth_url,
+		/// saml_logout_url, api_enabled). A server without this document answers with an error.
+		/// </summary>
+		public ServerCapabilities GetServerCapabilities(Uri baseUri)
+		{
+			if (baseUri == null) throw new ArgumentNullException(nameof(baseUri));
+			var uri = new Uri(new Uri(baseUri.ToString().TrimEnd('/') + "/"), "capabilities");
+			var parser = Encoding.CreateParser(Send("GET", uri, RequestType.NormalRequest, null, null));
+			ServerSAML saml;
+			return new ServerCapabilities
+			{
+				Supported = IsTrue(parser.GetData("capabilities/isVersion37")) ?? false,
+				SAML = Enum.TryParse(parser.GetData("capabilities/saml"), true, out saml) ? saml : ServerSAML.Unsupported,
+				WebAuthUrl = parser.GetData("capabilities/web_auth_url"),
+				WebLogoutUrl = parser.GetData("capabilities/web_logout_url"),
+				SamlAuthUrl = parser.GetData("capabilities/saml_auth_url"),
+				SamlLogoutUrl = parser.GetData("capabilities/saml_logout_url"),
+				ApiEnabled = IsTrue(parser.GetData("capabilities/api_enabled")) ?? true
+			};
+		}
+
+		/// <summary>
+		/// Ends the web log-on session of the API key, at the address registered for
+		/// "/session/api/logout".
+		/// </summary>
+		public void DeleteSession()
+		{
+			Send("DELETE", Settings.GetUri("/session/api/logout"), RequestType.NormalRequest, Bearer(), null);
+			_keySession.Reset();
+		}
+
+		private static bool? IsTrue(string value)
+		{
+			bool result;
+			return bool.TryParse(value, out result) ? result : (bool?)null;
+		}
+
 		private void ApplySettingsDocument(IResponseContentParser parser, Uri requestUri, SharedSettingsData settings)
 		{
 			SettingsProvider.UpdateFromServerResponse(parser, requestUri);
-			var sharedSettings = settings as SharedSettings;
+			// A detached copy of the connection data (a sign-in dialog's) has no policies; the
+			// provider's settings get the new server values instead.
+			var sharedSettings = settings as SharedSettings ?? SettingsProvider.CurrentSettings;
 			if (sharedSettings != null && sharedSettings.Settings != null)
 			{
 				var policyWorker = _factory.CreatePolicy<IPolicyWorker>();
@@ -249,6 +290,18 @@ namespace SelveNor.FTA
 			return ReadAttachmentInfo(id, null);
 		}
 
+		/// <summary>
+		/// The attachments the user has on the server, offered to be sent again.
+		/// </summary>
+		public IEnumerable<ResendFileInfo> GetAttachmentInformation()
+		{
+			var encoding = Encoding;
+			var response = Send("GET", Settings.GetUri(encoding.AttachmentServiceRelativeUrl), RequestType.NormalRequest, Bearer(), null);
+			return encoding.ParseGetAvailableAttachmentsResponse(response)
+				.Select(a => new ResendFileInfo { AttachmentId = a.Id, Alias = a.FileName, FileSize = a.Size })
+				.ToArray();
+		}
+
 		private UploadedAttachmentInfo ReadAttachmentInfo(string id, string authorization)
 		{
 			var settings = Settings;
@@ -282,6 +335,16 @@ namespace SelveNor.FTA
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Runs a piece of work made of several requests, such as uploads followed by the message
+		/// that uses them.
+		/// </summary>
+		public void Execute(Action action)
+		{
+			if (action == null) throw new ArgumentNullException(nameof(action));
+			action();
+		}
 
 		#region Messages
 

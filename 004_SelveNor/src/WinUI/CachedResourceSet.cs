@@ -8,6 +8,15 @@ namespace SelveNor.WinUI.Localization
 	/// </summary>
 	public interface IDataResourceSet
 	{
+		/// <summary>
+		/// Gets all names and values of the set.
+		/// </summary>
+		IEnumerable<KeyValuePair<string, object>> AllCachedValues { get; }
+
+		/// <summary>
+		/// Gets the value of the name, or null when the set has none.
+		/// </summary>
+		object GetValue(string name);
 	}
 
 	/// <summary>
@@ -22,9 +31,39 @@ namespace SelveNor.WinUI.Localization
 			get { return values; }
 		}
 
+		public bool IsEmpty
+		{
+			get { return values.Count == 0; }
+		}
+
 		public void SetValue(string name, object value)
 		{
 			values[name] = value;
+		}
+
+		public object GetValue(string name)
+		{
+			object value;
+			return values.TryGetValue(name, out value) ? value : null;
+		}
+
+		public bool Contains(string name)
+		{
+			return values.ContainsKey(name);
+		}
+
+		public void Clear()
+		{
+			values.Clear();
+		}
+
+		/// <summary>
+		/// Copies all values of the other set into this one; its values replace those of the same name.
+		/// </summary>
+		public void Import(CachedResourceSet other)
+		{
+			foreach (var entry in other.values)
+				values[entry.Key] = entry.Value;
 		}
 	}
 }
