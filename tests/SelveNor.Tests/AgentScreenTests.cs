@@ -50,7 +50,7 @@ namespace SelveNor.Tests
         /// <summary>
         /// Runs the screen on a foreground thread; steps runs on each timer tick until it returns true.
         /// </summary>
-        private static void RunScreen(Action show, Func<bool> steps)
+        internal static void RunScreen(Action show, Func<bool> steps)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -78,12 +78,12 @@ namespace SelveNor.Tests
             if (error != null) throw new TargetInvocationException(error);
         }
 
-        private static Form MessageBoxShown()
+        internal static Form MessageBoxShown()
         {
             return Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.GetType().DeclaringType == typeof(MessageBox));
         }
 
-        private static Control Find(Control parent, string name)
+        internal static Control Find(Control parent, string name)
         {
             return parent.Controls.Find(name, true).Single();
         }
