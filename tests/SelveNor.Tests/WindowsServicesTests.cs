@@ -56,11 +56,12 @@ namespace SelveNor.Tests
 
             var tracing = ClassFactory.Instance.TracingModule;
             var marker = "marker " + Guid.NewGuid();
-            using (tracing.StartTracing(null))
+            // A host object names the log: under the test runner there is no entry assembly.
+            using (tracing.StartTracing(this))
             {
                 Trace.TraceInformation(marker);
             }
-            Assert.Contains(marker, File.ReadAllText(Path.Combine(tracing.CoreTraceFolder, "selvenor.log")));
+            Assert.Contains(marker, File.ReadAllText(Path.Combine(tracing.CoreTraceFolder, "SelveNor.Tests.log")));
         }
 
         [Fact]
