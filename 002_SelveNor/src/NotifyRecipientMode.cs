@@ -11,8 +11,8 @@ namespace SelveNor {
 		SendSecureMessage = 2,
 		None = DoNotSend,
 		Nothing = DoNotSend,
-		AllRecipients = SendMessage,
+		AllRecipients = SendSecureMessage,
 		OnDemand = SendMessage,
-		SenderOnly = SendSecureMessage,
+		SenderOnly = SendMessage,
 	}
 }

@@ -93,6 +93,7 @@ namespace SelveNor
                 case SelveNorerverFeature.SecureMessage:
                     return ServerVersionSequenceNumber >= 20350;
                 case SelveNorerverFeature.PrivateMessage:
+                case SelveNorerverFeature.ShowSecureDownloads:
                     return ServerVersionSequenceNumber >= 20461;
                 case SelveNorerverFeature.UnattachedFiles:
                     return ServerVersionSequenceNumber >= 20604;

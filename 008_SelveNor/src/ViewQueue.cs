@@ -460,6 +460,9 @@ namespace SelveNor
                 {
                     using (var form = new ShowExistingFilesForm())
                     {
+                        // The files already in the queue are left out of the list.
+                        form.SetExcludeFiles(Program.UploaderService.Logic.GetPendingItems()
+                            .Select(b => new ResendFileInfo { AttachmentId = b.FileItem.AttachmentId, Alias = b.FileItem.Alias, FileSize = b.FileItem.BytesTotal }).ToArray());
                         form.ShowDialog(this);
                         var fileInfos = form.GetSelectedFiles();
                         // Null means nothing was selected. The session is built after the dialog

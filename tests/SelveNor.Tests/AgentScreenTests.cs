@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -47,34 +48,77 @@ namespace SelveNor.Tests
             return settings;
         }
 
+        private static readonly BlockingCollection<Action> screens = new BlockingCollection<Action>();
+
         /// <summary>
-        /// Runs the screen on a foreground thread; steps runs on each timer tick until it returns true.
+        /// Mono posts the WinForms work of a process to its first UI thread, so every screen runs on
+        /// this one thread; it is a foreground thread while a screen runs, as the agent's UI thread is.
+        /// </summary>
+        private static readonly Thread uiThread = StartUiThread();
+
+        private static Thread StartUiThread()
+        {
+            var thread = new Thread(() =>
+            {
+                foreach (var screen in screens.GetConsumingEnumerable())
+                {
+                    Thread.CurrentThread.IsBackground = false;
+                    screen();
+                    Thread.CurrentThread.IsBackground = true;
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
+        }
+
+        /// <summary>
+        /// Runs the screen on the UI thread; steps runs on each timer tick until it returns true,
+        /// and the thread's messages are pumped until then.
         /// </summary>
         internal static void RunScreen(Action show, Func<bool> steps)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            using (var done = new ManualResetEventSlim())
             {
-                try
+                screens.Add(() =>
                 {
-                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    try
                     {
-                        timer.Tick += (s, e) =>
+                        // As the agent's Program does on its UI thread.
+                        FormUtils.Install();
+                        using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
                         {
-                            if (steps()) timer.Stop();
-                        };
-                        timer.Start();
-                        show();
+                            var finished = false;
+                            timer.Tick += (s, e) =>
+                            {
+                                if (!finished && steps())
+                                {
+                                    finished = true;
+                                    timer.Stop();
+                                }
+                            };
+                            timer.Start();
+                            show();
+                            // A screen that the code posts to the UI thread opens from this loop.
+                            while (!finished)
+                            {
+                                Application.DoEvents();
+                                Thread.Sleep(20);
+                            }
+                        }
                     }
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(120000), "the screen did not close");
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                Assert.True(done.Wait(120000), "the screen did not close");
+            }
             if (error != null) throw new TargetInvocationException(error);
         }
 
@@ -155,7 +199,7 @@ namespace SelveNor.Tests
 
             using (service)
             {
-                service.UploadAttachments(new SessionInfo { SessionId = Guid.NewGuid() }, new[] { new FileSourceInfo(path) }, null);
+                service.UploadAttachments(new SessionInfo { SessionId = Guid.NewGuid(), ShowDialog = DialogAfterUpload.NoDialog }, new[] { new FileSourceInfo(path) }, null);
                 RunScreen(() =>
                 {
                     using (var form = new Form())

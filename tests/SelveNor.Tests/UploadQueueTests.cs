@@ -38,7 +38,7 @@ namespace SelveNor.Tests
 
         private static SessionInfo NewSession()
         {
-            return new SessionInfo { SessionId = Guid.NewGuid() };
+            return new SessionInfo { SessionId = Guid.NewGuid(), ShowDialog = DialogAfterUpload.NoDialog };
         }
 
         private static void WaitUntil(Func<bool> condition)

@@ -32,10 +32,12 @@ namespace SelveNor.HtmlEditor {
 		}
 
 		/// <summary>
-		/// The whole document as html, or null while the browser has no document (as under Mono).
+		/// The whole document as html, or null while the browser has no document. Under Mono the
+		/// browser never has one, so the body can't be edited there: it is the empty document the
+		/// editor is loaded with.
 		/// </summary>
 		public string FullHtml {
-			get { return editor.GetFullHtml(); }
+			get { return editor.GetFullHtml() ?? ( Type.GetType( "Mono.Runtime" ) != null ? "<html><body></body></html>" : null ); }
 		}
 
 		protected override void OnGotFocus( EventArgs e ) {
