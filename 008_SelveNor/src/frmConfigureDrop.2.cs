@@ -96,6 +96,7 @@ namespace SelveNor
 
       f = new frmConfigureDrop();
       f.sessionInfo = sessionInfo;
+      f.chkZIP.Checked = sessionInfo.ZipFiles ?? false;
 
       f.bgLookForFiles.RunWorkerAsync(files);
       return f;

@@ -509,6 +509,7 @@ namespace SelveNor.StubServer
                 { "enable_send_messages", true },
                 { "can_use_filelinks", user.FileLinks },
                 { "can_use_file_requests", true },
+                { "blocked_extensions", "exe,vbs,pif,scr,bat,cmd,com,cpl" },
             };
             if (withKey && user.ApiKey != null)
             {
