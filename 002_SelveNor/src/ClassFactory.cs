@@ -296,7 +296,7 @@ namespace SelveNor
 
         public void Register<T>(T value) where T : class
         {
-            Add(typeof(T), new Registration { Value = value }, OverrideExistingServicesWhenRegister);
+            Add(typeof(T), new Registration { Value = Initialize(typeof(T), value) }, OverrideExistingServicesWhenRegister);
         }
 
         public void Register<T>(Func<IClassFactory, T> constructor) where T : class
@@ -305,7 +305,7 @@ namespace SelveNor
         }
 
         /// <summary>
-        /// Runs the initializer on each T this factory creates (not on registered instances).
+        /// Runs the initializer on each T this factory creates, and on each T registered after it.
         /// </summary>
         public void RegisterInitializer<T>(Action<IClassFactory, T> initializer) where T : class
         {

@@ -45,7 +45,9 @@ namespace SelveNor
 		[XmlEnum] Default = 0,
 		[XmlEnum] Warn = 1,
 		[XmlEnum] Silent = 2,
-		[XmlEnum] Error = 3
+		[XmlEnum] Error = 3,
+		Copy = Silent,
+		Prompt = Warn
 	}
 
 	public enum AutoUploadWhenSendEmail
@@ -53,14 +55,18 @@ namespace SelveNor
 		[XmlEnum] NoAction = 0,
 		[XmlEnum] AllowDisplayForm = 1,
 		[XmlEnum] AllowAutoUpload = 2,
-		None = NoAction
+		None = NoAction,
+		Automatic = AllowAutoUpload,
+		Never = NoAction
 	}
 
 	public enum AutoUploadRuleMode
 	{
 		[XmlEnum] None = 0,
 		[XmlEnum] AutoUploadWhenNoRecipients = 1,
-		[XmlEnum] RequireAtLeastOneValidRecipient = 2
+		[XmlEnum] RequireAtLeastOneValidRecipient = 2,
+		Include = AutoUploadWhenNoRecipients,
+		Exclude = RequireAtLeastOneValidRecipient
 	}
 
 	public enum CheckCredentialsLevel

@@ -19,5 +19,6 @@ namespace SelveNor {
 		TemporaryOnTop = StartOfBody,
 		SignatureOrReply = AfterSignature,
 		PreSignature = BeforeSignature,
+		Start = StartOfBody
 	}
 }

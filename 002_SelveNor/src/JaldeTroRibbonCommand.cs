@@ -11,6 +11,9 @@ namespace SelveNor {
 		[XmlEnum] SecureSend,
 		[XmlEnum] Resend,
 		[XmlEnum] FileRequest,
-		[XmlEnum] Options
+		[XmlEnum] Options,
+		InsertFileRequest = FileRequest,
+		ShowOptions = Options,
+		SecureMessage = SecureSend
 	}
 }

@@ -439,5 +439,86 @@ namespace SelveNor {
                 return ResourceManager.GetString("_SelectSecure_Option4_Anyone");
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Upload files of up to {0} MB securely and send links to them.
+        /// </summary>
+        public static string SecureAttachSize {
+            get {
+                return ResourceManager.GetString("SecureAttachSize");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to unlimited.
+        /// </summary>
+        public static string Unlimited {
+            get {
+                return ResourceManager.GetString("Unlimited");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The {BC:LabelNumberOfDownloadsShort} ({0}) is less than the number of recipients ({1}). Recipients may be unable to download the files. Press OK to send anyway, or {BC:Cancel} to change the {BC:LabelNumberOfDownloadsShort} or the {BC:LabelAccessRestriction} (for example to &quot;{_SelectSecure_Option4_Anyone}&quot;)..
+        /// </summary>
+        public static string NotEnoughDownloadsForRecipients {
+            get {
+                return ResourceManager.GetString("NotEnoughDownloadsForRecipients");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter at least one recipient in the To field..
+        /// </summary>
+        public static string NoRecipientsSpecified {
+            get {
+                return ResourceManager.GetString("NoRecipientsSpecified");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The upload was cancelled; the message was not sent..
+        /// </summary>
+        public static string SEND_MESSAGE_Canceled {
+            get {
+                return ResourceManager.GetString("SEND_MESSAGE_Canceled");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The links to the uploaded files could not be put into the message. Do you want to send it anyway?.
+        /// </summary>
+        public static string DoYouWantToContinueOnFailure {
+            get {
+                return ResourceManager.GetString("DoYouWantToContinueOnFailure");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to A file request can be sent to one recipient only. Please enter a single recipient in the To field..
+        /// </summary>
+        public static string FileRequestNeedsSingleRecipient {
+            get {
+                return ResourceManager.GetString("FileRequestNeedsSingleRecipient");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The format {0} is not supported..
+        /// </summary>
+        public static string NotSupportedFormat {
+            get {
+                return ResourceManager.GetString("NotSupportedFormat");
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to This is a private message. Please download the attached file to read it..
+        /// </summary>
+        public static string PleaseDownloadAndCheck {
+            get {
+                return ResourceManager.GetString("PleaseDownloadAndCheck");
+            }
+        }
     }
 }

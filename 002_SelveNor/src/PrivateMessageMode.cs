@@ -29,5 +29,9 @@ namespace SelveNor {
 		UseMsgWithInlineAttachments,
 		[XmlEnum]
 		Choice,
+		Disable = UsePdfIgnoreInlineAttachments,
+		AlwaysCheck = Choice,
+		ServerSide = UseServer,
+		Hybrid = Default
 	}
 }

@@ -11,6 +11,7 @@ namespace SelveNor {
 		AnyAuthenticatedUser = AnyAuthenticated,
 		SpecifiedRecipientsAndLocal = SpecifiedAndLocal,
 		SpecifiedRecipientsOnly = SpecifiedOnly,
-		SpecifiedRecipientsAndDomain = SpecifiedAndDomainUsers
+		SpecifiedRecipientsAndDomain = SpecifiedAndDomainUsers,
+		AnyOne = Anyone
 	}
 }

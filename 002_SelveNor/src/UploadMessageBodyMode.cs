@@ -18,6 +18,8 @@ namespace SelveNor {
 		/// <summary>
 		/// Do not upload bodies of messages at all (failsafe)
 		/// </summary>
-		NoText
+		NoText,
+		UseHtml = AttemptHtml,
+		QuoteAndEncodePlainText = DisableHtml
 	}
 }

@@ -108,6 +108,10 @@ namespace SelveNor.WCF
                 }
             }
 
+            // A service that was missing at the start has not run the action yet.
+            if (uploaderService == null && _uploaderService != null)
+                return TryExecuteActionInner(action);
+
             return error;
         }
 

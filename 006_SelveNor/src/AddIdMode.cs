@@ -8,5 +8,12 @@ namespace SelveNor
         NeverAdd,
         AddIfOverridden,
         Add,
+        READ_ONLY = NeverAdd,
+        None = NeverAdd,
+        DoNotAdd = NeverAdd,
+        Relaxed = AddIfOverridden,
+        AddIfMissing = Add,
+        IfMissing = Add,
+        Always = Add
     }
 }

@@ -9,6 +9,12 @@ namespace SelveNor
 
         FolderContents,
 
-        ScanAttachments
+        ScanAttachments,
+        AttachFile = SpecifiedFilesOnly,
+        SecureAttach = SpecifiedFilesOnly,
+        AttachFolder = FolderContents,
+        SecureAttachFolder = FolderContents,
+        AttachAll = ScanAttachments,
+        ATTACH_FILES_SEND = ScanAttachments
     }
 }

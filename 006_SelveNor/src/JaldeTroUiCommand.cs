@@ -11,6 +11,11 @@ namespace SelveNor
         SecureSend,
         Resend,
         FileRequest,
-        Options
+        Options,
+        ShowOptions = Options,
+        SecureMessage = SecureSend,
+        SendUnprotected = SecureSend,
+        InsertFileRequest = FileRequest,
+        ResendFiles = Resend
     }
 }

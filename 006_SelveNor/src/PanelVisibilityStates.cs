@@ -10,6 +10,10 @@ namespace SelveNor
     {
         None = 0x0,
         ControlPanel = 0x1,
-        UploadPanel = 0x2
+        UploadPanel = 0x2,
+        Hidden = None,
+        NotVisible = None,
+        AutoLock = UploadPanel,
+        Visible = ControlPanel | UploadPanel
     }
 }

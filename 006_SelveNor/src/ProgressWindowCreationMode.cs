@@ -15,6 +15,13 @@ namespace SelveNor
         /// </summary>
         AllowExternalOnly,
 
-        AllowFull
+        AllowFull,
+        PresentHidden = None,
+        DoNotCreate = None,
+        CreateMinimized = AllowExternalOnly,
+        CreateNew = AllowFull,
+        CreateIfNotPresent = AllowFull,
+        ShowProgressPanel = AllowFull,
+        EnsureProgressPanel = AllowFull
     }
 }

@@ -7,6 +7,9 @@ namespace SelveNor
     {
         UploadNotRequired,
         Ready,
-        Canceled
+        Canceled,
+        Success = Ready,
+        Ignore = UploadNotRequired,
+        Cancel = Canceled
     }
 }

@@ -15,6 +15,7 @@ using AddinExpress.MSO;
 using SelveNor.WCF;
 using SelveNor.WinUI;
 using Outlook = Microsoft.Office.Interop.Outlook;
+using stdole;
 
 namespace SelveNor {
   public sealed partial class AddinModule : AddinExpress.MSO.ADXAddinModule, IFormPresenter, IAddinHost {
@@ -404,7 +405,7 @@ namespace SelveNor {
         } finally {
           try {
             if (ptr != null && Marshal.IsComObject(ptr)) {
-              Marshal.ReleaseComObject(ptr);
+              OutlookProcessingLogic.ReleaseComObject(ptr);
             }
           } catch {
           }
@@ -557,8 +558,6 @@ namespace SelveNor {
 
         HashSet<Guid> ids = new HashSet<Guid>();
         HashSet<IProgressWindowInspector> removedObjects = new HashSet<IProgressWindowInspector>();
-        progressWindows.Remove(id, w => w.ReleaseControl());
-
         progressWindows.Remove(
             id,
             sourceObject => {
@@ -586,6 +585,7 @@ namespace SelveNor {
                 form.Close();
               }
             }
+            removedObject.ReleaseControl();
           } catch {
           }
         }
@@ -600,7 +600,7 @@ namespace SelveNor {
         Utils.Trace(exception);
       } finally {
         if (currentItem != null) {
-          Marshal.ReleaseComObject(currentItem);
+          OutlookProcessingLogic.ReleaseComObject(currentItem);
         }
       }
     }
@@ -718,7 +718,7 @@ namespace SelveNor {
       } catch {
       } finally {
         if (inspector != null) {
-          Marshal.ReleaseComObject(inspector);
+          OutlookProcessingLogic.ReleaseComObject(inspector);
         }
       }
     }
@@ -729,7 +729,7 @@ namespace SelveNor {
       if (unknown != null) {
         bool result = progressWindow != null && progressWindow.Connect(unknown);
         if (!result) {
-          Marshal.ReleaseComObject(unknown);
+          OutlookProcessingLogic.ReleaseComObject(unknown);
         }
 
         return result;

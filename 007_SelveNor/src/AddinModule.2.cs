@@ -8,7 +8,7 @@ namespace SelveNor
     using System.Windows.Forms;
     using AddinExpress.MSO;
     using AddinExpress.OL;
-    using SelveNorLib;
+    using Outlook = Microsoft.Office.Interop.Outlook;
 
     public sealed partial class AddinModule : AddinExpress.MSO.ADXAddinModule, IFormPresenter, IAddinHost
     {
@@ -116,8 +116,8 @@ namespace SelveNor
                     // The item and inspector were obtained here and are released on every path,
                     // including early returns and exceptions.
                     if (item != null)
-                        Marshal.ReleaseComObject(item);
-                    Marshal.ReleaseComObject(inspector);
+                        OutlookProcessingLogic.ReleaseComObject(item);
+                    OutlookProcessingLogic.ReleaseComObject(inspector);
                     Trace.TraceInformation("Exit ActiveProgressWindow");
                 }
             }
@@ -194,7 +194,7 @@ namespace SelveNor
                         wnd = WindowFromComWindow(outlookWnd);
                         // The COM window is released as soon as its handle is wrapped; only the
                         // managed wrapper is returned.
-                        Marshal.ReleaseComObject(outlookWnd);
+                        OutlookProcessingLogic.ReleaseComObject(outlookWnd);
                     }
                 }
                 catch { }
@@ -222,7 +222,7 @@ namespace SelveNor
                 finally
                 {
                     if (outlookWnd != null)
-                        Marshal.ReleaseComObject(outlookWnd);
+                        OutlookProcessingLogic.ReleaseComObject(outlookWnd);
                 }
                 return IntPtr.Zero;
             }
@@ -282,8 +282,8 @@ namespace SelveNor
                 finally
                 {
                     if (item != null)
-                        Marshal.ReleaseComObject(item);
-                    Marshal.ReleaseComObject(w);
+                        OutlookProcessingLogic.ReleaseComObject(item);
+                    OutlookProcessingLogic.ReleaseComObject(w);
                 }
             }
             return action;

@@ -3,32 +3,20 @@ using System.Runtime.InteropServices;
 using AddinExpress.MSO;
 
 using ADDIN_HS = AddinExpress.MSO.ADXHostStartMode;
-using SelveNor.Core.Tracing;
-using SelveNor.Core.Infrastructure;
 using SelveNor.WinUI;
 using System.ServiceModel.Security;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.ServiceModel;
-using SelveNor.Core.WCF;
 using SelveNor.WCF;
 using System.IO;
-using SelveNor.Core.Notifications;
 using System.Linq;
 using System.Globalization;
-using SelveNor.Core.Configuration;
 using SelveNor.Settings;
-using SelveNor.Core.Boundary.CollectionUtilities;
-using SelveNor.Resources;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using AddinExpress.OL;
-using AddinExpress.OL.View;
-using AddinExpress.OL.Explorer;
 using System.Text.RegularExpressions;
-using SelveNor.Core.UI;
-using SelveNor.WinUI.Controls;
-using SelveNor.OutlookAddin.ExchangeExtensions;
-using SelveNor.Core.PlatformUtilities.NameResolution;
 
 namespace SelveNor
 {
@@ -741,7 +729,7 @@ namespace SelveNor
                             {
                                 Utils.ExecuteAndTraceError(() =>
                                 {
-                                    var f = factory.TracingModule.GetWriteTraceFile(fileName);
+                                    var f = factory.TracingModule.GetWriteTraceFile(fileName, "");
                                     if (null != f)
                                     {
                                         f.WriteTraceContent(data());
@@ -937,11 +925,6 @@ namespace SelveNor
                 processor = new OutlookProcessor(this);
 
                 MigrationUtils.Instance.SettingsProvider.SettingsUpdated += OnSettingsUpdated;
-
-                adxSecureAttach.Click += adxCommandBarButton1_Click;
-                adxSecureFolder.Click += adxCommandBarButton2_Click;
-                adxResendFiles.Click += adxCommandBarButton3_Click;
-                cmdSecureSend.Click += cmdSecureSend_Click;
             }
 
             try

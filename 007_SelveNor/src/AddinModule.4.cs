@@ -6,13 +6,9 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using AddinExpress.MSO;
 using CustomForms = System.Windows.Forms;
-using Office = Microsoft.Office.Core;
-using SelveNor.ServiceControls;
 using Resources = SelveNor.AddinResources;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using SelveNor.ItemContainers;
-using SelveNor.Internal;
-using SelveNor.Internal.Ipc;
 using Path = System.IO.Path;
 using System.IO;
 using System.Linq;
@@ -105,7 +101,7 @@ namespace SelveNor
 			}
 			catch(Exception ex)
 			{
-				this.ShowEx(ex);
+				ShowEx(ex);
 			}
 		}
 
@@ -166,15 +162,15 @@ namespace SelveNor
                                     buffer.Add(item);
                             }
                             filePaths = buffer.ToArray();
-                            Marshal.ReleaseComObject(selected);
+                            OutlookProcessingLogic.ReleaseComObject(selected);
                         }
-                        Marshal.ReleaseComObject(dlg);
+                        OutlookProcessingLogic.ReleaseComObject(dlg);
                         // true means the Word dialog was available and shown, even if the user
                         // cancelled and filePaths stays null. false sends the caller to the
                         // standard file selector.
                         result = true;
                         typeFound.InvokeMember("Quit", System.Reflection.BindingFlags.InvokeMethod, Type.DefaultBinder, word, null, System.Globalization.CultureInfo.InvariantCulture);
-                        Marshal.ReleaseComObject(word);
+                        OutlookProcessingLogic.ReleaseComObject(word);
                     }
                 }
             }
@@ -426,7 +422,7 @@ namespace SelveNor
             finally
             {
                 if (outlookComItem != null)
-                    Marshal.ReleaseComObject(outlookComItem);
+                    OutlookProcessingLogic.ReleaseComObject(outlookComItem);
             }
 		}
 
@@ -653,7 +649,7 @@ namespace SelveNor
                                 if (curInlineResponse == itemObject)
                                     result = curInlineResponse;
                                 else
-                                    Marshal.ReleaseComObject(curInlineResponse);
+                                    OutlookProcessingLogic.ReleaseComObject(curInlineResponse);
                             }
                         }
                         catch
@@ -661,19 +657,19 @@ namespace SelveNor
                         }
                     }
 
-                    Marshal.ReleaseComObject(curExplorer);
+                    OutlookProcessingLogic.ReleaseComObject(curExplorer);
                 }
-                Marshal.ReleaseComObject(explorers);
+                OutlookProcessingLogic.ReleaseComObject(explorers);
             }
 
             if (activeExplorer != null)
-                Marshal.ReleaseComObject(activeExplorer);
+                OutlookProcessingLogic.ReleaseComObject(activeExplorer);
 
             // The match came from another explorer, so the active explorer's response is not
             // returned and must be released here. The caller owns whichever object comes back.
             if (result != null && activeInlineResponse != null && activeInlineResponse != result)
             {
-                Marshal.ReleaseComObject(activeInlineResponse);
+                OutlookProcessingLogic.ReleaseComObject(activeInlineResponse);
             }
 
             // With no match in another explorer, the active explorer's response is returned, or
@@ -742,7 +738,7 @@ namespace SelveNor
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(currentExplorer);
+                            OutlookProcessingLogic.ReleaseComObject(currentExplorer);
                         }
                 }
 
@@ -802,11 +798,11 @@ namespace SelveNor
                         var container = GetActiveContainerOnInlineResponseCleanup(activeInlineResponse);
                         if (container.KeyObject != null)
                             activeResponses.Add(container.KeyObject);
-                        Marshal.ReleaseComObject(activeInlineResponse);
+                        OutlookProcessingLogic.ReleaseComObject(activeInlineResponse);
                     }
-                    Marshal.ReleaseComObject(explorer);
+                    OutlookProcessingLogic.ReleaseComObject(explorer);
                 }
-                Marshal.ReleaseComObject(explorers);
+                OutlookProcessingLogic.ReleaseComObject(explorers);
                 // The loop runs backwards so RemoveAt never shifts entries it has not visited yet.
                 // Containers whose KeyObject is not shown in any explorer are disposed and
                 // dropped.
@@ -838,7 +834,7 @@ namespace SelveNor
 			}
 			catch(Exception ex)
 			{
-				this.ShowEx(ex);
+				ShowEx(ex);
 			}
 		}
 

@@ -3,8 +3,6 @@ namespace SelveNor
     using AddinExpress.MSO;
     using AddinExpress.OL;
     using SelveNor.ItemContainers;
-    using SelveNor.OutlookAdapter;
-    using SelveNor.Presentation;
     using SelveNor.Settings;
     using SelveNor.WCF;
     using Microsoft.Win32;
@@ -100,7 +98,7 @@ namespace SelveNor
                 {
                     // Released here, on the UI thread, before the worker starts, so the background
                     // lambda only ever sees plain strings and never touches the COM item.
-                    Marshal.ReleaseComObject(item);
+                    OutlookProcessingLogic.ReleaseComObject(item);
                 }
             }
 
@@ -255,7 +253,7 @@ namespace SelveNor
                 {
                     if (currentItem != null)
                     {
-                        Marshal.ReleaseComObject(currentItem);
+                        OutlookProcessingLogic.ReleaseComObject(currentItem);
                     }
                 }
             }
@@ -314,17 +312,17 @@ namespace SelveNor
                 // All three COM objects are released whether the method returns early or throws.
                 if (wordEditor != null)
                 {
-                    Marshal.ReleaseComObject(wordEditor);
+                    OutlookProcessingLogic.ReleaseComObject(wordEditor);
                 }
 
                 if (wordApplication != null)
                 {
-                    Marshal.ReleaseComObject(wordApplication);
+                    OutlookProcessingLogic.ReleaseComObject(wordApplication);
                 }
 
                 if (selection != null)
                 {
-                    Marshal.ReleaseComObject(selection);
+                    OutlookProcessingLogic.ReleaseComObject(selection);
                 }
             }
         }
@@ -569,17 +567,17 @@ namespace SelveNor
             {
                 if (currentItem != null)
                 {
-                    Marshal.ReleaseComObject(currentItem);
+                    OutlookProcessingLogic.ReleaseComObject(currentItem);
                 }
 
                 if (activeWindow != null)
                 {
-                    Marshal.ReleaseComObject(activeWindow);
+                    OutlookProcessingLogic.ReleaseComObject(activeWindow);
                 }
 
                 if (attachments != null)
                 {
-                    Marshal.ReleaseComObject(attachments);
+                    OutlookProcessingLogic.ReleaseComObject(attachments);
                 }
             }
 
@@ -712,7 +710,7 @@ namespace SelveNor
                         else
                         {
                             e.Value = OutlookProcessingLogic.WrapItem(item).Available;
-                            Marshal.ReleaseComObject(item);
+                            OutlookProcessingLogic.ReleaseComObject(item);
                         }
                     }
                 }
@@ -1082,7 +1080,7 @@ namespace SelveNor
             {
                 if (_currentInspector != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(_currentInspector);
+                    OutlookProcessingLogic.ReleaseComObject(_currentInspector);
                     _currentInspector = null;
                 }
 

@@ -17,16 +17,10 @@ using AddinExpress.OL;
 using AddinExpress.MSO;
 using SelveNor.ItemContainers;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using Word = Microsoft.Office.Interop.Word;
-using SelveNor.WinUI.Share.PublishSend;
-using SelveNor.WinUI.Share;
-using SelveNor.WinUI.Properties;
 using System.Reflection.Emit;
 using SelveNor.WinUI.Base;
 using System.ServiceModel.Description;
 using System.ServiceModel.Channels;
-using SelveNor.Core;
-using SelveNor.NativeOutlook.ItemContainers;
 
 namespace SelveNor
 {
@@ -435,7 +429,7 @@ namespace SelveNor
 				{
 					if (this.DropTarget != null)
 					{
-						Marshal.ReleaseComObject(dropTarget);
+						OutlookProcessingLogic.ReleaseComObject(dropTarget);
 						dropTarget = null;
 					}
 				}
@@ -536,7 +530,7 @@ namespace SelveNor
 					{
 						if (Marshal.IsComObject(innerB))
 						{
-							Marshal.ReleaseComObject(innerB);
+							OutlookProcessingLogic.ReleaseComObject(innerB);
 						}
 					}
 					data = null;
@@ -985,7 +979,7 @@ namespace SelveNor
 			}
 		}		
 
-		private sealed class OutlookItemAttachments : IOutlookAttachmentsContainer
+		private sealed class OutlookItemAttachments : IOutlookAttachmentsContainer, IDisposable
 		{
 			private readonly IOutlookAttachmentInfo[] attachments;
 
@@ -1037,7 +1031,7 @@ namespace SelveNor
 			{
 				if (attachments != null)
 				{
-					Marshal.ReleaseComObject(attachments);
+					OutlookProcessingLogic.ReleaseComObject(attachments);
 				}
 			}
 
@@ -1064,7 +1058,7 @@ namespace SelveNor
 					found = true;
 					// Only the first attachment is needed to answer, so it is released and the
 					// loop stops.
-					Marshal.ReleaseComObject(attachment);
+					OutlookProcessingLogic.ReleaseComObject(attachment);
 					break;
 				}
 				return found;

@@ -12,11 +12,6 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SelveNor
 {
-    [
-        Guid("BD7ACC3F-36A6-4587-B48C-6A0E3655A65A"), 
-        ComVisible(true), 
-        ProgId("SelveNorOLPlugin_Admin.AddinModule")
-    ]
     public sealed partial class AddinModule : AddinExpress.MSO.ADXAddinModule, IFormPresenter, IAddinHost
     {
         private sealed partial class OutlookItemRef : IOutlookAttachmentsContainer, IDisposable
@@ -56,7 +51,7 @@ namespace SelveNor
                         {
                             // The attachment is never handed out, so it is released here;
                             // otherwise the COM reference would stay alive.
-                            Marshal.ReleaseComObject(attachment);
+                            OutlookProcessingLogic.ReleaseComObject(attachment);
                         }
 
                         continue;
@@ -115,7 +110,7 @@ namespace SelveNor
 
                 public void Dispose()
                 {
-                    Marshal.ReleaseComObject(attachment);
+                    OutlookProcessingLogic.ReleaseComObject(attachment);
                 }
 
                 /// <summary>
@@ -191,7 +186,7 @@ namespace SelveNor
                 {
                     // The current item is fetched for this call alone and released even if the
                     // lookup throws.
-                    Marshal.ReleaseComObject(newItem);
+                    OutlookProcessingLogic.ReleaseComObject(newItem);
                 }
             }
 
@@ -371,6 +366,7 @@ namespace SelveNor
         private enum RibbonCommandAction
         {
             Unknown = 0,
+            None = Unknown,
             AttachFile,
             AttachFolder,
             InsertFileRequest,
@@ -399,6 +395,7 @@ namespace SelveNor
         private enum RunningStateEnum
         {
             Unknown = 0,
+            None = Unknown,
             Initializing,
             Initialized,
             ShutdownBegun,
@@ -408,6 +405,7 @@ namespace SelveNor
         private enum SecureAttachActionTaken
         {
             NoAction = 0,
+            None = NoAction,
             SecureUpload = 1,
             Abort = 2
         }
@@ -430,6 +428,7 @@ namespace SelveNor
         private enum SubWindowType
         {
             Unknown = 0,
+            None = Unknown,
             HtmlEditor,
             AttachmentBox,
             OuterFrame

@@ -28,82 +28,19 @@ namespace SelveNor
 	{
 		UploaderDaemonStartup uploaderDaemonStartup;
 
-		private ADXOlInspectorMainMenu adxMenuBar2003;
-		private ADXCommandBarPopup adxCbAttach;
-		private ADXCommandBarButton adxSecureAttach;
-		private ADXCommandBarPopup adxCbSend;
-		private ADXCommandBarButton cmdSecureSend;
-		private ADXTaskPane adxTaskPane;
-		private ADXRibbonButton btnSecureAttachFolder;
-		private ADXCommandBarButton adxSecureFolder;
-		private System.Windows.Forms.OpenFileDialog openFileDialogReplaceOpen;
-		private ADXRibbonDialogBoxLauncher adxRibbonSetupLauncher;
-		private ADXRibbonButton adxSecureSend;
-		private ADXRibbonTab adxRibbonTabMeetings;
-		private ADXRibbonGroup adxRibbonGroupSecureSend;
-		private ADXRibbonButton adxRibbonButtonAppointmentAttach;
-		private ADXRibbonButton adxRibbonButtonAppointmentFolder;
-		private ADXRibbonButton adxRibbonButtonAppointmentSecureSend;
-		private ADXRibbonDialogBoxLauncher adxRibbonSetupLauncherFromApp;
-		ADXRibbonCommand ribbonCmdAttachOnInspector;
-		private ADXCommandBarButton adxResendFiles;
-		private ADXRibbonButton btnSecureResend;
-		private ADXRibbonButton adxRibbonButtonAppointmentResend;
-		private ADXRibbonTab adxRibbonTabInlineResponse;
-		private ADXRibbonGroup adxRibbonGroupInlineResponse;
-		private ADXRibbonButton adxInlineResponseAttach;
-		private ADXRibbonDialogBoxLauncher adxRibbonSetupLauncherFromInlineResponse;
-		private ADXRibbonSplitButton adxRibbonSplitButtonInlineResponse;
-		private ADXRibbonMenu adxRibbonMenuInlineResponse;
-		ADXRibbonCommand ribbonCmdAttachOnInlineResponse;
-		private ADXRibbonButton adxInlineResponseAttachFolder;
-		private ADXRibbonButton adxInlineResponseSecureSend;
-		private ADXRibbonButton adxInlineResponseResend;
-		private ADXRibbonButton adxInlineResponseInsertFileRequest;
-		private ADXRibbonSplitButton adxRibbonSplitButtonAppointmentAttach;
-		private ADXRibbonMenu adxRibbonSplitButtonMenuAppointmentAttach;
-		private ADXRibbonButton adxMeetingInsertFileRequest;
-		private ADXRibbonSplitButton btnSecureAttachSplit;
-		private ADXRibbonMenu btnSecureAttachSplitMenu;
-		private ADXRibbonButton btnInsertFileRequest;
-		private System.Windows.Forms.Timer tmrUpdateUI;
-		private ADXRibbonButton btnButtonSetup;
-		private ADXRibbonButton adxMeetingSetup;
-		private ADXRibbonButton adxInlineResponseSetup;
-		private ADXRibbonButton adxRibbonButtonSetupLauncherFromInlineResponse;
-		private ADXRibbonButton adxInlineResponseAttachAll;
-		private ADXRibbonButton btnSecureAttachAll;
-		private ADXRibbonButton adxRibbonButtonAppointmentAttachAll;
-		private ADXCommandBarButton adxSecureAttachAll;
-		private System.Windows.Forms.Timer timerWatchForInspector;
 
-		ADXRibbonCommand adxRibbonCommandBrowseToAttachOnInspector;
 		readonly ItemIdCollection<IProgressWindowInspector> progressWindows = new ItemIdCollection<IProgressWindowInspector>();
 		Queue<long> lastWindowsProcessed = new Queue<long>();
-		ADXKeyboardShortcut adxKeyboardShortcutPasteCtrlV;
-		ADXRibbonCommand adxRibbonCommandPaste;
 		OutlookProcessor processor;
-		private ADXKeyboardShortcut adxKeyboardShortcutPasteShiftIns;
-		private System.Windows.Forms.Timer tmrRefreshRibbon;
-		private ADXRibbonGroup adxRibbonGroupIncludeReplacement;
-		private ADXRibbonButton adxRibbonGroupIncludeReplacementAttachFile;
-		private ADXRibbonGroup adxRibbonGroupIncludeBuiltIn;
 		readonly Dictionary<string, byte[]> customPictures = new Dictionary<string, byte[]>();
 		private bool warnedAboutExchangeOnlineMode = false;
 		private OutlookProcessingLogic processingLogic;
 
 		Dictionary<IntPtr, WindowHookTarget> inspectorsHooked = new Dictionary<IntPtr, WindowHookTarget>();
-		ADXRibbonMenu adxRibbonGroupIncludeReplacementSignatures;
 		List<InlineItemContainerInfo> inlineResponses = new List<InlineItemContainerInfo>();
 		AddinLogic hookLogic;
 		internal FileSelector logicProcessor;
 		SelveNor.Settings.SettingsProviderFile settingsProviderFile;
-		private ADXOutlookAppEvents adxOutlookEvents;
-		private ADXRibbonTab adxRibbonTabSendMsg;
-		private ADXRibbonGroup adxRibbonGroupInclude;
-		private ADXRibbonButton btnSecureAttach;
-		private System.Windows.Forms.ImageList imageList32;
-		private System.Windows.Forms.ImageList imageList16;
 		private System.ComponentModel.IContainer components;
 		static RunningStateEnum _runningState;
 		bool _ribbonLoaded;
@@ -287,7 +224,7 @@ namespace SelveNor
 			{
 				// Maps the persisted setting to a ribbon action; null or an unmapped value gives
 				// Unknown.
-				var c = SelveNor.Settings.MigrationUtils.Instance.SettingsProvider.CurrentSettings.OverrideDefaultRibbonCommand;
+				var c = SelveNor.MigrationUtils.Instance.SettingsProvider.CurrentSettings.OverrideDefaultRibbonCommand;
 				if (c != null)
 					switch (c)
 					{
@@ -380,7 +317,7 @@ namespace SelveNor
 		/// Queue added outside the UI thread, e.g.:
 		/// NewInspectorCommon() => OutlookItemContainerInspector.TryExtractItemData() => ItemNeedsHooking()
 		/// </summary>
-		private readonly BlockingCollection<Action> updateUiActions = new BlockingCollection<Action>();
+		private BlockingCollection<Action> updateUiActions = new BlockingCollection<Action>();
 
 		void RaiseConfigurationCommand()
 		{
@@ -604,7 +541,7 @@ namespace SelveNor
 				var stores = OutlookProcessingLogic.GetComProperty(s, "Stores");
 				// The session is released as soon as Stores has been read from it; it is not used
 				// again in this method.
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+				OutlookProcessingLogic.ReleaseComObject(s);
 				if (stores != null)
 				{
 					var storesCount = (int)OutlookProcessingLogic.GetComProperty(stores, "Count");
@@ -641,13 +578,13 @@ namespace SelveNor
 											"http://schemas.microsoft.com/mapi/proptag/0x666D0003", messageSizeKb
 										});
 									}
-									System.Runtime.InteropServices.Marshal.ReleaseComObject(pa);
+									OutlookProcessingLogic.ReleaseComObject(pa);
 								}
 							}
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(store);
+							OutlookProcessingLogic.ReleaseComObject(store);
 						}
 					}
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(stores);
+					OutlookProcessingLogic.ReleaseComObject(stores);
 				}
 			}
 			catch (Exception ex)

@@ -73,7 +73,7 @@ namespace SelveNor
                     var delt = OutlookProcessor.IsInlineAttachment(attachment, isHtmlMessage);
                     if (delt.GetValueOrDefault(false))
                     {
-                        Marshal.ReleaseComObject(attachment);
+                        OutlookProcessingLogic.ReleaseComObject(attachment);
                     }
                     else
                     {
@@ -133,8 +133,8 @@ namespace SelveNor
                 // Releases every non-inline attachment wrapper, uploaded or not, and then the
                 // collection.
                 foreach (var attachmentToRelease in moveList)
-                    Marshal.ReleaseComObject(attachmentToRelease);
-                Marshal.ReleaseComObject(attachments);
+                    OutlookProcessingLogic.ReleaseComObject(attachmentToRelease);
+                OutlookProcessingLogic.ReleaseComObject(attachments);
             }
 
             return result;

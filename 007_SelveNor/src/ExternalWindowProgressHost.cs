@@ -94,7 +94,7 @@ namespace SelveNor
                 {
                     // Release the COM reference right away, because this runs every second and
                     // repeated reads must not keep the item alive.
-                    Marshal.ReleaseComObject(currentItem);
+                    OutlookProcessingLogic.ReleaseComObject(currentItem);
                 }
             }
             return isConnected;

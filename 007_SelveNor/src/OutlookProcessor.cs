@@ -244,7 +244,7 @@ namespace SelveNor
                 {
                     // The property accessor is released on every path, including the early
                     // returns.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pa);
+                    OutlookProcessingLogic.ReleaseComObject(pa);
                 }
             }
 
@@ -324,7 +324,7 @@ namespace SelveNor
                     }
                     else
                     {
-                        Marshal.ReleaseComObject(itm);
+                        OutlookProcessingLogic.ReleaseComObject(itm);
                     }
                 }
                 catch
@@ -356,10 +356,10 @@ namespace SelveNor
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(fileToUpload);
+                    OutlookProcessingLogic.ReleaseComObject(fileToUpload);
                 }
             }
-            Marshal.ReleaseComObject(checkAttachments);
+            OutlookProcessingLogic.ReleaseComObject(checkAttachments);
 
             // The subject becomes the temp file name: empty becomes "message", and it is cut to 32
             // characters. For example, a 40-character subject keeps its first 32.
@@ -427,7 +427,7 @@ namespace SelveNor
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(attachItem);
+                                OutlookProcessingLogic.ReleaseComObject(attachItem);
                             }
                         }
                     }
@@ -493,17 +493,17 @@ namespace SelveNor
 
                 if (string.IsNullOrEmpty(fileToAttach))
                 {
-                    OlBodyFormat f;
+                    Outlook.OlBodyFormat f;
                     try
                     {
                         f = OutlookProcessingLogic.GetBodyFormat(m);
                     }
                     catch
                     {
-                        f = OlBodyFormat.olFormatUnspecified;
+                        f = Outlook.OlBodyFormat.olFormatUnspecified;
                     }
 
-                    if (f == OlBodyFormat.olFormatRichText)
+                    if (f == Outlook.OlBodyFormat.olFormatRichText)
                     {
                         fileToAttach = SaveAs(m, fileCoreName, Outlook.OlSaveAsType.olRTF);
                     }
@@ -565,7 +565,7 @@ namespace SelveNor
             }
             finally
             {
-                Marshal.ReleaseComObject(checkAttachments);
+                OutlookProcessingLogic.ReleaseComObject(checkAttachments);
             }
 
             // fileToAttach is non-empty at this point, since the last fallback always writes a
@@ -597,7 +597,7 @@ namespace SelveNor
                 {
                     if (a != null)
                     {
-                        Marshal.ReleaseComObject(a);
+                        OutlookProcessingLogic.ReleaseComObject(a);
                     }
                 }
             }
@@ -634,7 +634,7 @@ namespace SelveNor
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(a);
+                    OutlookProcessingLogic.ReleaseComObject(a);
                 }
             }
             return sb.ToString();
@@ -671,7 +671,7 @@ namespace SelveNor
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(activeEditor);
+                        OutlookProcessingLogic.ReleaseComObject(activeEditor);
                     }
                 }
             }
@@ -696,7 +696,7 @@ namespace SelveNor
                         // the panel, and only in server-side mode; otherwise it is left unhandled.
                         if (skpmOption != null && skpmOption.Selected)
                         {
-                            if (taMode == Work.PrivateMessageMode.ServerSide)
+                            if (taMode == PrivateMessageMode.ServerSide)
                             {
                                 OutlookProcessingLogic.GetItemId(m, AddIdMode.AddIfMissing);
                                 wnd.PanelVisibility = PanelVisibilityStates.Visible;
@@ -723,7 +723,7 @@ namespace SelveNor
                         }
 
                         var taMode2 = MigrationUtils.Instance.CurrentSettings.PrivateMessageModeResolved;
-                        if (taMode2 != Work.PrivateMessageMode.ServerSide)
+                        if (taMode2 != PrivateMessageMode.ServerSide)
                         {
                             var wordEditor = windowContainer == null ? null : windowContainer.GetWordEditor();
                             if (wordEditor == null)
@@ -750,7 +750,7 @@ namespace SelveNor
                             skpmOption.Selected = true;
                         }
 
-                        if (taMode2 != Work.PrivateMessageMode.ServerSide
+                        if (taMode2 != PrivateMessageMode.ServerSide
                             && MessageBox.Show(
                             owner,
                             string.Format(System.Globalization.CultureInfo.CurrentCulture, AddinResources.PleaseConfirm, SelveNor.WinUI.ButtonCaptions.ButtonSendCaption),

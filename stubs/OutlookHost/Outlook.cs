@@ -30,8 +30,10 @@ namespace Microsoft.Office.Interop.Outlook
 	/// </summary>
 	public enum OlBodyFormat
 	{
-		olFormatUnspecified,
-		olFormatRichText
+		olFormatUnspecified = 0,
+		olFormatPlain = 1,
+		olFormatHTML = 2,
+		olFormatRichText = 3
 	}
 
 	/// <summary>

@@ -102,9 +102,25 @@ namespace Microsoft.Office.Interop.Outlook
 		/// </summary>
 		public event EventHandler SendRequested;
 
+		private OlBodyFormat bodyFormat = OlBodyFormat.olFormatPlain;
+
 		public string Subject { get; set; }
 		public string Body { get; set; }
 		public string HTMLBody { get; set; }
+
+		/// <summary>
+		/// Switching a plain mail to HTML gives it an HTML body made from its text, as Outlook does.
+		/// </summary>
+		public OlBodyFormat BodyFormat
+		{
+			get => bodyFormat;
+			set
+			{
+				if (value == OlBodyFormat.olFormatHTML && string.IsNullOrEmpty(HTMLBody))
+					HTMLBody = "<html><body><p>" + System.Net.WebUtility.HtmlEncode(Body ?? "").Replace("\n", "<br>") + "</p></body></html>";
+				bodyFormat = value;
+			}
+		}
 
 		/// <summary>
 		/// Whether the item has been sent; the host sets it when it sends the item.
@@ -115,10 +131,22 @@ namespace Microsoft.Office.Interop.Outlook
 		public Attachments Attachments { get; } = new Attachments();
 
 		/// <summary>
-		/// The item holds its values itself, so there is nothing more to store.
+		/// A free text field of the item that add-ins may use.
+		/// </summary>
+		public string Mileage { get; set; }
+
+		/// <summary>
+		/// The item's id in its store: empty until it is first saved.
+		/// </summary>
+		public string EntryID { get; private set; }
+
+		/// <summary>
+		/// The item holds its values itself; saving gives it its store id.
 		/// </summary>
 		public void Save()
 		{
+			if (EntryID == null)
+				EntryID = Guid.NewGuid().ToString("N");
 		}
 
 		/// <summary>

@@ -1,0 +1,178 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace SelveNor.Tests
+{
+    /// <summary>
+    /// Runs the programs of bin/ as a user does: mono processes on the test's X display with a home
+    /// folder of their own (settings, and Mono's registry holding the AgentPort policy on a free
+    /// port), signed in at the server stand-in the way ZendaRex /save signs in.
+    /// </summary>
+    public abstract class UserProcessTests : IDisposable
+    {
+        protected static readonly string Bin = Path.GetDirectoryName(new[] { ".", ".." }
+            .Select(d => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, d, "SelveNorWindowsAgent.exe")))
+            .First(File.Exists));
+        protected readonly StubServer server = new StubServer().AddUser("u@x.test", "pw", "KEY1", null).Start();
+        protected readonly string home = Path.Combine(Path.GetTempPath(), "selvenor-agent-" + Guid.NewGuid().ToString("N"));
+        protected readonly int port;
+        protected Process agent;
+
+        protected UserProcessTests(bool signIn = true, string policies = "")
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var registry = Directory.CreateDirectory(Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "selvenor", "sft"));
+            File.WriteAllText(Path.Combine(registry.FullName, "values.xml"), "<values><value name=\"AgentPort\" type=\"int\">" + port + "</value>" + policies + "</values>");
+            File.WriteAllText(Path.Combine(home, "f1.txt"), "hello world");
+            File.WriteAllBytes(Path.Combine(home, "f2.bin"), Enumerable.Range(0, 300000).Select(i => (byte)(i * 13)).ToArray());
+            if (!signIn) return;
+            using (var zendaRex = Start("ZendaRex.exe", "retreive_api_key", "/url:" + server.BaseUrl, "/u:u@x.test", "/p:pw", "/save"))
+            {
+                Assert.True(zendaRex.WaitForExit(60000) && zendaRex.ExitCode == 0);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (agent != null && !agent.HasExited) agent.Kill();
+            // An agent that a program under test started itself is ended as a user ends it.
+            if (AgentListening())
+            {
+                using (var exit = Start("SelveNorWindowsAgent.exe", "/exit"))
+                {
+                    WaitFor(() => !AgentListening());
+                    if (!exit.HasExited) exit.Kill();
+                }
+            }
+            // Whatever is left of this user's processes (an agent held by an open dialog) goes.
+            foreach (var process in Process.GetProcessesByName("mono").Concat(Process.GetProcessesByName("mono-sgen")))
+            {
+                try
+                {
+                    if (File.ReadAllText("/proc/" + process.Id + "/environ").Contains("HOME=" + home + "\0")) process.Kill();
+                }
+                catch (Exception e) when (e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
+                {
+                }
+            }
+            server.Dispose();
+            Directory.Delete(home, true);
+        }
+
+        protected bool AgentListening()
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        protected Process Start(string exe, params string[] args)
+        {
+            return Process.Start(StartInfo(exe, args));
+        }
+
+        protected ProcessStartInfo StartInfo(string exe, params string[] args)
+        {
+            var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(Bin, exe) }.Concat(args).Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                WorkingDirectory = home,
+            };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return start;
+        }
+
+        /// <summary>
+        /// Starts the Outlook host example; output collects what it prints.
+        /// </summary>
+        protected Process StartHost(StringBuilder output, params string[] args)
+        {
+            var start = StartInfo("OutlookHostExample.exe", args);
+            start.RedirectStandardOutput = true;
+            var host = new Process { StartInfo = start };
+            host.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            host.Start();
+            host.BeginOutputReadLine();
+            return host;
+        }
+
+        /// <summary>
+        /// Waits for the host example to end and returns what it printed.
+        /// </summary>
+        protected static string EndOf(Process host, StringBuilder output)
+        {
+            using (host)
+            {
+                Assert.True(host.WaitForExit(120000), "the host example did not end");
+                Assert.Equal(0, host.ExitCode);
+            }
+            // An agent the add-in started keeps the output open, so the lines are taken as they are.
+            Thread.Sleep(500);
+            lock (output) return output.ToString().Replace("\r", "");
+        }
+
+        protected string RunHost(params string[] args)
+        {
+            var output = new StringBuilder();
+            return EndOf(StartHost(output, args), output);
+        }
+
+        protected void StartAgent()
+        {
+            agent = Start("SelveNorWindowsAgent.exe");
+            Assert.True(WaitFor(AgentListening), "the agent's service did not open");
+        }
+
+        /// <summary>
+        /// Runs a second start of the agent to its end, as a user does with the agent running.
+        /// </summary>
+        protected void SecondStart(params string[] args)
+        {
+            using (var second = Start("SelveNorWindowsAgent.exe", args))
+            {
+                Assert.True(second.WaitForExit(60000), "the second start did not end");
+            }
+        }
+
+        protected static bool WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (var i = 0; i < seconds * 10 && !condition(); i++) Thread.Sleep(100);
+            return condition();
+        }
+
+        protected static bool QueueWindowShown()
+        {
+            return WindowShown("SelveNor");
+        }
+
+        protected static bool WindowShown(string title)
+        {
+            var search = new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = Process.Start(search))
+            {
+                var found = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                return found.Length > 0;
+            }
+        }
+
+    }
+}
