@@ -44,8 +44,9 @@ namespace SelveNor
             // set startup position
             form.StartPosition = FormStartPosition.CenterScreen;
 
-            // Without a usable handle or placement the form keeps CenterScreen.
-            if (hWndParent != IntPtr.Zero)
+            // Without a usable handle or placement (user32 is Windows only) the form keeps
+            // CenterScreen.
+            if (hWndParent != IntPtr.Zero && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 // get parent window rect
                 WINDOWPLACEMENT wpl = WINDOWPLACEMENT.Default;

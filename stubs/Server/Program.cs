@@ -34,7 +34,7 @@
 //   POST   messages                  {"message":{"recipients","cc","bcc","sender","subject","message",
 //                                    "attachments":[ids],"expires_at","expires_after","authorization",
 //                                    "notify","private_message"}} -> {"message":{"id",
-//                                    "footnote":{"plaintext"}}} (the message, its files, its expiry)
+//                                    "footnote":{"plaintext"}}} (the message, its expiry, its files with their download links)
 //   GET    message/attachments/ID    attachment info; DELETE deletes it (owner only)
 //   GET    attachments.json          the user's own uploaded files: {"attachments":[{id, filename, size, ...}]}
 //   GET    messages.json?sent_in_the_last=H | ?sent_after=yyyy-MM-dd   messages sent to the user

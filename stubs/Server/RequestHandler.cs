@@ -147,7 +147,7 @@ namespace SelveNor.StubServer
                 store.Save("messages", record);
                 WriteJson(context, 200, new Dictionary<string, object>
                 {
-                    { "message", new Dictionary<string, object> { { "id", record["id"] }, { "footnote", Footnote(record) } } }
+                    { "message", new Dictionary<string, object> { { "id", record["id"] }, { "footnote", Footnote(record, BaseUrl(request)) } } }
                 });
             }
             else if (method == "GET" && path == "messages.json")
@@ -446,14 +446,14 @@ namespace SelveNor.StubServer
             };
         }
 
-        private Dictionary<string, object> Footnote(Dictionary<string, object> record)
+        private Dictionary<string, object> Footnote(Dictionary<string, object> record, string baseUrl)
         {
             var text = new StringBuilder();
             text.AppendFormat(CultureInfo.InvariantCulture, "Message {0}: {1} file(s), available until {2}", record["id"], Strings(record["attachments"]).Length, record["expires_at"]);
             foreach (var id in Strings(record["attachments"]))
             {
                 var attachment = store.Get("attachments", id);
-                text.AppendFormat(CultureInfo.InvariantCulture, "\n{0} ({1} bytes)", attachment["filename"], attachment["size"]);
+                text.AppendFormat(CultureInfo.InvariantCulture, "\n{0} ({1} bytes) {2}download/{3}", attachment["filename"], attachment["size"], baseUrl, id);
             }
             return new Dictionary<string, object> { { "plaintext", text.ToString() } };
         }

@@ -31,8 +31,7 @@ namespace SelveNor.Tests
             probe.Start();
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var registry = Directory.CreateDirectory(Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "selvenor", "sft"));
-            File.WriteAllText(Path.Combine(registry.FullName, "values.xml"), "<values><value name=\"AgentPort\" type=\"int\">" + port + "</value>" + policies + "</values>");
+            SetPolicies(policies);
             File.WriteAllText(Path.Combine(home, "f1.txt"), "hello world");
             File.WriteAllBytes(Path.Combine(home, "f2.bin"), Enumerable.Range(0, 300000).Select(i => (byte)(i * 13)).ToArray());
             if (!signIn) return;
@@ -40,6 +39,15 @@ namespace SelveNor.Tests
             {
                 Assert.True(zendaRex.WaitForExit(60000) && zendaRex.ExitCode == 0);
             }
+        }
+
+        /// <summary>
+        /// The user's policies (Mono's registry), beside the AgentPort policy.
+        /// </summary>
+        protected void SetPolicies(string policies)
+        {
+            var registry = Directory.CreateDirectory(Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "selvenor", "sft"));
+            File.WriteAllText(Path.Combine(registry.FullName, "values.xml"), "<values><value name=\"AgentPort\" type=\"int\">" + port + "</value>" + policies + "</values>");
         }
 
         public void Dispose()
@@ -55,7 +63,7 @@ namespace SelveNor.Tests
                 }
             }
             // Whatever is left of this user's processes (an agent held by an open dialog) goes.
-            foreach (var process in Process.GetProcessesByName("mono").Concat(Process.GetProcessesByName("mono-sgen")))
+            foreach (var process in Process.GetProcesses())
             {
                 try
                 {
@@ -161,6 +169,14 @@ namespace SelveNor.Tests
         protected static bool QueueWindowShown()
         {
             return WindowShown("SelveNor");
+        }
+
+        protected static void Xdotool(params string[] args)
+        {
+            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a.Replace("\"", "\\\"") + "\""))) { UseShellExecute = false }))
+            {
+                xdotool.WaitForExit();
+            }
         }
 
         protected static bool WindowShown(string title)
