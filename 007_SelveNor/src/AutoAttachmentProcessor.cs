@@ -318,7 +318,7 @@ namespace SelveNor
             // specific tests/code to handle the common case where rules either contains only "yourdomain.com" or are empty
             // the generic code "return match(include, recipientDomains) && !match(exclude, recipientDomains);" could have been used instead
 
-            if (hasExcludeRules && matchAll)
+            if (matchAll && !exclude.HasMatch("*"))
             {
                 // ONLY exclusion rules => email can be auto uploaded if at least one recipient domain does not match exclusion rules
                 foreach (var recipientDomain in recipientDomains)

@@ -228,6 +228,11 @@ namespace Microsoft.Office.Interop.Outlook
 		/// </summary>
 		public string PathName { get; set; }
 
+		/// <summary>
+		/// The size in bytes (the add-in reads it by name).
+		/// </summary>
+		public int Size => (int)new FileInfo(source).Length;
+
 		public void SaveAsFile(string path) => File.Copy(source, path, true);
 
 		public void Delete() => owner.Remove(this);

@@ -102,6 +102,7 @@ namespace SelveNor.Tests
                 WorkingDirectory = home,
             };
             start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["TMPDIR"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
