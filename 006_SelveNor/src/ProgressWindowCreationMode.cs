@@ -21,7 +21,7 @@ namespace SelveNor
         CreateMinimized = AllowExternalOnly,
         CreateNew = AllowFull,
         CreateIfNotPresent = AllowFull,
-        ShowProgressPanel = AllowFull,
+        ShowProgressPanel = None,
         EnsureProgressPanel = AllowFull
     }
 }

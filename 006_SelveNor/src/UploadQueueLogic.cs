@@ -260,6 +260,14 @@ namespace SelveNor
         /// </summary>
         public void DeleteAttachments(Guid[] sessionIds, string[] ids)
         {
+            // Without attachment ids the sessions go whole, their uploads with them.
+            if (ids == null)
+            {
+                ids = this.Sessions.Where(s => Array.IndexOf(sessionIds, s.SessionInfo.SessionId) >= 0).SelectMany(s => s.ToArray())
+                    .Select(f => f.AttachmentId).Where(id => !string.IsNullOrEmpty(id)).ToArray();
+                this.CancelSessions(sessionIds);
+            }
+
             foreach (var session in this.Sessions.Where(s => sessionIds == null || Array.IndexOf(sessionIds, s.SessionInfo.SessionId) >= 0))
             {
                 session.RemoveByAttachmentIds(ids);
