@@ -39,14 +39,13 @@ namespace SelveNor
             form = new frmWait();
 
             // find the parent window handle
-            IntPtr hWndParent = (parentWindow == null) ? NativeMethods.GetForegroundWindow() : parentWindow.Handle;
+            IntPtr hWndParent = Environment.OSVersion.Platform != PlatformID.Win32NT ? IntPtr.Zero : (parentWindow == null) ? NativeMethods.GetForegroundWindow() : parentWindow.Handle;
 
             // set startup position
             form.StartPosition = FormStartPosition.CenterScreen;
 
-            // Without a usable handle or placement (user32 is Windows only) the form keeps
-            // CenterScreen.
-            if (hWndParent != IntPtr.Zero && Environment.OSVersion.Platform == PlatformID.Win32NT)
+            // Without a usable handle or placement the form keeps CenterScreen.
+            if (hWndParent != IntPtr.Zero)
             {
                 // get parent window rect
                 WINDOWPLACEMENT wpl = WINDOWPLACEMENT.Default;

@@ -103,10 +103,24 @@ namespace Microsoft.Office.Interop.Outlook
 		public event EventHandler SendRequested;
 
 		private OlBodyFormat bodyFormat = OlBodyFormat.olFormatPlain;
+		private string body;
 
 		public string Subject { get; set; }
-		public string Body { get; set; }
 		public string HTMLBody { get; set; }
+
+		/// <summary>
+		/// Setting the text of an HTML mail replaces its HTML body with that text, as Outlook does.
+		/// </summary>
+		public string Body
+		{
+			get => body;
+			set
+			{
+				body = value;
+				if (bodyFormat == OlBodyFormat.olFormatHTML)
+					HTMLBody = TextAsHtml();
+			}
+		}
 
 		/// <summary>
 		/// Switching a plain mail to HTML gives it an HTML body made from its text, as Outlook does.
@@ -117,10 +131,12 @@ namespace Microsoft.Office.Interop.Outlook
 			set
 			{
 				if (value == OlBodyFormat.olFormatHTML && string.IsNullOrEmpty(HTMLBody))
-					HTMLBody = "<html><body><p>" + System.Net.WebUtility.HtmlEncode(Body ?? "").Replace("\n", "<br>") + "</p></body></html>";
+					HTMLBody = TextAsHtml();
 				bodyFormat = value;
 			}
 		}
+
+		private string TextAsHtml() => "<html><body><p>" + System.Net.WebUtility.HtmlEncode(Body ?? "").Replace("\n", "<br>") + "</p></body></html>";
 
 		/// <summary>
 		/// Whether the item has been sent; the host sets it when it sends the item.
