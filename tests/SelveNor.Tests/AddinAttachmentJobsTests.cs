@@ -38,10 +38,8 @@ namespace SelveNor.Tests
             var output = new StringBuilder();
             var host = StartHost(output, "/to:a@y.test", "/subject:S", "/body:B", "/attach:" + Path.Combine(home, "f1.txt"), "/attach:" + Path.Combine(home, "f2.bin"),
                 "click:SelveNor_button_OptionAttachAll", "wait:5", "send");
-            Assert.True(WaitFor(() => WindowShown("Secure Attachments"), 90), "the attachments were not listed");
             // Both are checked; the user unchecks the first (f1.txt) and presses OK.
-            using (var xdotool = Process.Start("xdotool", "search --onlyvisible --name \"^Secure Attachments$\" windowfocus key space Return"))
-                xdotool.WaitForExit();
+            Answer("Secure Attachments", "windowfocus key space Return");
 
             var text = EndOf(host, output);
 

@@ -22,22 +22,12 @@ namespace SelveNor.Tests
         /// <summary>
         /// Waits for the window of the title, presses Return in it and waits for it to go.
         /// </summary>
-        private static void Answer(string title)
+        private static void AnswerReturn(string title)
         {
             string window = null;
             Assert.True(WaitFor(() => (window = Xdotool("search --onlyvisible --name \"^" + title + "$\"").Split('\n')[0]).Length > 0, 90), "no window " + title);
             Xdotool("key --window " + window + " Return");
             Assert.True(WaitFor(() => !Xdotool("search --onlyvisible --name \"^" + title + "$\"").Contains(window)), "the window " + title + " stayed");
-        }
-
-        private static string Xdotool(string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
-            {
-                var output = process.StandardOutput.ReadToEnd().Trim();
-                process.WaitForExit();
-                return output;
-            }
         }
 
         [Fact]
@@ -55,7 +45,7 @@ namespace SelveNor.Tests
 
             output = new StringBuilder();
             host = StartHost(output, "/to:a@y.test", "/to:b@y.test", "/subject:S", "click:SelveNor_button_OptionFileRequest");
-            Answer("SelveNor Outlook Plugin");
+            AnswerReturn("SelveNor Outlook Plugin");
             EndOf(host, output);
             Assert.Single(server.Records("filerequests"));
         }
@@ -66,8 +56,8 @@ namespace SelveNor.Tests
             var output = new StringBuilder();
             var host = StartHost(output, "/to:a@y.test", "/subject:PM", "/body:Secret", "/attach:" + Path.Combine(home, "f1.txt"),
                 "click:SelveNor_button_OptionPrivateMessage", "wait:1");
-            Answer("SelveNor for Outlook"); // Please confirm "Secure Send".
-            Answer("SelveNor for Outlook"); // Please confirm "Send".
+            AnswerReturn("SelveNor for Outlook"); // Please confirm "Secure Send".
+            AnswerReturn("SelveNor for Outlook"); // Please confirm "Send".
             var printed = EndOf(host, output);
 
             Assert.Contains("ribbon SelveNor_button_OptionPrivateMessage: Secure Send", printed);

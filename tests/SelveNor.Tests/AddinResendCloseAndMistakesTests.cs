@@ -20,21 +20,6 @@ namespace SelveNor.Tests
         }
 
         /// <summary>
-        /// Runs xdotool on the window the title names, once its controls take input: one run for
-        /// each of the actions.
-        /// </summary>
-        protected static void Answer(string title, params string[] actions)
-        {
-            Assert.True(WaitFor(() => WindowShown(title), 90), "no window " + title);
-            Thread.Sleep(2000);
-            foreach (var action in actions)
-            {
-                var start = new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^" + title + "$\" " + action) { UseShellExecute = false };
-                using (var xdotool = Process.Start(start)) xdotool.WaitForExit();
-            }
-        }
-
-        /// <summary>
         /// Picks the file of the user's home in the dialog that secure attach opens.
         /// </summary>
         protected void PickFile(string file)

@@ -15,14 +15,11 @@ namespace SelveNor.Tests
         /// Presses the ribbon button, answers the dialog it opens, and sends the mail once the files
         /// had time to go up.
         /// </summary>
-        private string AttachAndSend(string buttonId, string dialog, System.Action answer)
+        private string AttachAndSend(string buttonId, string window, params string[] answer)
         {
             var output = new StringBuilder();
             var host = StartHost(output, "/to:a@y.test", "/subject:Files", "/html:<html><body><p>Hi</p></body></html>", "click:" + buttonId, "wait:15", "send");
-            Assert.True(WaitFor(() => WindowShown(dialog), 60), "the dialog did not open");
-            // The dialog takes input once its controls are made, a moment after it shows.
-            System.Threading.Thread.Sleep(2000);
-            answer();
+            Answer(window, answer);
             return EndOf(host, output);
         }
 
@@ -42,12 +39,8 @@ namespace SelveNor.Tests
         [Fact]
         public void SecureAttachedFilesAreUploadedAndSentAsLinks()
         {
-            var output = AttachAndSend("SelveNor_button_OptionAttach", "Select files", () =>
-            {
-                Xdotool("search", "--onlyvisible", "--name", "^Select files$", "windowactivate");
-                Xdotool("type", "\"" + Path.Combine(home, "f1.txt") + "\" \"" + Path.Combine(home, "f2.bin") + "\"");
-                Xdotool("key", "Return");
-            });
+            var output = AttachAndSend("SelveNor_button_OptionAttach", "Select files", "windowactivate",
+                "type \"\\\"" + Path.Combine(home, "f1.txt") + "\\\" \\\"" + Path.Combine(home, "f2.bin") + "\\\"\"", "key Return");
 
             AssertSentWithLinksTo(output, home, "f1.txt", "f2.bin");
         }
@@ -60,8 +53,7 @@ namespace SelveNor.Tests
             File.WriteAllText(Path.Combine(folder, "two.txt"), "two");
             SetPolicies("<value name=\"DefaultBrowseFilesFolder\" type=\"string\">" + folder + "</value>");
 
-            var output = AttachAndSend("SelveNor_button_OptionAttachFolder", "Browse For Folder", () =>
-                Xdotool("search", "--onlyvisible", "--name", "^OK$", "mousemove", "--window", "%1", "10", "10", "click", "1"));
+            var output = AttachAndSend("SelveNor_button_OptionAttachFolder", "OK", "mousemove --window %1 10 10 click 1");
 
             AssertSentWithLinksTo(output, folder, "one.txt", "two.txt");
         }

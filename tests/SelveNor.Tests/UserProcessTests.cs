@@ -172,24 +172,36 @@ namespace SelveNor.Tests
             return WindowShown("SelveNor");
         }
 
-        protected static void Xdotool(params string[] args)
+        /// <summary>
+        /// Runs xdotool with these arguments; returns what it printed.
+        /// </summary>
+        protected static string Xdotool(string arguments)
         {
-            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a.Replace("\"", "\\\"") + "\""))) { UseShellExecute = false }))
+            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
             {
+                var output = xdotool.StandardOutput.ReadToEnd().Trim();
                 xdotool.WaitForExit();
+                return output;
             }
         }
 
         protected static bool WindowShown(string title)
         {
-            var search = new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var process = Process.Start(search))
-            {
-                var found = process.StandardOutput.ReadToEnd().Trim();
-                process.WaitForExit();
-                return found.Length > 0;
-            }
+            return Xdotool("search --onlyvisible --name \"^" + title + "$\"").Length > 0;
         }
 
+        /// <summary>
+        /// Runs xdotool on the window the title names, once its controls take input: one run for
+        /// each of the actions.
+        /// </summary>
+        protected static void Answer(string title, params string[] actions)
+        {
+            Assert.True(WaitFor(() => WindowShown(title), 90), "no window " + title);
+            Thread.Sleep(2000);
+            foreach (var action in actions)
+            {
+                Xdotool("search --onlyvisible --name \"^" + title + "$\" " + action);
+            }
+        }
     }
 }
