@@ -63,13 +63,16 @@ namespace SelveNor.Tests
                 }
             }
             // Whatever is left of this user's processes (an agent held by an open dialog) goes.
-            foreach (var process in Process.GetProcesses())
+            foreach (var proc in Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)))
             {
                 try
                 {
-                    if (File.ReadAllText("/proc/" + process.Id + "/environ").Contains("HOME=" + home + "\0")) process.Kill();
+                    if (File.ReadAllText(Path.Combine(proc, "environ")).Contains("HOME=" + home + "\0"))
+                    {
+                        using (var process = Process.GetProcessById(int.Parse(Path.GetFileName(proc)))) process.Kill();
+                    }
                 }
-                catch (Exception e) when (e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
+                catch (Exception e) when (e is IOException || e is ArgumentException || e is InvalidOperationException || e is UnauthorizedAccessException)
                 {
                 }
             }
