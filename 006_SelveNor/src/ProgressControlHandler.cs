@@ -25,7 +25,7 @@ namespace SelveNor
 		WeakReference _surface;
 		SkinListSelectorSecureOptions secureOptionSelector;
 		SharedSettings _useSettings;
-		bool firstInit;
+		bool firstInit = true;
 
 		void UpdateSecurityModeSelectorItems(SharedSettings settings)
 		{
@@ -740,7 +740,7 @@ namespace SelveNor
 					{
 						this.Skin.SecurityModeSelector.SetVisible(s.AllowChangeSecureOptions);
 
-						// firstInit is false only on the first pass, so defaults are applied once
+						// firstInit is true only on the first pass, so defaults are applied once
 						// and later refreshes keep the user's choices.
 						if (this.firstInit)
 							this.secureOptionSelector.SelectOption(s.DefaultSecureOptions);
@@ -847,7 +847,7 @@ namespace SelveNor
 
 					c.ResumeLayout();
 
-					firstInit = true;
+					firstInit = false;
 				}
 			}
 		}

@@ -446,6 +446,9 @@ namespace SelveNor
 		private UrlAndProtocol ParseUrl(bool setError)
 		{
 			var res = UrlAndProtocol.Parse(this.UrlBox.Text);
+			// The protocol chosen in the list wins over the one typed, as in CollectLogOnParameters.
+			if (this.cmbProtocol.SelectedIndex > 0)
+				res = res.WithProtocol((string)this.cmbProtocol.SelectedItem);
 			if (string.IsNullOrEmpty(this.UrlBox.Text))
 			{
 				if (setError)

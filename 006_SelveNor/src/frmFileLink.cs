@@ -34,6 +34,8 @@ namespace SelveNor
         {
             base.OnLoad(e);
             ApplyResources();
+            // The resources disable the button; it follows the upload of the file.
+            OnCreateFileLink(false);
         }
 
         private bool isUploaded;

@@ -43,6 +43,8 @@ namespace SelveNor.Tests
                 "type \"\\\"" + Path.Combine(home, "f1.txt") + "\\\" \\\"" + Path.Combine(home, "f2.bin") + "\\\"\"", "key Return");
 
             AssertSentWithLinksTo(output, home, "f1.txt", "f2.bin");
+            // The panel's defaults: the settings' days of expiry (message_default_expiration).
+            Assert.Equal(System.DateTime.Today.AddDays(14).ToString("yyyy-MM-dd"), server.Messages().Single()["expires_at"]);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace SelveNor.Tests
         }
 
         [Fact]
-        public void CreatedLinkGivesTheFileOnlyWithItsPasswordAndClosingUncopiedAsks()
+        public void LinkForAnUploadedFileGivesTheFileOnlyWithItsPasswordAndClosingUncopiedAsks()
         {
             var path = Path.Combine(folder, "report.txt");
             File.WriteAllText(path, "hello file link");
@@ -59,7 +59,14 @@ namespace SelveNor.Tests
             var asked = false;
             var step = 0;
 
-            AgentScreenTests.RunScreen(() => service.CreateFileLinkSession(new[] { new FileSourceInfo(path) }, null), () =>
+            // The window is set up only once the file is up, as when the queue window's File Link
+            // opens it for an uploaded file: the button must then make the link.
+            AgentScreenTests.RunScreen(() =>
+            {
+                var sessionId = service.CreateFileLinkSession(new[] { new FileSourceInfo(path) }, null);
+                for (var i = 0; i < 300 && string.IsNullOrEmpty(service.QuerySessionStatus(new[] { sessionId }).Single().Files?.Single().AttachmentId); i++)
+                    System.Threading.Thread.Sleep(100);
+            }, () =>
             {
                 var form = Application.OpenForms.OfType<frmFileLink>().FirstOrDefault();
                 var box = AgentScreenTests.MessageBoxShown();

@@ -105,6 +105,7 @@ namespace SelveNor.Tests
             var provider = MigrationUtils.Instance.SettingsProvider;
             string userShown = null;
             var signInShown = false;
+            var ticks = 0;
 
             AgentScreenTests.RunScreen(() => MigrationUtils.Instance.UiHelper.ShowConfig(provider, false, false, false), () =>
             {
@@ -112,7 +113,11 @@ namespace SelveNor.Tests
                 var options = Application.OpenForms.OfType<frmOptions>().FirstOrDefault();
                 if (signIn != null)
                 {
+                    // Connect asks the server shown (http, as saved) how to sign in: the user box shows.
+                    if (!signInShown)
+                        signIn.BeginInvoke(new Action(((Button)AgentScreenTests.Find(signIn, "btnConnect")).PerformClick));
                     signInShown = true;
+                    if (!AgentScreenTests.Find(signIn, "UserNameBox").Visible && ++ticks < 150) return false;
                     signIn.Close();
                     return true;
                 }
@@ -126,6 +131,7 @@ namespace SelveNor.Tests
 
             Assert.Contains("u@x.test", userShown);
             Assert.True(signInShown);
+            Assert.True(ticks < 150, "Connect did not show the user box");
             Assert.False(provider.CurrentSettings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete));
             var saved = new Settings.SettingsProviderFile(new Settings.SettingsProviderWorker()).CurrentSettings;
             Assert.True(string.IsNullOrEmpty(saved.ResolvedApiKey));
