@@ -50,10 +50,16 @@ namespace SelveNor
 
         public void TerminateAgent()
         {
-            // Only the standalone application exits; otherwise the call has no effect.
+            // Only the standalone application exits; otherwise the call has no effect. Exit runs
+            // on the UI thread; there, under Mono, an open dialog's loop takes Exit's quit message,
+            // so Exit is posted once more for the loop that the dialog ran in.
             if (Utils.EnvironmentInfo.IsStandAloneApplication)
             {
-                System.Windows.Forms.Application.Exit();
+                FormUtils.ExecuteOnUiThread(() =>
+                {
+                    System.Windows.Forms.Application.Exit();
+                    FormUtils.ExecuteOnUiThread(System.Windows.Forms.Application.Exit);
+                });
             }
         }
 

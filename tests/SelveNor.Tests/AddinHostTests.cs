@@ -38,22 +38,16 @@ namespace SelveNor.Tests
         }
 
         [Fact]
-        public void SetupOpensTheOptionsOfASignedInUser()
-        {
-            using (var host = Start("OutlookHostExample.exe", "click:SelveNor_button_OptionSetup2", "wait:60"))
-            {
-                Assert.True(WaitFor(() => WindowShown("Options"), 90), "the options dialog did not open");
-                host.Kill();
-            }
-        }
-
-        [Fact]
-        public void ShutdownEndsTheAgentUnderItsPolicy()
+        public void SetupOpensTheOptionsOfASignedInUserAndShutdownEndsTheAgentUnderItsPolicy()
         {
             StartAgent();
+            var output = new StringBuilder();
+            var host = StartHost(output, "wait:3", "click:SelveNor_button_OptionSetup2", "wait:30");
 
-            RunHost("wait:3");
+            Assert.True(WaitFor(() => WindowShown("Options"), 90), "the options dialog did not open");
+            EndOf(host, output);
 
+            // The agent ends with its Options dialog open.
             Assert.True(agent.WaitForExit(30000), "the agent is still running");
         }
 

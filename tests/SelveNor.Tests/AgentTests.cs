@@ -39,11 +39,24 @@ namespace SelveNor.Tests
             Assert.True(WaitFor(QueueWindowShown));
             Assert.False(agent.HasExited);
         }
+    }
+
+    /// <summary>
+    /// The agent for a user whose settings turn file links off: files handed over go into a message.
+    /// </summary>
+    public class AgentWithoutFileLinksTests : UserProcessTests
+    {
+        public AgentWithoutFileLinksTests() : base(fileLinks: false)
+        {
+        }
 
         [Fact]
-        public void ExitEndsTheRunningAgent()
+        public void ExitEndsTheRunningAgentWithItsMessageDialogOpen()
         {
             StartAgent();
+            // Once the files are up, the agent opens its message dialog for them itself.
+            SecondStart(Path.Combine(home, "f1.txt"), Path.Combine(home, "f2.bin"));
+            Assert.True(WaitFor(() => WindowShown("New message"), 60), "no message dialog");
 
             using (var exit = Start("SelveNorWindowsAgent.exe", "/exit"))
             {

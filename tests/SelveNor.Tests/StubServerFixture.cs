@@ -35,12 +35,13 @@ namespace SelveNor.Tests
         public string BaseUrl => "http://127.0.0.1:" + Port + "/";
 
         /// <summary>
-        /// Adds a user before Start; an empty apiKey lets the server issue one at login.
+        /// Adds a user before Start; an empty apiKey lets the server issue one at login. Without
+        /// fileLinks, the user's settings turn file links off.
         /// </summary>
-        public StubServer AddUser(string email, string password, string apiKey = null, string dropId = null, bool admin = false)
+        public StubServer AddUser(string email, string password, string apiKey = null, string dropId = null, bool admin = false, bool fileLinks = true)
         {
             arguments.Add(admin ? "--admin" : "--user");
-            arguments.Add(string.Join(":", email, password, apiKey ?? "", dropId ?? ""));
+            arguments.Add(string.Join(":", email, password, apiKey ?? "", dropId ?? "") + (fileLinks ? "" : ":nofilelinks"));
             return this;
         }
 

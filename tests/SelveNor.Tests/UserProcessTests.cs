@@ -20,13 +20,14 @@ namespace SelveNor.Tests
         protected static readonly string Bin = Path.GetDirectoryName(new[] { ".", ".." }
             .Select(d => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, d, "SelveNorWindowsAgent.exe")))
             .First(File.Exists));
-        protected readonly StubServer server = new StubServer().AddUser("u@x.test", "pw", "KEY1", null).Start();
+        protected readonly StubServer server;
         protected readonly string home = Path.Combine(Path.GetTempPath(), "selvenor-agent-" + Guid.NewGuid().ToString("N"));
         protected readonly int port;
         protected Process agent;
 
-        protected UserProcessTests(bool signIn = true, string policies = "")
+        protected UserProcessTests(bool signIn = true, string policies = "", bool fileLinks = true)
         {
+            server = new StubServer().AddUser("u@x.test", "pw", "KEY1", null, fileLinks: fileLinks).Start();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
