@@ -405,7 +405,7 @@ namespace SelveNor {
         } finally {
           try {
             if (ptr != null && Marshal.IsComObject(ptr)) {
-              OutlookProcessingLogic.ReleaseComObject(ptr);
+              Marshal.ReleaseComObject(ptr);
             }
           } catch {
           }

@@ -530,7 +530,7 @@ namespace SelveNor
 					{
 						if (Marshal.IsComObject(innerB))
 						{
-							OutlookProcessingLogic.ReleaseComObject(innerB);
+							Marshal.ReleaseComObject(innerB);
 						}
 					}
 					data = null;

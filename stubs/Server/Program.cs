@@ -13,7 +13,7 @@
 // data), 500 (a fault in the stand-in), body {"errors":["text"],"error":{"code":"<UploadErrorCode
 // name>"}}.
 //
-// Names the client code fixes (shared/notes/protocol.md sections 1-3): the upload URL and query
+// Names the client code fixes: the upload URL and query
 // (message/attachments/upload?filename=&name=[&chunks=&chunk=&content_type=]; under a drop
 // filedrop/DROPID/attachments/upload; the settings send no version_numeric, so no other upload URL
 // is used), the attachment fields (attachment/id, filename, size, content_type, checksum,
