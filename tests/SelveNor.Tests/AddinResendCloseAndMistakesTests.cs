@@ -120,7 +120,10 @@ namespace SelveNor.Tests
         [Fact]
         public void BlankDownloadCountBecomesThePolicyDefaultTimesTheRecipients()
         {
-            var output = AttachThen(out var host, "f1.txt", "/to:a@y.test /to:b@y.test", "wait:5", "send");
+            var output = AttachThen(out var host, "f1.txt", "/to:a@y.test /to:b@y.test", "wait:20", "send");
+            // The panel's download box shows the policy's count (its window takes the box's text);
+            // the user empties it.
+            Answer("2", "mousemove --window %1 20 5 click 1", "key --window %1 End BackSpace");
             EndOf(host, output);
 
             Assert.Equal(4, server.Messages().Single()["expires_after"]);
