@@ -417,10 +417,13 @@ namespace SelveNor {
         public ISharedSettingsValueProvider Settings { get; set; }
 
         /// <summary>
-        /// Yields the type whose properties are inspected.
+        /// Yields the type and its base types whose properties are inspected.
         /// </summary>
         static IEnumerable<Type> EnumerateBaseTypes(Type t) {
-            yield return t;
+            while (t != null) {
+                yield return t;
+                t = t.BaseType;
+            }
         }
 
         /// <summary>
@@ -446,10 +449,10 @@ namespace SelveNor {
         }
 
         void UpdateSettingsFromPoliciesInternal(PolicyWorkerStateful state, object targetObject) {
-            // Only the runtime type itself is yielded here; properties inherited as public are
-            // still returned by GetProperties.
+            // The runtime type and each base type are yielded here; only properties declared on
+            // each type are read, so inherited private properties are included once.
             foreach (Type t in EnumerateBaseTypes(targetObject.GetType())) {
-                foreach (var propInfo in t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                foreach (var propInfo in t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
                     // Read-only properties cannot receive a policy value.
                     if (!propInfo.CanWrite) continue;
                     IHasValue selectedValue = null;
