@@ -30,9 +30,9 @@ namespace SelveNor {
         }
 
         public IResponseContentParser CreateParser(HttpResponseData response) {
-            // A content type containing "/" or "+json" goes to the JSON parser; "/" matches nearly
-            // any media type, so the XML branch runs mainly when the type is missing or empty.
-            if (Regex.IsMatch(response.ContentType ?? "", @"(/|\+json)"))
+            // A content type containing "/json" or "+json" goes to the JSON parser; other types
+            // try the XML parser first.
+            if (Regex.IsMatch(response.ContentType ?? "", @"(/json|\+json)"))
                 return CreateJsonParser(response);
             // When the XML parser returns null, the body is parsed as JSON anyway.
             return ContentEncodingServiceXml.CreateXmlParser(response, false) ?? CreateJsonParser(response);
