@@ -139,10 +139,10 @@ namespace SelveNor
                 string[] defaultFolders = WindowsTraceWriter.DefaultLogPaths.ToArray();
                 for (int pathIndex = 0; pathIndex < defaultFolders.Length; pathIndex++)
                 {
-                    // The bool is true for every default path except the last.
+                    // The bool is true only for the last default path.
                     // PopulateTraceHandler rethrows an IOException for a candidate flagged true
                     // and moves on for one flagged false, including the configured folder.
-                    yield return new KeyValuePair<string, bool>(defaultFolders[pathIndex], pathIndex < defaultFolders.Length - 1);
+                    yield return new KeyValuePair<string, bool>(defaultFolders[pathIndex], pathIndex == defaultFolders.Length - 1);
                 }
             }
         }
