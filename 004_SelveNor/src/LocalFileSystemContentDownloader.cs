@@ -29,6 +29,7 @@ namespace SelveNor {
                     }
                 } else {
                     localPath = true;
+                    address = uri.LocalPath;
                 }
             } else {
                 localPath = true;
