@@ -77,9 +77,9 @@ namespace SelveNor {
                             var enumerable = item.Value as System.Collections.IEnumerable;
                             if (enumerable != null) {
                                 xmlNode.SetAttribute("type", "array");
-                                // The loop casts each element to string, so an array holding
-                                // numbers or objects throws here.
-                                foreach (string arrayElement in enumerable)
+                                // Only string elements are written; numbers, booleans or
+                                // objects in the array are skipped.
+                                foreach (string arrayElement in enumerable.OfType<string>())
                                     if (!string.IsNullOrEmpty(arrayElement)) {
                                         var arrayElementNode = xmlRes.CreateElement("string");
                                         arrayElementNode.InnerText = arrayElement;
