@@ -18,6 +18,7 @@ namespace SelveNor
 
         private readonly IEnvironmentInformation _environment;
         HttpListener listener = new HttpListener();
+        private string _expectedOrigin;
 
         public void Dispose()
         {
@@ -58,6 +59,7 @@ namespace SelveNor
             }
 
             this.BrowserUri = uri.ToString() + string.Format(CultureInfo.InvariantCulture, "?agent_port={0:0}&agent_name={1}&agent_version={2}", TcpPort, this._environment.AppName, this._environment.AppVersion);
+            this._expectedOrigin = uri.GetLeftPart(UriPartial.Authority);
         }
 
         public bool OpenExternalWindow()
@@ -92,6 +94,14 @@ namespace SelveNor
 
                 if (string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
                 {
+                    var origin = context.Request.Headers["Origin"];
+                    if (origin != null && !string.Equals(origin, _expectedOrigin, StringComparison.OrdinalIgnoreCase))
+                    {
+                        context.Response.StatusCode = 403;
+                        context.Response.OutputStream.Close();
+                        continue;
+                    }
+
                     // Read the api-key
                     try
                     {
