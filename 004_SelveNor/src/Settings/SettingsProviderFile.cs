@@ -88,15 +88,15 @@ namespace SelveNor.Settings
 					try
 					{
 						instance = (SharedSettings) Ser.Deserialize(fs);
-						// Set only after a successful read. After a failed read it keeps its
-						// earlier value.
-						this.LastModifiedUtc = fileInfo.LastWriteTimeUtc;
 					}
 					catch
 					{
 						// FileLoadException will be thrown if file is empty
 						// InvalidCastException will be thrown if file is corrupt
 					}
+					// Set after every read attempt, so an unreadable file is not read again
+					// until it changes.
+					this.LastModifiedUtc = fileInfo.LastWriteTimeUtc;
 				}
 			}
 
@@ -513,12 +513,19 @@ namespace SelveNor.Settings
 						// the file is not empty. An empty file keeps the current instance.
 						if (this._fileInfo.LastWriteTimeUtc != this.LastModifiedUtc && this._fileInfo.Length > 0)
 						{
-							this.currentInstance = null;
+							lock (this.InstanceLock)
+							{
+								if (this.currentInstance == prev_instance)
+								{
+									this.currentInstance = null;
+								}
+							}
 						}
 					}
 				}
 
-				if (this.currentInstance == null)
+				SharedSettings result = this.currentInstance;
+				if (result == null)
 				{
 					// Checked again inside the lock so that only one thread loads.
 					lock (this.InstanceLock)
@@ -569,13 +576,14 @@ namespace SelveNor.Settings
 							policyWorker.Settings = this.currentInstance.Settings;
 							policyWorker.UpdateSettingsFromPolicies(this.currentInstance);
 						}
+						result = this.currentInstance;
 					}
 					// Raised outside the lock whenever the instance was null on entry, even if
 					// another thread did the load.
 					this.InvokeSettingsUpdated();
 				}
 
-				return this.currentInstance;
+				return result;
 			}
 		}
 
