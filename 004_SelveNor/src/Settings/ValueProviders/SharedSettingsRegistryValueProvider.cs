@@ -31,6 +31,7 @@ namespace SelveNor.Settings.ValueProviders {
         /// </summary>
         static readonly ConcurrentDictionary<Tuple<RootKeyData, string>, RegKeyData> cachedData =
             new ConcurrentDictionary<Tuple<RootKeyData, string>, RegKeyData>();
+        static readonly object cachedKeysLock = new object();
         /// <summary>
         /// Counts nested BeginInit/EndInit calls. While it is above zero, GetValue leaves opened
         /// registry keys open so that a batch of reads can reuse them.
@@ -155,10 +156,12 @@ namespace SelveNor.Settings.ValueProviders {
             }
         }
         public ValueSet<object> GetValue(ValueKey key) {
-            try{
-                return this.GetValueInternal(key);
-            }finally{
-                CloseKeysInternal();
+            lock (cachedKeysLock){
+                try{
+                    return this.GetValueInternal(key);
+                }finally{
+                    CloseKeysInternal();
+                }
             }
         }
         RegKeyData OpenKey(RootKeyData rootKey){
@@ -272,8 +275,10 @@ namespace SelveNor.Settings.ValueProviders {
             if (this.loadTransactionsCount == 0){
                 // Closes every cached key for all instances and paths, not just this one. ToArray
                 // takes a snapshot first.
-                foreach (var pair in cachedData.ToArray()){
-                    pair.Value.Close();
+                lock (cachedKeysLock){
+                    foreach (var pair in cachedData.ToArray()){
+                        pair.Value.Close();
+                    }
                 }
             }
         }
