@@ -137,8 +137,8 @@ namespace SelveNor
         {
             try
             {
-                // Only IOException is caught; other exceptions still propagate, also from the
-                // finalizer.
+                // Only IOException and UnauthorizedAccessException are caught; other exceptions
+                // still propagate, also from the finalizer.
                 ClearFolder(false);
             }
             catch (IOException)
@@ -146,6 +146,10 @@ namespace SelveNor
                 // If we can not delete the temp directory we just ignore this.
                 // Later upgrades of the application or the external tools
                 // will suffer from this, but that is not our problem right now.
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // A read-only or locked entry is ignored the same way.
             }
         }
 
