@@ -103,7 +103,7 @@ namespace SelveNor
 		public IEnumerable<IXmlParser> SelectNodes(string path) {
 			if (navigator != null)
 				foreach (XPathNavigator n in navigator.Select(path))
-					yield return new XmlParseNode(n);
+					yield return new XmlParseNode(n.Clone());
 		}
 	}
 }
