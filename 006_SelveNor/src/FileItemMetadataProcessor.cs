@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace SelveNor
 {
@@ -38,7 +39,9 @@ namespace SelveNor
         {
             private readonly StreamReader reader;
             public string Source { get; set; }
+            public Process Owner { get; set; }
             private readonly StringBuilder _value = new StringBuilder();
+            private Task<string> _pending;
 
             /// <summary>
             /// Initializes a new instance of the <see cref="ReadErrorFromStreamAppend"/> class.
@@ -55,9 +58,20 @@ namespace SelveNor
             /// <returns>The processes results as a string.</returns>
             public string ReadError()
             {
-                // Each call appends whatever the stream has produced since the last call, so
-                // repeated reads return the full accumulated output, not just the new part.
-                _value.Append(reader.ReadToEnd());
+                // The stream is read in the background; its text is appended once the read has
+                // ended or the owning process has exited, so repeated reads return the full
+                // accumulated output, not just the new part.
+                if (_pending == null)
+                {
+                    _pending = reader.ReadToEndAsync();
+                }
+
+                if (_pending.IsCompleted || (Owner != null && Owner.HasExited))
+                {
+                    _value.Append(_pending.Result);
+                    _pending = null;
+                }
+
                 return _value.ToString();
             }
         }
@@ -303,12 +317,14 @@ namespace SelveNor
                 {
                     yield return standardErrorSource ?? (standardErrorSource = new ReadErrorFromStreamAppend(proc.StandardError)
                                                                                {
-                                                                                   Source = nameof(proc.StandardError)
+                                                                                   Source = nameof(proc.StandardError),
+                                                                                   Owner = proc
                                                                                });
 
                     yield return standardOutputSource ?? (standardOutputSource = new ReadErrorFromStreamAppend(proc.StandardOutput)
                                                                                  {
-                                                                                     Source = nameof(proc.StandardOutput)
+                                                                                     Source = nameof(proc.StandardOutput),
+                                                                                     Owner = proc
                                                                                  });
                 }
             }
