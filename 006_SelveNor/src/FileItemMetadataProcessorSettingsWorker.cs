@@ -63,7 +63,7 @@ namespace SelveNor {
       CurrentLogFilePath = null;
       if (_settings.OutputFileHandler != null && args.Contains("%LOGFILE%")) {
         CurrentLogFilePath = _settings.OutputFileHandler.CreateTempFilePath(_settings.OutputLogFileName);
-        args = args.Replace("%LOGFILE%", CurrentLogFilePath);
+        args = args.Replace("%LOGFILE%", ToArgument(CurrentLogFilePath));
       }
 
       return args;
