@@ -320,6 +320,7 @@ namespace SelveNor
 		private static bool _installingContext;
 		private static FormAutoClose _contextInstallForm;
 		private static Thread installContextThread;
+		private static Thread _installingThread;
 
 		private static void CompleteInstallContext()
 		{
@@ -443,8 +444,11 @@ namespace SelveNor
 			}
 			if (InstallUiContextMode != InstallUiContextMode.Never)
 			{
-				// A re-entrant call, made from a DoEvents during an install, waits here until the
-				// outer install finishes and clears _installingContext.
+				// A re-entrant call on the installing thread, made from a DoEvents during an install,
+				// returns at once and leaves the rest to the outer install. A call from another
+				// thread waits here until the install finishes and clears _installingContext.
+				if (_installingContext && object.ReferenceEquals(_installingThread, Thread.CurrentThread))
+					return;
 				while (_installingContext)
 				{
 					CompleteInstallContext();
@@ -453,10 +457,15 @@ namespace SelveNor
 						Utils.TraceInformation(string.Format("Waiting for WindowsFormsSynchronizationContext on thread {0:0}", Thread.CurrentThread.ManagedThreadId));
 						Application.DoEvents();
 					}
+					else
+					{
+						Thread.Sleep(1);
+					}
 				}
 				if (_synCtx == null)
 				{
 					_installingContext = true;
+					_installingThread = Thread.CurrentThread;
 					try
 					{
 						Utils.TraceInformation(string.Format("Installing WindowsFormsSynchronizationContext on thread {0:0}", Thread.CurrentThread.ManagedThreadId));
@@ -496,6 +505,7 @@ namespace SelveNor
 					}
 					finally
 					{
+						_installingThread = null;
 						_installingContext = false;
 					}
 				}
