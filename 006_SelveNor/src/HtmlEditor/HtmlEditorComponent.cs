@@ -33,8 +33,14 @@ namespace SelveNor.HtmlEditor {
 			// Once document text has been loaded with a non-null value,
 			// appending new html to DocumentText creates a full-fledged 
 			// html document. Setting it to "" doesn't work as expected.
+			DocumentCompleted += OnInitialDocumentCompleted;
 			DocumentText = "<html><body></body></html>";
 
+			SetDesignMode( true );
+		}
+
+		private void OnInitialDocumentCompleted( object sender, WebBrowserDocumentCompletedEventArgs e ) {
+			DocumentCompleted -= OnInitialDocumentCompleted;
 			SetDesignMode( true );
 		}
 
@@ -49,7 +55,7 @@ namespace SelveNor.HtmlEditor {
 
 		public string BodyHtml {
 			get {
-				IHTMLElement b = _doc.body;
+				IHTMLElement b = _doc != null ? _doc.body : null;
 				if( b == null )
 					return null;
 				try {
@@ -59,7 +65,7 @@ namespace SelveNor.HtmlEditor {
 				}
 			}
 			set {
-				IHTMLElement b = _doc.body;
+				IHTMLElement b = _doc != null ? _doc.body : null;
 				if( b == null ) {
 					if( !String.IsNullOrEmpty( value ) )
 						Document.Write( value );
