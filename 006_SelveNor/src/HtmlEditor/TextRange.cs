@@ -59,9 +59,9 @@ namespace SelveNor.HtmlEditor
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string FontSize
         {
-            // queryCommandValue can return null when the selection mixes sizes, and ToString on it
-            // then throws.
-            get { return Range.queryCommandValue("FontSize").ToString(); }
+            // queryCommandValue can return null when the selection mixes sizes; that reads as an
+            // empty string.
+            get { return System.Convert.ToString(Range.queryCommandValue("FontSize")); }
             set
             {
                 // Null or empty leaves the current size unchanged instead of sending an empty
@@ -110,9 +110,9 @@ namespace SelveNor.HtmlEditor
             get { return Range.queryCommandState("Bold"); }
             set
             {
-                // The command toggles on the range, so the value passed does not force the state;
-                // setting true on bold text can turn bold off.
-                Range.execCommand("Bold", false, value);
+                // The command toggles on the range, so it is only sent when the state differs.
+                if (value != Range.queryCommandState("Bold"))
+                    Range.execCommand("Bold", false, value);
             }
         }
         public bool Italic
@@ -120,7 +120,8 @@ namespace SelveNor.HtmlEditor
             get { return Range.queryCommandState("Italic"); }
             set
             {
-                Range.execCommand("Italic", false, value);
+                if (value != Range.queryCommandState("Italic"))
+                    Range.execCommand("Italic", false, value);
             }
         }
         public bool Underline
@@ -128,7 +129,8 @@ namespace SelveNor.HtmlEditor
             get { return Range.queryCommandState("Underline"); }
             set
             {
-                Range.execCommand("Underline", false, value);
+                if (value != Range.queryCommandState("Underline"))
+                    Range.execCommand("Underline", false, value);
             }
         }
 
@@ -248,7 +250,7 @@ namespace SelveNor.HtmlEditor
         public string FontName
         {
             // Same null caveat as FontSize when the selection spans several fonts.
-            get { return Range.queryCommandValue("FontName").ToString(); }
+            get { return System.Convert.ToString(Range.queryCommandValue("FontName")); }
             set
             {
                 if (!string.IsNullOrEmpty(value))
