@@ -70,9 +70,8 @@ namespace SelveNor
 							if (loc.Y <= screenRectangle.Top)
 							{
 								loc.Y = origLoc.Y;
-								// Shifts left by the full screen width plus 20, not by one form's
-								// width.
-								loc.X -= screenRectangle.Width + 20;
+								// Shifts left by one form's width plus 20, starting a new column.
+								loc.X -= form.Width + 20;
 							}
 							// Any move means the new spot must be checked again against every
 							// form.
