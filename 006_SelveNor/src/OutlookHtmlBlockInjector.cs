@@ -235,7 +235,7 @@ namespace SelveNor
                     if (pos > 0) { pos += 1; }
                 }
             }
-            else if (injectPosition == InjectTextPosition.Default)
+            else if (!matched && injectPosition == InjectTextPosition.Default)
             {
                 pos = strHtml.IndexOf(searchExpressionFromSent, StringComparison.OrdinalIgnoreCase);
                 // part of the reply header <span style=... >From:</span>, hence insert at the </o:p> PRIOR to this expression
