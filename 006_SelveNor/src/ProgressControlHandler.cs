@@ -866,7 +866,7 @@ namespace SelveNor
 						id = item.ElementId;
 						// Percent of the chosen item, capped at 100. Example: 600 of 1200 bytes
 						// gives 50. The lock does not guard Files, which is a lazy iterator.
-						value1 = item.BytesUploaded > 0 ? Math.Min((int)((item.BytesUploaded * 100) / item.BytesTotal), 100) : 0;
+						value1 = item.BytesUploaded > 0 && item.BytesTotal > 0 ? Math.Min((int)((item.BytesUploaded * 100) / item.BytesTotal), 100) : 0;
 					}
 
 					totalLength += item.BytesTotal;
