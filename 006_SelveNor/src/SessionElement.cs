@@ -36,8 +36,17 @@ namespace SelveNor
         /// </summary>
         public void RemoveByAttachmentIds(string[] ids)
         {
-            // Files without a matching attachment id stay, including those not yet uploaded.
-            this._files.RemoveAll(f => Array.IndexOf(ids, f.AttachmentId) >= 0);
+            this._rwLock.AcquireWriterLock(TimeSpan.FromDays(1));
+
+            try
+            {
+                // Files without a matching attachment id stay, including those not yet uploaded.
+                this._files.RemoveAll(f => Array.IndexOf(ids, f.AttachmentId) >= 0);
+            }
+            finally
+            {
+                this._rwLock.ReleaseWriterLock();
+            }
         }
 
         /// <summary>
