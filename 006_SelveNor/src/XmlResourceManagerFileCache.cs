@@ -44,7 +44,7 @@ namespace SelveNor {
             } else if (DateTime.Now < cacheValidUntil) {
                 reload = false;
             } else {
-                reload = IsCached();
+                reload = !IsCached();
             }
             if (reload) {
                 resourceSet.Clear();
