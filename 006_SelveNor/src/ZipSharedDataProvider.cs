@@ -41,8 +41,14 @@ namespace SelveNor
 					// and read again.
 					if (cachedFile != null && cachedInfo.LastWriteTimeUtc != fileReadAt)
 					{
-						cachedFile.Dispose();
-						cachedFile = null;
+						lock (lockFile)
+						{
+							if (cachedFile != null && cachedInfo.LastWriteTimeUtc != fileReadAt)
+							{
+								cachedFile.Dispose();
+								cachedFile = null;
+							}
+						}
 					}
 
 					if (cachedFile == null)
@@ -117,8 +123,11 @@ namespace SelveNor
 		public ISharedFolder GetFolder(string folderPath)
 		{
 			EnsureCachedFile();
-			if (cachedFile == null) return null;
-			return new ZipSharedDataFolder(cachedFile, folderPath, cachedExtractPath);
+			lock (lockFile)
+			{
+				if (cachedFile == null) return null;
+				return new ZipSharedDataFolder(cachedFile, folderPath, cachedExtractPath);
+			}
 		}
 
 		/// <summary>
