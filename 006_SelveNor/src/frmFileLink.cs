@@ -276,6 +276,11 @@ namespace SelveNor
             {
                 // A cancelled poll has no result, so nothing is shown as final.
                 if (e.Cancelled) { return; }
+                if (e.Error != null)
+                {
+                    ShowEx(e.Error);
+                    return;
+                }
                 ShowUploadStatus(e.Result as UploadStatusFile, true);
             }
             catch (Exception ex)
