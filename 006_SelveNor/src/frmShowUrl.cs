@@ -130,8 +130,8 @@ namespace SelveNor
             {
                 this.tblErrorInfo.Visible = false;
                 // Without an error the form shrinks to just the header table, with a bottom margin
-                // equal to its top margin. For example, Top 8 and Bottom 40 give a height of 48.
-                this.Height = this.tblInfoHeader.Bottom + tblInfoHeader.Top;
+                // equal to its top margin. For example, Top 8 and Bottom 40 give a client area height of 48.
+                this.ClientSize = new Size(this.ClientSize.Width, this.tblInfoHeader.Bottom + tblInfoHeader.Top);
             }
             else
             {
