@@ -73,9 +73,10 @@ namespace SelveNor
 
         private void frmWait_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Only a close while the dialog is visible and has no result yet asks for
-            // confirmation. Closes from the check path have already set OK and hidden the form.
-            if (e.CloseReason == CloseReason.UserClosing && Visible && DialogResult == DialogResult.None)
+            // Only a close while the dialog is visible and not yet OK asks for confirmation; a
+            // modal dialog's close has already set Cancel. Closes from the check path have
+            // already set OK and hidden the form.
+            if (e.CloseReason == CloseReason.UserClosing && Visible && DialogResult != DialogResult.OK)
             {
                 // With NoCancel set, such a close is always refused and no prompt is shown.
                 if (!noCancel && FormUtils.ShowOkCancel(this, Messages.CancelUpload))
@@ -134,7 +135,7 @@ namespace SelveNor
             // btnCancel
             // 
             resources.ApplyResources(btnCancel, "btnCancel");
-            btnCancel.DialogResult = DialogResult.Cancel;
+            btnCancel.DialogResult = DialogResult.None;
             btnCancel.Name = "btnCancel";
             btnCancel.UseVisualStyleBackColor = true;
             btnCancel.Click += new System.EventHandler(btnCancel_Click);
