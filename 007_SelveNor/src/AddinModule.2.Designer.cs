@@ -200,7 +200,7 @@ namespace SelveNor {
         if (e.RibbonId == "Microsoft.Mso.IMLayerUI") {
           e.Xml = "";
         } else {
-          e.Xml = HandleRibbonBeforeLoad(e.RibbonId, e.Xml);
+          e.Xml = HandleRibbonBeforeLoad(e.RibbonId, str);
           if (Utils.EnvironmentInfo.VerboseLoggingEnabled && str != e.Xml) {
             Utils.TraceVerbose(e.RibbonId + " is initialized with " + e.Xml);
           }
