@@ -331,6 +331,8 @@ namespace SelveNor
 
         #region UI update queue
 
+        private readonly object updateUiActionsSync = new object();
+
         /// <summary>
         /// Runs queued UI actions on the UI thread. The timer is one-shot and is turned back on
         /// only by RegisterUpdateUiAction.
@@ -342,13 +344,17 @@ namespace SelveNor
             // A snapshot is taken and the queue replaced, so actions queued while these run go to
             // the new collection and are run on the next tick. The null check comes after ToArray,
             // so a null queue would already have thrown.
-            Action[] actions = updateUiActions.ToArray();
-            if (updateUiActions != null)
+            Action[] actions;
+            lock (updateUiActionsSync)
             {
-                updateUiActions.Dispose();
-            }
+                actions = updateUiActions.ToArray();
+                if (updateUiActions != null)
+                {
+                    updateUiActions.Dispose();
+                }
 
-            updateUiActions = new BlockingCollection<Action>();
+                updateUiActions = new BlockingCollection<Action>();
+            }
 
             foreach (Action action in actions)
             {
@@ -369,7 +375,10 @@ namespace SelveNor
         /// </summary>
         private void RegisterUpdateUiAction(Action action)
         {
-            updateUiActions.Add(action);
+            lock (updateUiActionsSync)
+            {
+                updateUiActions.Add(action);
+            }
             tmrUpdateUI.Enabled = true;
         }
 
