@@ -487,7 +487,7 @@ namespace SelveNor
 				if (propHandle != IntPtr.Zero)
 				{
 					originalInterface = new WindowRefSafeHandle(propHandle);
-					Trace.TraceInformation("caching original DragDrop handler: {0:X}", originalInterface.Handle.ToInt32());
+					Trace.TraceInformation("caching original DragDrop handler: {0:X}", originalInterface.Handle.ToInt64());
 				}
 			}
 
@@ -812,8 +812,8 @@ namespace SelveNor
 			private static string[] HtmlEditorClassPath = { "AfxWndW", "AfxWndW", null, "AfxWndA", "_WwB", "_WwG" };
 			private static string[] AttachmentBoxClassPath = { "AfxWndW", "AfxWndW", null, "RichEdit20WPT" };
 
-			private static string[] Outlook2019AttachmentBoxClassPath = new[] { "rctl_renwnd32", "AfxWndW", "AfxWndW", null, "rctl_renwnd32" };
-			private static string[] Outlook2019HtmlEditorClassPath = new[] { "rctl_renwnd32", "AfxWndW", "AfxWndW", null, "AfxWndA", "_WwB", "_WwG" };
+			private static string[] Outlook2019AttachmentBoxClassPath = new[] { "rctrl_renwnd32", "AfxWndW", "AfxWndW", null, "rctrl_renwnd32" };
+			private static string[] Outlook2019HtmlEditorClassPath = new[] { "rctrl_renwnd32", "AfxWndW", "AfxWndW", null, "AfxWndA", "_WwB", "_WwG" };
 
 			public void HookAttachmentBox()
 			{
