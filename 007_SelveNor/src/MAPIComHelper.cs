@@ -317,9 +317,9 @@ namespace SelveNor
                         return defValue;
                     }
                     var s = ((SPropValue)Marshal.PtrToStructure(pBuf, typeof(SPropValue)));
-                    // The whole 8-byte union is returned. For PT_LONG tags such as PR_ATTACH_SIZE
-                    // the property occupies the low 4 bytes.
-                    result = s.Value;
+                    // The 8-byte union is returned as is, except for PT_LONG tags such as
+                    // PR_ATTACH_SIZE, where the property occupies only the low 4 bytes.
+                    result = (uiPropertyTag & 0xFFFF) == 0x0003 ? (int)s.Value : s.Value;
                 }
                 catch (Exception)
                 {
