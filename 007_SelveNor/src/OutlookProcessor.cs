@@ -41,6 +41,9 @@ namespace SelveNor
                 case Outlook.OlSaveAsType.olTXT:
                     ext = "txt";
                     break;
+                case Outlook.OlSaveAsType.olRTF:
+                    ext = "rtf";
+                    break;
                 default:
                     throw new NotSupportedException(Utils.Format(Messages.NotSupportedFormat, t.ToString()));
             }
