@@ -161,7 +161,7 @@ namespace SelveNor
                     }
                     break;
                 case UploadingState.Zipped:
-                    status = agentStringsLocalization.GetString("Status_Zipped;");
+                    status = agentStringsLocalization.GetString("Status_Zipped");
                     break;
                 default:
                     // A null remaining time gets its own text instead of an estimate.
