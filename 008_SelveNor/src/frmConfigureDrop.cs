@@ -578,6 +578,7 @@ namespace SelveNor
 			// bgLookForFiles
 			// 
 			bgLookForFiles.WorkerReportsProgress = true;
+			bgLookForFiles.WorkerSupportsCancellation = true;
 			bgLookForFiles.DoWork += new System.ComponentModel.DoWorkEventHandler(bgLookForFiles_DoWork);
 			bgLookForFiles.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(bgLookForFiles_ProgressChanged);
 			bgLookForFiles.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bgLookForFiles_RunWorkerCompleted);
