@@ -86,7 +86,7 @@ namespace SelveNor
                     id = fileItem.ElementId;
                     // Percentage of that file, capped at 100, e.g. 250 of 1000 bytes gives 25;
                     // totals sum over every file.
-                    value1 = fileItem.BytesUploaded > 0 ? Math.Min((int)((fileItem.BytesUploaded * 100) / fileItem.BytesTotal), 100) : 0;
+                    value1 = fileItem.BytesUploaded > 0 && fileItem.BytesTotal > 0 ? Math.Min((int)((fileItem.BytesUploaded * 100) / fileItem.BytesTotal), 100) : 0;
                 }
                 totalLength += fileItem.BytesTotal;
                 totalUploaded += fileItem.BytesUploaded;
