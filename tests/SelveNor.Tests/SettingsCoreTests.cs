@@ -54,6 +54,7 @@ namespace SelveNor.Tests
                 Assert.Equal(new[] { "ann@example.com", "bob@example.org", "not-an-address" },
                     parser.ParseEmails(" ann@example.com; Bob <bob@example.org>,,not-an-address "));
                 Assert.Equal(new[] { "ann@example.com", "bob@example.org" }, parser.ParseEmails(path));
+                Assert.Equal(new[] { "ann@example.com", "bob@example.org" }, parser.ParseEmails(new Uri(path).AbsoluteUri));
             }
             finally
             {

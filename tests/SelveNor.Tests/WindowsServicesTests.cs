@@ -85,6 +85,24 @@ namespace SelveNor.Tests
         }
 
         [Fact]
+        public void CorruptSettingsFileIsReadOnceUntilItChanges()
+        {
+            var path = Path.Combine(configHome, "SelveNor", "liquid.xml");
+            var saved = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "not xml");
+                var provider = new SettingsProviderFile(new SettingsProviderWorker());
+                Assert.Same(provider.CurrentSettings, provider.CurrentSettings);
+            }
+            finally
+            {
+                if (saved == null) File.Delete(path); else File.WriteAllBytes(path, saved);
+            }
+        }
+
+        [Fact]
         public void ServerSettingsDocumentAppliesThroughAttributes()
         {
             var provider = new SettingsProviderFile(new SettingsProviderWorker());
