@@ -6,7 +6,7 @@ namespace SelveNor
     /// <summary>
     /// Contains information about a specific SelveNorClient connection, including the services and API keys available for that site.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public struct ServiceInfo : IEquatable<ServiceInfo>
     {
         /// <summary>

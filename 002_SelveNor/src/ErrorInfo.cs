@@ -1,9 +1,11 @@
+using System;
+
 namespace SelveNor
 {
     /// <summary>
     /// An upload error: its code and the message to show.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public struct ErrorInfo
     {
         public UploadErrorCode ErrorCode { get; set; }

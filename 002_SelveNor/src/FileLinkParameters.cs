@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace SelveNor
@@ -6,7 +7,7 @@ namespace SelveNor
     /// Options of a file link; a null value leaves the choice to the server.
     /// </summary>
     [DataContract]
-    [SerializablePortable]
+    [Serializable]
     public struct FileLinkParameters
     {
         [DataMember]

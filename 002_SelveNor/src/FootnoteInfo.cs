@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace SelveNor
@@ -6,7 +7,7 @@ namespace SelveNor
     /// Footnote text returned by the server for a sent message, as plain text and as HTML.
     /// </summary>
     [DataContract]
-    [SerializablePortable]
+    [Serializable]
     public struct FootnoteInfo
     {
         [DataMember]

@@ -7,7 +7,7 @@ namespace SelveNor
     /// An attachment already on the server, offered to be sent again.
     /// </summary>
     [DataContract]
-    [SerializablePortable]
+    [Serializable]
     public struct ResendFileInfo
     {
         [DataMember]

@@ -102,7 +102,7 @@ namespace SelveNor
 		
 	}
 
-    [SerializablePortable]
+    [Serializable]
 	public class SharedSettingsData : ISelveNorerviceRequestSettingsData
 	{
         private String defaultBaseUrl;

@@ -7,7 +7,7 @@ namespace SelveNor.WCF
     /// Data contract for requesting a file link for one attachment, with its expiry and link
     /// parameters.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public class CreateFileLinkParameters
     {
         /// <remarks /> serialized for wcf.

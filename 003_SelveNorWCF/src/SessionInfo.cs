@@ -5,7 +5,7 @@ namespace SelveNor.WCF
     using static SelveNor.Utils;
 
     [DataContract]
-    [SerializablePortable]
+    [Serializable]
     public struct SessionInfo
     {
         private bool _blockShowSendDialog;

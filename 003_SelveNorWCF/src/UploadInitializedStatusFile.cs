@@ -6,7 +6,7 @@ namespace SelveNor.WCF
     /// <summary>
     /// Per-file result of starting an upload; Error carries the failure text alongside State.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public struct UploadInitializedStatusFile
     {
         [DataMember]

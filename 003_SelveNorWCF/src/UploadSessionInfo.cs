@@ -1,10 +1,12 @@
+using System;
+
 namespace SelveNor.WCF
 {
     /// <summary>
     /// Session with its new files and files to resend; these members carry no DataMember
     /// attributes.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public struct UploadSessionInfo
     {
         public SessionInfo SessionInfo { get; set; }

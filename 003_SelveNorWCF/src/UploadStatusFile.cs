@@ -3,7 +3,7 @@ namespace SelveNor.WCF
     using System;
     using System.Runtime.Serialization;
 
-    [SerializablePortable]
+    [Serializable]
     public class UploadStatusFile
     {
         private string _fileName;

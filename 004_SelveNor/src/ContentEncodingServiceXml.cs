@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -131,14 +132,14 @@ namespace SelveNor
 	/// <summary>
 	/// Each repeated attachment element maps to one array item, with no wrapping list element.
 	/// </summary>
-	[SerializablePortable, XmlRoot("attachments")]
+	[Serializable, XmlRoot("attachments")]
 	public class UploadedAttachmentsXml
 	{
 		[XmlElement("attachment")]
 		public UploadedAttachmentInfoXml[] Attachments { get; set; }
 	}
 
-	[SerializablePortable]
+	[Serializable]
 	public class UploadedAttachmentInfoXml
 	{
 		/// <summary>
@@ -209,7 +210,7 @@ namespace SelveNor
 	/// This class is a serialization wrapper for a file upload chunks list.
 	/// </summary>
 	[XmlRoot("chunks")]
-	[SerializablePortable]
+	[Serializable]
 	public class ChunkDataXml
 	{
 		/// <summary>
@@ -223,7 +224,7 @@ namespace SelveNor
 	/// <summary>
 	/// This class is a serialization wrapper for a single chunk element
 	/// </summary>
-	[SerializablePortable]
+	[Serializable]
 	public struct ChunkInfoElementXml
 	{
 		/// <summary>

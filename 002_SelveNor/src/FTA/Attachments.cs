@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Xml;
@@ -7,7 +8,7 @@ namespace SelveNor.FTA
     /// <summary>
     /// List of uploaded attachments
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     [XmlRoot("attachments")]
     public class UploadedAttachments
     {
@@ -21,7 +22,7 @@ namespace SelveNor.FTA
     /// <summary>
     /// List of uploaded chunks
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     [XmlRoot("chunks")]
     public class ChunkData
     {

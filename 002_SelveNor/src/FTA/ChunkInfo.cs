@@ -1,6 +1,8 @@
+using System;
+
 namespace SelveNor.FTA
 {
-	[SerializablePortable]
+	[Serializable]
 	public struct ChunkInfo
 	{
 		public ChunkInfoElement Element { get; set; }
@@ -8,7 +10,7 @@ namespace SelveNor.FTA
 		public ChunkUploadState State { get; set; }
 	}
 
-	[SerializablePortable]
+	[Serializable]
 	public struct ChunkInfoElement
 	{
 		public int Id { get; set; }

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace SelveNor.FTA
 {
-	[SerializablePortable]
+	[Serializable]
 	public struct MessageRequestFilter
 	{
 		public int LastHours { get; set; }

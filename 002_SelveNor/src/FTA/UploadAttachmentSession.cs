@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace SelveNor.FTA
 {
-	[SerializablePortable]
+	[Serializable]
 	public class UploadAttachmentSession
 	{
 		private Guid id;

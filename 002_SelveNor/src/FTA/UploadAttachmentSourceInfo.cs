@@ -1,6 +1,8 @@
+using System;
+
 namespace SelveNor.FTA
 {
-	[SerializablePortable]
+	[Serializable]
 	public struct UploadAttachmentSourceInfo
 	{
 		public string SourceFilePath { get; set; }

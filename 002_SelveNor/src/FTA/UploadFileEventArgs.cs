@@ -6,7 +6,7 @@ namespace SelveNor.FTA
 	/// Carries the position and statistics of one upload step to event handlers; both are fixed at
 	/// construction.
 	/// </summary>
-	[SerializablePortable]
+	[Serializable]
 	public class UploadFileEventArgs
 		: EventArgs
 	{

@@ -232,7 +232,7 @@ namespace SelveNor.FTA
     /// <summary>
     /// Represents chunk upload state
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public struct FilePositionInfo
     {
         public string FilePath { get; set; }

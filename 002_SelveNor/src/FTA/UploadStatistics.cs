@@ -1,10 +1,12 @@
+using System;
+
 namespace SelveNor.FTA
 {
     /// <summary>
     /// Throughput sample of an upload: the rate in bytes per second. The transferred count its
     /// caller passes is not kept: nothing reads it.
     /// </summary>
-    [SerializablePortable]
+    [Serializable]
     public class UploadStatistics
     {
         public UploadStatistics(long transferred, long bytesPerSecond)

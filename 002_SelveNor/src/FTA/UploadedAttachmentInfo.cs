@@ -1,6 +1,8 @@
+using System;
+
 namespace SelveNor.FTA
 {
-	[SerializablePortable]
+	[Serializable]
 	public class UploadedAttachmentInfo
 	{
 		public string Id { get; set; }
