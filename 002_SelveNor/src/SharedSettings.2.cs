@@ -381,8 +381,7 @@ namespace SelveNor
 			{
 				if (!string.IsNullOrEmpty(DefaultBaseUrl))
 				{
-				    var urlAndProtocol = UrlAndProtocol.Parse(DefaultBaseUrl);
-                    return urlAndProtocol.ToUri();
+				    return UrlAndProtocol.Parse(DefaultBaseUrl).ToUri();
 				}
 			}
 			catch (Exception ex)

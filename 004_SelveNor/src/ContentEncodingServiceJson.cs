@@ -39,7 +39,7 @@ namespace SelveNor {
         }
 
         private static ResponseContentParserJson CreateJsonParser(HttpResponseData response) {
-            return new ResponseContentParserJson((string)response.Response);
+            return new ResponseContentParserJson(response.Response);
         }
 
 

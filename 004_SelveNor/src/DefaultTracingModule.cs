@@ -131,7 +131,7 @@ namespace SelveNor
             {
                 // Environment variables in the configured folder, such as %TEMP%, are expanded
                 // before it is tried.
-                string settingsLogFolder = ((ValueSet<object>)WindowsClassFactory.Instance.SettingsProvider.CurrentSettings.Settings.GetValue("WriteLogsFolder")).Value as string;
+                string settingsLogFolder = WindowsClassFactory.Instance.SettingsProvider.CurrentSettings.Settings.GetValue("WriteLogsFolder").Value as string;
                 if (!string.IsNullOrEmpty(settingsLogFolder))
                 {
                     yield return new KeyValuePair<string, bool>(Environment.ExpandEnvironmentVariables(settingsLogFolder), false);
@@ -209,7 +209,7 @@ namespace SelveNor
                     this.CoreTraceFolder = traceSource;
                     // fill up WriteResponse if requested
 
-                    this.WebResponseFolder = ((ValueSet<object>)settings.Settings.GetValue("WriteWebResponse")).Value as string;
+                    this.WebResponseFolder = settings.Settings.GetValue("WriteWebResponse").Value as string;
                     if (string.IsNullOrEmpty(this.WebResponseFolder))
                     {
                         if (AssumeVerbose || settings.IsVerboseLoggingEnabled)
@@ -242,7 +242,7 @@ namespace SelveNor
                     }
 
                     // setup single-file logging if needed
-                    string logFile = ((ValueSet<object>)settings.Settings.GetValue("TraceFile")).Value as string;
+                    string logFile = settings.Settings.GetValue("TraceFile").Value as string;
                     if (string.IsNullOrEmpty(logFile))
                     {
                         bool isNetwork;

@@ -137,8 +137,7 @@ namespace SelveNor
             webRequest.SendChunked = GetBoolPolicySetting("UploadRequestChunked") ?? false;
             // Value is in milliseconds: 300000000 ms is about 83 hours per read or write.
             webRequest.ReadWriteTimeout = 300000000; // We might take a while getting the data up there.
-            // -1 is Timeout.Infinite.
-            webRequest.Timeout = -1; // This is the connect timeout. Do not use it, infinte.
+            webRequest.Timeout = System.Threading.Timeout.Infinite; // This is the connect timeout. Do not use it, infinte.
         }
         
         public ISharedSettingsValueProvider SharedSettings { get; set; }

@@ -132,7 +132,7 @@ namespace SelveNor
         private WebLoginPreference? OptionWebLoginPreferenceIfKnown(WebLoginFlowVersion loginFlow)
         {
             if (_optionWebLoginPreference.HasValue) { return _optionWebLoginPreference.Value; }
-            if (!ServerUsesSessionKeys.HasValue) { return (WebLoginPreference?) null; }
+            if (!ServerUsesSessionKeys.HasValue) { return null; }
 
             // Session-key servers offer SAML in an external browser and session login embedded;
             // legacy servers offer only embedded SAML.

@@ -236,7 +236,7 @@ namespace SelveNor
 					// Fills the bar in proportion to bytes sent; unknown size or an error fills it
 					// completely. Example: 300 of 1200 bytes on a 200-pixel row gives 50 pixels.
 					int width = (int)(e.Bounds.Width * (item.BytesTotal <= 0 || item.IsError ? 1 : (double)num / item.BytesTotal));
-					e.Graphics.FillRectangle(br, new Rectangle(e.Bounds.Left, e.Bounds.Top, (int)width, e.Bounds.Height));
+					e.Graphics.FillRectangle(br, new Rectangle(e.Bounds.Left, e.Bounds.Top, width, e.Bounds.Height));
 				}
 
 				e.Handled = true;

@@ -29,8 +29,7 @@ namespace SelveNor
             InfragisticsFormSkinFactory.Register();
             
             // The UI culture is set before the skins and localization loaders below are built.
-            var settingsLoader = factory.CreatePolicy<ISettingsLoader>();
-            settingsLoader.SetUiCulture();
+            factory.CreatePolicy<ISettingsLoader>().SetUiCulture();
             
             // An explicit EnableShellIcons policy wins; otherwise shell icons are enabled only in
             // a 32-bit process.
@@ -48,12 +47,10 @@ namespace SelveNor
 
             // The file, XML resource and registry loaders are registered in this order after the
             // branding filter is set.
-            FileLocalizationLoader fileLocalizationLoader = new FileLocalizationLoader(settingsProvider, localizationFactory, factory.CreatePolicy<IMimeDatabase>());
-            factory.Register(fileLocalizationLoader);
+            factory.Register(new FileLocalizationLoader(settingsProvider, localizationFactory, factory.CreatePolicy<IMimeDatabase>()));
 
 
-            XmlResourceManagerLocalizationLoader xmlResourceManagerLocalizationLoader = new XmlResourceManagerLocalizationLoader(settingsProvider, localizationFactory);
-            factory.Register(xmlResourceManagerLocalizationLoader);
+            factory.Register(new XmlResourceManagerLocalizationLoader(settingsProvider, localizationFactory));
 
             factory.Register(new RegistryLocalizationLoader(localizationFactory));
 

@@ -436,8 +436,7 @@ namespace SelveNor
                     {
                         foreach (OperationDescription od in result.AddServiceEndpoint(interfaceType, serviceBinding, uri).Contract.Operations)
                         {
-                            DataContractSerializerOperationBehavior dataContractBehavior = od.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                                as DataContractSerializerOperationBehavior;
+                            DataContractSerializerOperationBehavior dataContractBehavior = od.Behaviors.Find<DataContractSerializerOperationBehavior>();
                             if (dataContractBehavior == null)
                             {
                                 dataContractBehavior = new DataContractSerializerOperationBehavior(od);

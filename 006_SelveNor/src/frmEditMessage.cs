@@ -219,8 +219,7 @@ namespace SelveNor
 
 		static string[] ValidateRecipients(string[] emails) {
             using (var uploader = new FTA.Uploader(ClassFactory.Instance)) {
-                var errors = uploader.ValidateRecipients(emails);
-                return errors;
+                return uploader.ValidateRecipients(emails);
             }
         }
 

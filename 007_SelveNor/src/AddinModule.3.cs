@@ -231,7 +231,7 @@ namespace SelveNor
             // kept after this send.
             Logic.AddressProcessor.ResetWarnings(
                             settings.WarnOnSendToDistributionList ?
-                                FormUtils.WindowFromHandle(progressWindow as IProgressWindow) :
+                                FormUtils.WindowFromHandle(progressWindow) :
                                 null);
 
             try
@@ -503,7 +503,7 @@ namespace SelveNor
 
             IProgressWindowAction policy;
             classUtilities.CreatePolicy(out policy);
-            policy.Window = progressWindow as IProgressWindow;
+            policy.Window = progressWindow;
             policy.ComposeWindow = ActiveWindow;
 
             try
@@ -623,7 +623,7 @@ namespace SelveNor
 
                     if (problem != null)
                     {
-                        var ane = FormUtils.FormLogicServices.ResolveErrors(progressWindow as IProgressWindow, problem);
+                        var ane = FormUtils.FormLogicServices.ResolveErrors(progressWindow, problem);
 
                         switch(ane)
                         {

@@ -122,7 +122,7 @@ namespace SelveNor
                     var word = Activator.CreateInstance(typeFound);
                     if (word != null)
                     {
-                        var dlg = OutlookProcessingLogic.GetComProperty(word, "FileDialog", 1);
+                        var dlg = OutlookProcessingLogic.GetComProperty(word, "FileDialog", msoFileDialogOpen);
                         // Each optional property is set in its own try block. A failure to set one
                         // does not stop the dialog from showing.
                         try 

@@ -785,8 +785,7 @@ namespace SelveNor
 				{
 					// Inline responses sit inside the explorer, so the search starts from its
 					// "rctrl_renwnd32" children instead of the window itself.
-					var rootWindows = GetChildWindowsByClasses(Hwnd, new[] { "rctrl_renwnd32" });
-					return rootWindows;
+					return GetChildWindowsByClasses(Hwnd, new[] { "rctrl_renwnd32" });
 				}
 			}
 		}

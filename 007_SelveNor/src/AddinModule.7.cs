@@ -23,7 +23,6 @@ namespace SelveNor
             /// </summary>
             private IEnumerable<Outlook.Attachment> GetInnerAttachments()
             {
-                var callingClass = this;
                 var attachments = Attachments;
                 // A null collection ends the sequence without yielding anything.
                 if (attachments == null)
@@ -33,13 +32,13 @@ namespace SelveNor
 
                 // The body format is read once before the loop, because the inline test for each
                 // attachment depends on it.
-                var isHtml = OutlookProcessingLogic.IsFormatHtml(callingClass.comItem);
+                var isHtml = OutlookProcessingLogic.IsFormatHtml(comItem);
                 // Outlook collections are 1-based, so the loop runs from 1 through Count
                 // inclusive.
                 for (int idx = 1; idx <= attachments.Count; idx++)
                 {
                     var attachment = attachments[idx];
-                    if (callingClass.FileAttachmentsOnly)
+                    if (FileAttachmentsOnly)
                     {
                         // A null result (detection failed) is not "true", so an attachment whose
                         // kind cannot be decided is still treated as a file attachment.

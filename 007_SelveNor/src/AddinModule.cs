@@ -352,9 +352,9 @@ namespace SelveNor
 
 			using (var itemContainer = new SelveNor.ItemContainers.OutlookItemContainerInspector(this, inspector, releaseCurrentItem))
 			{
-				// External item ids are requested for every mode except zero and
+				// External item ids are requested for every mode except NoCreate and
 				// CreateRegisterOnly.
-				var id = itemContainer.GetCurrentItemId((int)allowExternal != 0 && allowExternal != GetProgressWindowMode.CreateRegisterOnly, null);
+				var id = itemContainer.GetCurrentItemId(allowExternal != GetProgressWindowMode.NoCreate && allowExternal != GetProgressWindowMode.CreateRegisterOnly, null);
 				currentItem = itemContainer.CurrentItem;
 				return ForceGetProgressWindowByItemId(id, itemContainer, allowExternal);
 			}
@@ -393,7 +393,7 @@ namespace SelveNor
 							var cInspector = taskPane.Control as IContainsProgressWindowInspector;
 							var ff = (IProgressWindowInspector)
 									(cInspector != null
-										? cInspector.GetInspector(allowExternal != 0)
+										? cInspector.GetInspector(allowExternal != GetProgressWindowMode.NoCreate)
 										: taskPane.Control as IProgressWindowInspector);
 							// A disposed control left in the pane is treated as not found so a
 							// fresh one can be made.

@@ -161,7 +161,7 @@ namespace SelveNor
                 // Auto upload is unavailable when the add-in is limited to private messages or no
                 // API key is resolved.
                 return !settings.EnableOnlyPrivateMessageWithPlugin &&
-                       !string.IsNullOrEmpty(((SharedSettingsData)settings).ResolvedApiKey);
+                       !string.IsNullOrEmpty(settings.ResolvedApiKey);
             }
         }
 
@@ -456,7 +456,7 @@ namespace SelveNor
                     // The rest of the threshold is left for the other attachments. With a
                     // 10,000,000-byte threshold and a 4,000,000-byte new file, the others need
                     // 6,000,000 bytes combined.
-                    auto -= (long)newFileSize;
+                    auto -= newFileSize;
                 }
                 bool selectedAttachmentUploaded = false;
                 if (!doUploadSelectedAttachment && (selectedAttachment != null))

@@ -176,7 +176,7 @@ namespace SelveNor
                 {
                     unknownForObject = Marshal.GetIUnknownForObject(oMAPIObject);
                     Guid IID_PROP = new Guid(IID_IMAPIProp);
-                    if (0 == Marshal.QueryInterface(unknownForObject, ref IID_PROP, out propIntPtr))
+                    if (S_OK == Marshal.QueryInterface(unknownForObject, ref IID_PROP, out propIntPtr))
                     {
                         // C# forbids yield return inside a try that has a catch, so the value is
                         // kept here and yielded after the try.

@@ -77,8 +77,7 @@ namespace SelveNor.FTA
 				foreach (var pair in newChunks)
 					allChunks[pair.Key] = pair.Value;
 
-				var result = allChunks.Values.OrderBy(c => c.Element.Id).ToArray();
-				return result;
+				return allChunks.Values.OrderBy(c => c.Element.Id).ToArray();
 			}
 		}
 

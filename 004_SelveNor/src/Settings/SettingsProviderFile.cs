@@ -302,7 +302,7 @@ namespace SelveNor.Settings
 
 		private void ReadLastPolicyXml(SharedSettings instance)
 		{
-			Uri uri = ((SharedSettingsData) instance).ResolveUri();
+			Uri uri = instance.ResolveUri();
 			if (uri != null)
 			{
 				string filePath = this.GetServerXmlFilePath(uri);
@@ -491,7 +491,7 @@ namespace SelveNor.Settings
 				{
 					// Every instance stored here reads its values through the worker's value
 					// provider.
-					value.Settings = (ISharedSettingsValueProvider) this._worker.ValueProvider;
+					value.Settings = this._worker.ValueProvider;
 				}
 				this._currentInstance = value;
 			}
@@ -561,7 +561,7 @@ namespace SelveNor.Settings
 								this.LastModifiedUtc = prev_LastModifiedUtc;
 							}
 
-							this.currentInstance.Settings = (ISharedSettingsValueProvider) this._worker.ValueProvider;
+							this.currentInstance.Settings = this._worker.ValueProvider;
 							try
 							{
 								// A failure reading the stored server response is only traced, and

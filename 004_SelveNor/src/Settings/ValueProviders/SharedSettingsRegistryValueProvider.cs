@@ -213,8 +213,7 @@ namespace SelveNor.Settings.ValueProviders {
                 // Names are read once and kept after Close; only the handle is reopened. A missing
                 // key gives an empty array.
                 string[] names = this.valueNames ?? this.RegKey?.GetValueNames() ?? new string[0];
-                var temp = names;
-                this.valueNames = temp;
+                this.valueNames = names;
                 return names;
             }
 
