@@ -601,10 +601,10 @@ namespace SelveNor {
                 // DefaultValue.
                 if (firstAttribute == null) firstAttribute = attr; // The first configured attribute is the default for this value
                 // If a legacyversion existed and there is a matching version - use that value. Otherwise, continue with the server's configured value.
-                var lXPath = attr.LegacyVersionData;
+                var legacyVersionData = attr.LegacyVersionData;
 
                 string legaciesXp = null;
-                if (string.IsNullOrEmpty(lXPath)) { } // Nothing to do here
+                if (string.IsNullOrEmpty(legacyVersionData)) { } // Nothing to do here
                 else {
                     var ver = state.Version;
 
@@ -612,7 +612,7 @@ namespace SelveNor {
                         // LegacyVersionData is a '|'-separated list of version/XPath pairs. The
                         // list must have an even number of parts; otherwise it is ignored and the
                         // plain XPath applies.
-                        var lsplit = lXPath.Split('|');
+                        var lsplit = legacyVersionData.Split('|');
                         if (lsplit.Length % 2 == 0) {
                             // Pairs are checked from the last to the first, and the first pair
                             // whose version is greater than state.Version wins. With "5|a|10|b"

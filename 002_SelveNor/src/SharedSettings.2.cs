@@ -65,14 +65,14 @@ namespace SelveNor
 			{
 				foreach(var item in list)
 				{
-					T? anum = ParseAsEnum<T>(item);
-					if(anum != null) yield return anum.Value;
+					T? enumValue = ParseAsEnum<T>(item);
+					if(enumValue != null) yield return enumValue.Value;
 				}
 			}
 			else
 			{
-				T? anum = ParseAsEnum<T>(val);
-				if(anum != null) yield return anum.Value;
+				T? enumValue = ParseAsEnum<T>(val);
+				if(enumValue != null) yield return enumValue.Value;
 			}
 		}
 		
@@ -493,13 +493,13 @@ namespace SelveNor
 	public class UploadHttpReader
 	{
 		private readonly IExceptionFactory exceptionFactory;
-		private readonly IContentEncodingService xmlEncoder;
+		private readonly IContentEncodingService contentEncoding;
 		private readonly IHttpRequestServiceFactory httpRequestServiceFactory;
 
-		public UploadHttpReader(IExceptionFactory exceptionFactory, IContentEncodingService xmlEncoder, IHttpRequestServiceFactory httpRequestServiceFactory)
+		public UploadHttpReader(IExceptionFactory exceptionFactory, IContentEncodingService contentEncoding, IHttpRequestServiceFactory httpRequestServiceFactory)
 		{
 			this.exceptionFactory = exceptionFactory;
-			this.xmlEncoder = xmlEncoder;
+			this.contentEncoding = contentEncoding;
 			this.httpRequestServiceFactory = httpRequestServiceFactory;
 
 			this.ExpectHttpStatus = ExpectHttpStatus.ExpectHttpOK;
@@ -603,7 +603,7 @@ namespace SelveNor
 			{
 				try
 				{
-					var parser = xmlEncoder.CreateParser(responseData);
+					var parser = contentEncoding.CreateParser(responseData);
 					var httpStatusCode = (HttpStatusCode) responseData.StatusCode;
 					UploadErrorCode errorCode;
 					switch (httpStatusCode)

@@ -297,7 +297,7 @@ namespace SelveNor
         /// <summary>
         /// A new array on each read, so callers changing it do not alter the default.
         /// </summary>
-        private static string[] DefaultMessageArray => DefaultLanguages.Split(',');
+        private static string[] DefaultLanguageArray => DefaultLanguages.Split(',');
 
         [ServerConfigurableStringArraySetting("Languages", ValueSeparators = ",;")]
         [System.ComponentModel.DefaultValue(DefaultLanguages)]
@@ -305,7 +305,7 @@ namespace SelveNor
         {
             get
             {
-                return languages ?? DefaultMessageArray;
+                return languages ?? DefaultLanguageArray;
             }
             set
             {
@@ -327,7 +327,7 @@ namespace SelveNor
                     var dup = new HashSet<string>(value);
                     // Inserting each default at the same index walking the list backwards leaves
                     // them in their original order.
-                    foreach (var def in DefaultMessageArray.Reverse())
+                    foreach (var def in DefaultLanguageArray.Reverse())
                     {
                         if (dup.Add(def))
                         {

@@ -148,16 +148,16 @@ namespace SelveNor
         }
         private void PopulateTraceHandler(UnloadTraceHandler traceHandler, object traceHost)
         {
-            using (var ignoreTraceListener = new CatchListener())
+            using (var bufferingListener = new CatchListener())
             {
                 try
                 {
                     // Trace output produced while the log file is still being chosen has no file
                     // listener yet, so this catcher buffers it and the finally block replays it.
-                    Trace.Listeners.Add(ignoreTraceListener);
+                    Trace.Listeners.Add(bufferingListener);
 
                     SharedSettings settings = WindowsClassFactory.Instance.SettingsProvider.CurrentSettings;
-                    string traceSource = null;
+                    string traceFolder = null;
 
                     foreach (KeyValuePair<string, bool> pathCandidate in PathCandidates)
                     {
@@ -178,7 +178,7 @@ namespace SelveNor
                                 byte[] testBytes = Guid.NewGuid().ToByteArray();
                                 writeToTest.Write(testBytes, 0, testBytes.Length);
                             }
-                            traceSource = dir.FullName;
+                            traceFolder = dir.FullName;
                             break;
                         }
                         catch (IOException)
@@ -187,7 +187,7 @@ namespace SelveNor
                             {
                                 throw;
                             }
-                            traceSource = null;
+                            traceFolder = null;
                         }
                         finally
                         {
@@ -206,7 +206,7 @@ namespace SelveNor
                         }
                     }
 
-                    this.CoreTraceFolder = traceSource;
+                    this.CoreTraceFolder = traceFolder;
                     // fill up WriteResponse if requested
 
                     this.WebResponseFolder = settings.Settings.GetValue("WriteWebResponse").Value as string;
@@ -214,10 +214,10 @@ namespace SelveNor
                     {
                         if (AssumeVerbose || settings.IsVerboseLoggingEnabled)
                         {
-                            // If no candidate passed the write check, traceSource is null here.
+                            // If no candidate passed the write check, traceFolder is null here.
                             // Path.Combine then throws, and the outer catch reports it, so no log
                             // listener is added.
-                            this.WebResponseFolder = Path.Combine(traceSource, "webResponses");
+                            this.WebResponseFolder = Path.Combine(traceFolder, "webResponses");
                             try
                             {
                                 if (!Directory.Exists(this.WebResponseFolder))
@@ -248,7 +248,7 @@ namespace SelveNor
                         bool isNetwork;
                         try
                         {
-                            isNetwork = NativeMethods.PathIsNetworkPath(traceSource);
+                            isNetwork = NativeMethods.PathIsNetworkPath(traceFolder);
                         }
                         catch
                         {
@@ -262,7 +262,7 @@ namespace SelveNor
                         }
                         else
                         {
-                            logFile = traceSource;
+                            logFile = traceFolder;
                         }
                         if (!Directory.Exists(logFile))
                         {
@@ -310,11 +310,11 @@ namespace SelveNor
                 finally
                 {
                     Trace.Flush();
-                    Trace.Listeners.Remove(ignoreTraceListener);
+                    Trace.Listeners.Remove(bufferingListener);
                     // The buffered text is replayed only after the catcher is removed, so it
                     // reaches the listeners added during setup instead of being appended to the
                     // catcher itself.
-                    Trace.WriteLine(ignoreTraceListener.ToString());
+                    Trace.WriteLine(bufferingListener.ToString());
                 }
             }
         }

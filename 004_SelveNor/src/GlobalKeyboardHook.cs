@@ -129,8 +129,8 @@ namespace SelveNor
                             KeyEventArgs kea = new KeyEventArgs(key | keyMods.KeyModifiers);
 
                             // Call this delegate
-                            bool bUp = (((lParam.ToInt64() & 0x80000000) >> 31) == 0);
-                            KeyEventHandler eh = (KeyEventHandler)ehl[bUp ? KeyDownEventKey : KeyUpEventKey];
+                            bool isKeyDown = (((lParam.ToInt64() & 0x80000000) >> 31) == 0);
+                            KeyEventHandler eh = (KeyEventHandler)ehl[isKeyDown ? KeyDownEventKey : KeyUpEventKey];
                             if (eh != null) eh(this, kea);
 
                             // Handled?

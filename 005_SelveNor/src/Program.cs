@@ -39,7 +39,7 @@ namespace SelveNor
 
         /// <summary>
         /// Entry point. The exit code is whatever the last failing WriteError stored in
-        /// errorCodeExit, and stays 0 (Success) if nothing failed. Main2 catches its own
+        /// errorCodeExit, and stays 0 (Success) if nothing failed. Run catches its own
         /// exceptions, so the finally block mainly ensures the class factory is shut down on every
         /// path before the code is returned.
         /// </summary>
@@ -47,7 +47,7 @@ namespace SelveNor
         {
             try
             {
-                Main2(args);
+                Run(args);
             }
             finally
             {
@@ -86,7 +86,7 @@ namespace SelveNor
         /// means no work, no help and no error: then the banner and usage are printed and the exit
         /// code becomes WrongParameters.
         /// </summary>
-        static void Main2(string[] args)
+        static void Run(string[] args)
         {
             // Set to true when help was shown, work was done or an exception was reported. It
             // suppresses the trailing usage dump.

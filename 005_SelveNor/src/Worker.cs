@@ -136,11 +136,11 @@ namespace SelveNor
 		/// </summary>
 		private string[] GetAllRecipients()
 		{
-			List<string> recievers = new List<string>();
-			if ( EmailTo != null ) recievers.AddRange( EmailTo );
-			if ( EmailCc != null ) recievers.AddRange( EmailCc );
-			if ( EmailBcc != null ) recievers.AddRange( EmailBcc );
-			return recievers.ToArray();
+			List<string> recipients = new List<string>();
+			if ( EmailTo != null ) recipients.AddRange( EmailTo );
+			if ( EmailCc != null ) recipients.AddRange( EmailCc );
+			if ( EmailBcc != null ) recipients.AddRange( EmailBcc );
+			return recipients.ToArray();
 		}
 
 		public void SetUploader(Uploader uploader)

@@ -112,17 +112,16 @@ namespace SelveNor
             // Restore previous selected index or try to select a appropriate default                
             if (prevSelected == null || !SelectOption(prevSelected.Value))
             {
-                // Despite its name, this stays true only when none of the preferred defaults could
-                // be selected.
-                bool found = true;
+                // Stays true only when none of the preferred defaults could be selected.
+                bool noneSelected = true;
                 foreach (SecureOption so in settings.GetDefaultSecureOptionPreferences())
                     if (SelectOption(so))
                     {
-                        found = false;
+                        noneSelected = false;
                         break;
                     }
                 // Falls back to the first row, which exists because the list is never empty.
-                if (found)
+                if (noneSelected)
                     SetDefaultOption();
             }
 

@@ -655,7 +655,7 @@ namespace SelveNor
 			}
 		}
 
-		private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+		private void bgCheck_DoWork(object sender, DoWorkEventArgs e)
 		{
 			e.Result = PerformLogOn((LogOnParameters)e.Argument);
 		}
@@ -680,7 +680,7 @@ namespace SelveNor
 
 		[SuppressMessage("Microsoft.Usage", "CA2000:DisposeObjectsBeforeLosingScope", MessageId = "2#", Justification = "Should not dispose objects.")]
 		[SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope", MessageId = "3#", Justification = "Should not dispose objects.")]
-		private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		private void bgSignIn_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			try
 			{
@@ -760,7 +760,7 @@ namespace SelveNor
 			EnableRunButtons(!this.bgCheck.IsBusy && !this.bgAutoSignIn.IsBusy, pollSaml);
 		}
 
-		private void EmailBox_Validated(object sender, EventArgs e)
+		private void UserNameBox_Validated(object sender, EventArgs e)
 		{
 			this.UserNameBox.Text = this.UserNameBox.Text.Trim();
 		}
@@ -1049,7 +1049,7 @@ namespace SelveNor
 			return userAgentString?.ToString();
 		}
 
-		private async void lnkSignInStandard_Click(object sender, EventArgs e)
+		private async void lnkSignInRestart_Click(object sender, EventArgs e)
 		{
 			if (!await AnalyzeSamlBrowserAsync())
 			{
@@ -1534,7 +1534,7 @@ namespace SelveNor
 			}
 		}
 
-		private void lnkLoginSession_Click(object sender, EventArgs e)
+		private void lnkSignInStandard_Click(object sender, EventArgs e)
 		{
 			this.ExecuteWebLogin(WebLoginFlowVersion.Session);
 		}
@@ -1778,7 +1778,7 @@ namespace SelveNor
 			resources.ApplyResources(this.UserNameBox, "UserNameBox");
 			this.tableLayoutPanel1.SetColumnSpan(this.UserNameBox, 2);
 			this.UserNameBox.Name = "UserNameBox";
-			this.UserNameBox.Validated += new System.EventHandler(this.EmailBox_Validated);
+			this.UserNameBox.Validated += new System.EventHandler(this.UserNameBox_Validated);
 			// 
 			// flowLayoutSignInOptions
 			// 
@@ -1806,7 +1806,7 @@ namespace SelveNor
 			resources.ApplyResources(this.lnkSignInStandard, "lnkSignInStandard");
 			this.tableLayoutPanel1.SetColumnSpan(this.lnkSignInStandard, 3);
 			this.lnkSignInStandard.Name = "lnkSignInStandard";
-			this.lnkSignInStandard.Click += new System.EventHandler(this.lnkLoginSession_Click);
+			this.lnkSignInStandard.Click += new System.EventHandler(this.lnkSignInStandard_Click);
 			// 
 			// btnConnect
 			// 
@@ -1845,7 +1845,7 @@ namespace SelveNor
 			// 
 			resources.ApplyResources(this.lnkSignInRestart, "lnkSignInRestart");
 			this.lnkSignInRestart.Name = "lnkSignInRestart";
-			this.lnkSignInRestart.Click += new System.EventHandler(this.lnkSignInStandard_Click);
+			this.lnkSignInRestart.Click += new System.EventHandler(this.lnkSignInRestart_Click);
 			// 
 			// lnkOpenDefaultBrowser
 			// 
@@ -1898,13 +1898,13 @@ namespace SelveNor
 			// 
 			// bgCheck
 			// 
-			this.bgCheck.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
-			this.bgCheck.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker1_RunWorkerCompleted);
+			this.bgCheck.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgCheck_DoWork);
+			this.bgCheck.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgSignIn_RunWorkerCompleted);
 			// 
 			// bgAutoSignIn
 			// 
 			this.bgAutoSignIn.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgAutoSignIn_DoWork);
-			this.bgAutoSignIn.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker1_RunWorkerCompleted);
+			this.bgAutoSignIn.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgSignIn_RunWorkerCompleted);
 			// 
 			// timerCheckSaml
 			// 
@@ -1919,7 +1919,7 @@ namespace SelveNor
 			// bgVerifyApiKey
 			// 
 			this.bgVerifyApiKey.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgVerifyApiKey_DoWork);
-			this.bgVerifyApiKey.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker1_RunWorkerCompleted);
+			this.bgVerifyApiKey.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgSignIn_RunWorkerCompleted);
 			// 
 			// bgSamlLoginExternal
 			// 

@@ -149,7 +149,7 @@ namespace SelveNor
         /// processed, fails, or polling is cancelled. The argument must be the session id passed by
         /// RunFetchUploadData.
         /// </summary>
-        private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void bgUpload_DoWork(object sender, DoWorkEventArgs e)
         {
             var sids = new[] { (Guid)e.Argument };
             var elementId = _elementId;
@@ -222,7 +222,7 @@ namespace SelveNor
             }
         }
 
-        private void bgWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void bgUpload_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // Progress and completion can arrive after the form is closed, so a disposed form is
             // left untouched.
@@ -269,7 +269,7 @@ namespace SelveNor
             }
         }
 
-        private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void bgUpload_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (IsDisposed) { return; }
             try
@@ -664,9 +664,9 @@ namespace SelveNor
             // 
             this.bgUpload.WorkerReportsProgress = true;
             this.bgUpload.WorkerSupportsCancellation = true;
-            this.bgUpload.DoWork += new DoWorkEventHandler(this.bgWorker_DoWork);
-            this.bgUpload.ProgressChanged += new ProgressChangedEventHandler(this.bgWorker_ProgressChanged);
-            this.bgUpload.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bgWorker_RunWorkerCompleted);
+            this.bgUpload.DoWork += new DoWorkEventHandler(this.bgUpload_DoWork);
+            this.bgUpload.ProgressChanged += new ProgressChangedEventHandler(this.bgUpload_ProgressChanged);
+            this.bgUpload.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.bgUpload_RunWorkerCompleted);
             // 
             // bgCreateLink
             // 

@@ -216,8 +216,8 @@ namespace SelveNor {
       xml2.LoadXml(xml);
       
       var nsmgr = new XmlNamespaceManager(xml2.NameTable);
-      string selveNorNs = xml2.DocumentElement.NamespaceURI;
-      nsmgr.AddNamespace("ns", selveNorNs);
+      string customUiNs = xml2.DocumentElement.NamespaceURI;
+      nsmgr.AddNamespace("ns", customUiNs);
 
       var sharedDataProvider = settingsProviderFile.SharedDataProvider;
       if (sharedDataProvider != null) {
@@ -308,7 +308,7 @@ namespace SelveNor {
               var replacedNode = xml2.SelectSingleNode("ns:customUI/ns:ribbon", nsmgr);
               if (replacedNode == null) {
                 Utils.TraceError("Unable to locate element to replace for ribbon " + ribbonId
-                    + ": path ns:customUI/ns:ribbon does not resolve to an XML element with namespace " + selveNorNs
+                    + ": path ns:customUI/ns:ribbon does not resolve to an XML element with namespace " + customUiNs
                     + ". Check the namespace.");
               } else {
                 var clonedNode = xml2.ImportNode(ribbonElement, true);

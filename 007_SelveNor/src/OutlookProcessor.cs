@@ -553,12 +553,12 @@ namespace SelveNor
 
                 // Any attachment that survives removal aborts the conversion, so those files do
                 // not go out unprotected.
-                var stilUploadFiles = GetListOfAttachments(checkAttachments);
-                if (!string.IsNullOrEmpty(stilUploadFiles))
+                var remainingAttachments = GetListOfAttachments(checkAttachments);
+                if (!string.IsNullOrEmpty(remainingAttachments))
                 {
                     MessageBox.Show(
                         FormUtils.WindowFromHandle(wnd),
-                        string.Format(System.Globalization.CultureInfo.InvariantCulture, AddinResources.UnableToRemoveAttachments, stilUploadFiles),
+                        string.Format(System.Globalization.CultureInfo.InvariantCulture, AddinResources.UnableToRemoveAttachments, remainingAttachments),
                         _mdl.AddinName,
                         MessageBoxButtons.OKCancel,
                         MessageBoxIcon.Error);

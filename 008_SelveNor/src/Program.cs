@@ -40,7 +40,7 @@ namespace SelveNor
 		static bool ProcessArgs(string[] args, bool treatEmptyParametersAsNonSilent)
 		{
 			SelveNor.WCF.IUploaderService agentService = null;
-			bool canRunUI = false;
+			bool handledByRunningAgent = false;
 			bool agentClosed = false;
 
 			using ( SelveNor.WCF.WcfHelper wcfHelper = ClassFactory.Instance.CreatePolicy<SelveNor.WCF.WcfHelper>() )
@@ -173,15 +173,15 @@ namespace SelveNor
 					// with no files and no switch.
 					if ( silent ?? true )
 					{
-						canRunUI = true;
+						handledByRunningAgent = true;
 					}
 					else
 					{
 						try
 						{
-							// ObjectDisposedException leaves canRunUI false, so this process
+							// ObjectDisposedException leaves handledByRunningAgent false, so this process
 							// starts its own agent.
-							canRunUI = agentService.ShowInterface();
+							handledByRunningAgent = agentService.ShowInterface();
 						}
 						catch ( ObjectDisposedException )
 						{ }
@@ -189,16 +189,16 @@ namespace SelveNor
 				}
 				catch ( EndpointNotFoundException )
 				{
-					canRunUI = false;
+					handledByRunningAgent = false;
 				}
 				catch ( Exception ex )
 				{
 					Trace.TraceError(ex.ToString());
-					canRunUI = false;
+					handledByRunningAgent = false;
 				}
 			}
 
-			return canRunUI || agentClosed;
+			return handledByRunningAgent || agentClosed;
 		}
 
 		static void ConfigureWebBrowser()

@@ -130,7 +130,7 @@ namespace SelveNor
             }
         }
 
-        private Control PHandle
+        private Control ContentPanel
         {
             get { return pnlContent; }
         }
@@ -157,7 +157,7 @@ namespace SelveNor
                 }
 
                 var index = 0;
-                var controlCollection = PHandle.Controls;
+                var controlCollection = ContentPanel.Controls;
                 var sortedItems = new List<BatchElement>(items);
 
                 // Moves every Zipped item to the end, walking backwards. laststarted stays at the
@@ -202,8 +202,8 @@ namespace SelveNor
                     {
                         if (b == null)
                         {
-                            b = FormUtils.SuspendRedraw(PHandle);
-                            PHandle.SuspendLayout();                            
+                            b = FormUtils.SuspendRedraw(ContentPanel);
+                            ContentPanel.SuspendLayout();                            
                         }
 
                         c = new ViewQueueElement();
@@ -239,8 +239,8 @@ namespace SelveNor
                 {
                     if (b == null)
                     {
-                        b = FormUtils.SuspendRedraw(PHandle);
-                        PHandle.SuspendLayout();
+                        b = FormUtils.SuspendRedraw(ContentPanel);
+                        ContentPanel.SuspendLayout();
                     }
                     Utils.TraceVerbose("before remove");
                     controlCollection.Remove(c);
@@ -259,7 +259,7 @@ namespace SelveNor
                 // order they were taken in.
                 if (b != null)
                 {
-                    PHandle.ResumeLayout();
+                    ContentPanel.ResumeLayout();
                     b.Dispose();
                 }
                 Utils.TraceVerbose("updatewith cleared");

@@ -270,7 +270,7 @@ namespace SelveNor
       }
     }
 
-    private void listView1_ItemCheck(object sender, ItemCheckEventArgs e)
+    private void listView_ItemCheck(object sender, ItemCheckEventArgs e)
     {
       // disable changes to items that cannot be uploaded
       if (!OkToUpload(this.listView.Items[e.Index]))
@@ -302,7 +302,7 @@ namespace SelveNor
       UpdateTotals(checkedOnly ? this.lblCheckedItems : this.lblDiscoveredItems, this.GetFiles(checkedOnly));
     }
 
-    private void listView1_ItemChecked(object sender, ItemCheckedEventArgs e)
+    private void listView_ItemChecked(object sender, ItemCheckedEventArgs e)
     {
       UpdateTotals(true);
       EnableOkButton();
@@ -443,7 +443,7 @@ namespace SelveNor
       this.Close();
     }
 
-    private void listView1_DrawItem(object sender, DrawListViewItemEventArgs e)
+    private void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
     {
       if (OkToUpload(e.Item))
       {

@@ -99,9 +99,9 @@ namespace SelveNor
       this.listView.Sorting = SortOrder.Ascending;
       this.listView.UseCompatibleStateImageBehavior = false;
       this.listView.View = View.Details;
-      this.listView.DrawItem += new DrawListViewItemEventHandler(this.listView1_DrawItem);
-      this.listView.ItemCheck += new ItemCheckEventHandler(this.listView1_ItemCheck);
-      this.listView.ItemChecked += new ItemCheckedEventHandler(this.listView1_ItemChecked);
+      this.listView.DrawItem += new DrawListViewItemEventHandler(this.listView_DrawItem);
+      this.listView.ItemCheck += new ItemCheckEventHandler(this.listView_ItemCheck);
+      this.listView.ItemChecked += new ItemCheckedEventHandler(this.listView_ItemChecked);
 
       resources.ApplyResources(this.columnHeaderFileName, "columnHeaderFileName");
       resources.ApplyResources(this.columnHeaderLastModified, "columnHeaderLastModified");

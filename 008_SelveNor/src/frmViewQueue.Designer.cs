@@ -85,7 +85,7 @@ namespace SelveNor
 			// 
 			this.notifyIcon.ContextMenuStrip = this.contextMenuStrip;
 			resources.ApplyResources(this.notifyIcon, "notifyIcon");
-			this.notifyIcon.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon1_MouseDoubleClick);
+			this.notifyIcon.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon_MouseDoubleClick);
 			// 
 			// btnClose
 			// 
@@ -94,7 +94,7 @@ namespace SelveNor
 			this.btnClose.Name = "btnClose";
 			this.btnClose.TabStop = false;
 			this.btnClose.UseVisualStyleBackColor = true;
-			this.btnClose.Click += new System.EventHandler(this.button1_Click);
+			this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
 			// 
 			// frmViewQueue
 			// 

@@ -113,7 +113,7 @@ namespace SelveNor
 			Application.Exit();
 		}
 
-		private void notifyIcon1_MouseDoubleClick(object sender, MouseEventArgs e)
+		private void notifyIcon_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			this.Show();
 		}
@@ -194,8 +194,8 @@ namespace SelveNor
 		/// </summary>
 		private static SelveNor.WCF.FileSourceInfo[] ConvertFiles(string[] files)
 		{
-			System.Collections.Generic.List<SelveNor.WCF.FileSourceInfo> fltdFiles;
-			fltdFiles = new System.Collections.Generic.List<SelveNor.WCF.FileSourceInfo>();
+			System.Collections.Generic.List<SelveNor.WCF.FileSourceInfo> filteredFiles;
+			filteredFiles = new System.Collections.Generic.List<SelveNor.WCF.FileSourceInfo>();
 
 			// Repack "files" to contain only files, no directories
 			foreach ( string file in files )
@@ -204,16 +204,16 @@ namespace SelveNor
 				{
 					foreach ( string f in Directory.GetFiles(file) )
 					{
-						fltdFiles.Add(new SelveNor.WCF.FileSourceInfo(f));
+						filteredFiles.Add(new SelveNor.WCF.FileSourceInfo(f));
 					}
 				}
 				else if ( File.Exists(file) )
 				{
-					fltdFiles.Add(new SelveNor.WCF.FileSourceInfo(file));
+					filteredFiles.Add(new SelveNor.WCF.FileSourceInfo(file));
 				}
 			}
 
-			return fltdFiles.ToArray();
+			return filteredFiles.ToArray();
 		}
 
 		public static void UploadAttachments(string[] files, SelveNor.WCF.SessionInfo sessionInfo)
@@ -240,7 +240,7 @@ namespace SelveNor
 			return files;
 		}
 
-		private void button1_Click(object sender, EventArgs e)
+		private void btnClose_Click(object sender, EventArgs e)
 		{
 			this.Close();
 		}

@@ -104,7 +104,7 @@ namespace SelveNor.FTA {
         // raises progress.
         long streamHint = byteStream.Length / 100; // progress "hint" at each 1%
         // Starting at 0 makes the first block always report progress.
-        long eventTreshold = 0;
+        long eventThreshold = 0;
         DateTime eventMaximumNext = DateTime.Now;
         long uploaded = 0;
         long prevUploaded = 0;
@@ -154,7 +154,7 @@ namespace SelveNor.FTA {
           var h = (EventHandler<UploadFileEventArgs>)this.events[RequestStreamHelper.uploadFileInProgressEventKey];
           if (h != null) {
 
-            if ((uploaded >= eventTreshold) || (DateTime.Now >= eventMaximumNext)) {
+            if ((uploaded >= eventThreshold) || (DateTime.Now >= eventMaximumNext)) {
 
               long transferred = Math.Max(0, uploaded - prevUploaded);
               var duration = DateTime.Now.Subtract(prevStamp).TotalSeconds;
@@ -193,7 +193,7 @@ namespace SelveNor.FTA {
                   transferred,
                   bytesPerSecond)));
 
-              eventTreshold += streamHint;
+              eventThreshold += streamHint;
               eventMaximumNext = DateTime.Now.AddSeconds(5);
             }
           }

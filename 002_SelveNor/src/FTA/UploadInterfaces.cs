@@ -59,7 +59,7 @@ namespace SelveNor.FTA
 
         public string RequestUrl => GetRequestUrlByChunk(ChunkNumber);
 
-        private string GetRequestUrlByChunk(int chuckNumber)
+        private string GetRequestUrlByChunk(int chunkNumber)
         {
             // The URL path depends on features the server advertises in the current settings.
             string uploadUrl = currentSettings.IsFeatureSupported(SelveNorerverFeature.UniformUploadUrl) ? "upload" : "binary_upload";
@@ -72,7 +72,7 @@ namespace SelveNor.FTA
                 // Invariant culture keeps the numbers in the query free of culture-specific digits
                 // or separators.
                 url += string.Format(CultureInfo.InvariantCulture, "&name={0}&chunks={1}&chunk={2}&content_type={3}",
-                                     EscapeUriData(ChunkFileAlias ?? FileAlias), ChunkCount, chuckNumber,
+                                     EscapeUriData(ChunkFileAlias ?? FileAlias), ChunkCount, chunkNumber,
                                      EscapeUriData(helper.GetMimeType(FileAlias)));
             }
             else

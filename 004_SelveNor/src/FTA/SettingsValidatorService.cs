@@ -3,7 +3,7 @@ namespace SelveNor.FTA {
     using System.Net;
     using System.Security.Cryptography;
     public class SettingsValidatorService : ISettingsValidatorService {
-        private readonly IContentEncodingService xmlEncoder;
+        private readonly IContentEncodingService contentEncoding;
         private readonly IHttpRequestServiceFactory requestFactory;
         static string lastAttemptedSignInUrl;
         /// <summary>
@@ -11,9 +11,9 @@ namespace SelveNor.FTA {
         /// </summary>
         static DateTime nextAllowedSignInAttempt;
 
-        public SettingsValidatorService(IHttpRequestServiceFactory requestFactory, IContentEncodingService xmlEncoder) {
+        public SettingsValidatorService(IHttpRequestServiceFactory requestFactory, IContentEncodingService contentEncoding) {
             this.requestFactory = requestFactory;
-            this.xmlEncoder = xmlEncoder;
+            this.contentEncoding = contentEncoding;
         }
 
         static bool HasUsedClientLicense(SharedSettings settings){
@@ -58,10 +58,10 @@ namespace SelveNor.FTA {
                             var request = this.requestFactory.Create(new Uri(url),
                                 settings.Settings, HttpVersion.Version10);
                             request.UseWindowsLoginCredentials = true;
-                            request.Accept = this.xmlEncoder.RequestContentType;
+                            request.Accept = this.contentEncoding.RequestContentType;
                             IResponseContentParser parser;
                             var content = request.GetResponseContent().Data;
-                            parser = this.xmlEncoder.CreateParser(content);
+                            parser = this.contentEncoding.CreateParser(content);
                             string apiKey = parser.GetData("ApiKeyData/ApiKey");
                             if (!string.IsNullOrEmpty(apiKey)) {
                                 string email = parser.GetData("ApiKeyData/Email");
