@@ -6,7 +6,7 @@ namespace SelveNor
 {
     /// <summary>
     /// Hooks the items of the inspectors Outlook opens: each new inspector's mail, meeting or
-    /// appointment gets an OutlookItemEventsClass1, which lives until the item closes. The
+    /// appointment gets an OutlookItemEvents, which lives until the item closes. The
     /// inspectors' NewInspector event comes through a COM connection point, so only a COM
     /// Outlook is hooked.
     /// </summary>
@@ -61,13 +61,13 @@ namespace SelveNor
         {
             try
             {
-                if (OutlookItemEventsClass1.CanBeActivated)
+                if (OutlookItemEvents.CanBeActivated)
                 {
                     var item = OutlookProcessingLogic.GetComProperty(inspector, "CurrentItem");
                     if (OutlookProcessingLogic.WrapItem(item) != null)
                     {
                         // The connection holds the sink and the item; both go when the item closes.
-                        new OutlookItemEventsClass1(logic.Module).ConnectTo(item, true);
+                        new OutlookItemEvents(logic.Module).ConnectTo(item, true);
                     }
                     else
                     {

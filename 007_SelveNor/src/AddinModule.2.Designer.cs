@@ -452,7 +452,7 @@ namespace SelveNor {
     }
 
     private bool HookInspectorDrop(object inspector) {
-      if (OutlookItemEventsClass1.CanBeActivated && !MigrationUtils.Instance.CurrentSettings.NoInterceptDragDrop) {
+      if (OutlookItemEvents.CanBeActivated && !MigrationUtils.Instance.CurrentSettings.NoInterceptDragDrop) {
         // inspector could become invalid by the time intercept setting is asserted, so it's good to attempt this at least twice
         try {
           _ = ((Outlook._Inspector)inspector).Width;

@@ -189,7 +189,7 @@ namespace SelveNor
             // activated.
             var attachFileDialogMode = MigrationUtils.Instance.CurrentSettings.OverrideAttachFileDialog;
 
-            if (!OutlookItemEventsClass1.CanBeActivated)
+            if (!OutlookItemEvents.CanBeActivated)
                 attachFileDialogMode = 0;
 
 		    if (attachFileDialogMode == 0)
@@ -704,7 +704,7 @@ namespace SelveNor
 
         private void OnExplorerInlineResponse(object itemObject)
         {
-            if (OutlookItemEventsClass1.CanBeActivated)
+            if (OutlookItemEvents.CanBeActivated)
             {
                 if (!MigrationUtils.Instance.CurrentSettings.NoInterceptDragDrop)
                 {
@@ -742,12 +742,12 @@ namespace SelveNor
                         }
                 }
 
-                OutlookItemEventsClass1 explorerEvents = null;
+                OutlookItemEvents explorerEvents = null;
                 var inlineResponse = new OutlookItemContainerInlineResponse(this, null, true);
                 try
                 {
                     inlineResponse.AutoCreateItem = true;
-                    explorerEvents = new OutlookItemEventsClass1(this);
+                    explorerEvents = new OutlookItemEvents(this);
                     explorerEvents.BoundItemContainer = inlineResponse;
                     var currentInlineComResponse = FindInlineResponse(itemObject);
                     // This is the fallback when no explorer shows a matching inline response. The
@@ -782,7 +782,7 @@ namespace SelveNor
 
         void RefineInlineResponses()
         {
-            if (OutlookItemEventsClass1.CanBeActivated && inlineResponses.Count > 0)
+            if (OutlookItemEvents.CanBeActivated && inlineResponses.Count > 0)
             {
                 // This collects the KeyObject of every tracked container whose inline response is
                 // still active in some explorer. Anything missing from this list is treated as

@@ -855,7 +855,7 @@ namespace SelveNor
 			{
 				get
 				{
-					return OutlookItemEventsClass1.CanBeActivated;
+					return OutlookItemEvents.CanBeActivated;
 				}
 			}
 			
@@ -943,7 +943,7 @@ namespace SelveNor
 		private struct InlineItemContainerInfo : IDisposable
 		{
 			public OutlookItemContainerInlineResponse ItemContainer { get; set; }
-			public OutlookItemEventsClass1 EventHandler { get; set; }
+			public OutlookItemEvents EventHandler { get; set; }
 
 			public object KeyObject
 			{

@@ -381,7 +381,7 @@ namespace SelveNor
         public bool AutoUploadAttachmentOnExceedThreshold(ref IProgressWindow pw,
             IOutlookItemContainer pwContainer, object itemObj, ref Outlook.Attachment selectedAttachment, long newFileSize)
         {
-            if ((!OutlookItemEventsClass1.CanBeActivated))
+            if ((!OutlookItemEvents.CanBeActivated))
             {
                 return false;
             }

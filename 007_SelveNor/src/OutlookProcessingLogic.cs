@@ -335,7 +335,7 @@ namespace SelveNor
         /// </summary>
         public bool OnPaste(object context)
         {
-            if (!OutlookItemEventsClass1.CanBeActivated || !Clipboard.ContainsFileDropList())
+            if (!OutlookItemEvents.CanBeActivated || !Clipboard.ContainsFileDropList())
             {
                 return false;
             }

@@ -10,7 +10,7 @@ namespace SelveNor
     /// that has none (one that is not a COM object) raises no events here.
     /// </summary>
     [ClassInterface(ClassInterfaceType.None)]
-    public class OutlookItemEventsClass1 : OutlookItemEventsClass1.IItemEvents, IDisposable
+    public class OutlookItemEvents : OutlookItemEvents.IItemEvents, IDisposable
     {
         private object item;
         private bool releaseItem;
@@ -21,7 +21,7 @@ namespace SelveNor
         /// The attachments go to the module's upload through AutoAttachmentProcessor, which finds
         /// the module itself.
         /// </summary>
-        public OutlookItemEventsClass1(AddinModule module)
+        public OutlookItemEvents(AddinModule module)
         {
         }
 
