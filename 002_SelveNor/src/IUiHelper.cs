@@ -1,24 +1,11 @@
 using System;
-using SelveNor.DefaultServices;
-using SelveNor.FTA;
-using SelveNor.Integration;
 
-namespace SelveNor
-{
-	#region interface IUiHelper
-
-	public interface IUiHelper
-	{
-		/// <summary>
-		/// Setting the settings may change the UI language; CultureChanged reports the switch.
-		/// </summary>
-		SharedSettings Settings { get; set; }
-		void SetLanguageId(string value);
-		void SetUiCulture();
-
-		event EventHandler CultureChanged;
+namespace SelveNor {
+	/// <summary>
+	/// Reports errors to the user, either as a message or as an exception.
+	/// </summary>
+	public interface IUiHelper {
+		void UiNotifyError(string message);
+		void UiNotifyError(Exception ex);
 	}
-
-	#endregion
-
 }

@@ -1,605 +1,469 @@
-using System;
-using System.Collections.Generic;
-using System.Collections;
-using System.Windows.Forms;
-using System.IO;
-using SelveNor.WCF;
-
 namespace SelveNor
 {
-	public class frmConfigureDrop : Form
-	{
-		private SessionInfo sessionInfo;
+  using System;
+  using System.Collections;
+  using System.Collections.Generic;
+  using System.ComponentModel;
+  using System.IO;
+  using System.Windows.Forms;
+  using SelveNor.WinUI;
+  using SelveNor.WinUI.Localization;
 
-		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.Panel panelFooter;
-		private System.Windows.Forms.CheckBox chkZIP;
-		private System.Windows.Forms.Button btnCancel;
-		private System.Windows.Forms.Button btnOK;
-		private System.Windows.Forms.Label lblDiscoveredItems;
-		private System.Windows.Forms.ListView listView;
-		private System.Windows.Forms.ColumnHeader columnHeaderFileName;
-		private System.Windows.Forms.ColumnHeader columnHeaderLastModified;
-		private System.Windows.Forms.ColumnHeader columnHeaderFileSize;
-		private System.ComponentModel.BackgroundWorker bgLookForFiles;
-		private System.Windows.Forms.Label lblChecked;
-		private System.Windows.Forms.Label lblDiscovered;
-		private System.Windows.Forms.Label lblCheckedItems;
+  public partial class frmConfigureDrop : Form
+  {
+    private WCF.SessionInfo sessionInfo;
+    private bool isLoading;
 
-		#region Logic
+    public frmConfigureDrop()
+    {
+      this.InitializeComponent();
+      FormUtils.FixDpi(this);
+      this.ReapplyUiResources();
+    }
 
-		private bool isLoading;
-		private class CollectLogic
-		{
-			public System.ComponentModel.BackgroundWorker BgWorker;
-			long _totalLen;
-			public void Run(string path)
-			{
-				var fi = new System.IO.FileInfo(path);
-				if (fi.Exists)
-				{
-					Add(fi);
-				}
-				else
-				{
-					var di = new System.IO.DirectoryInfo(path);
-					if (di.Exists)
-					{
-						Collect(di);
-					}
-				}
-				// Always reports at the end of each dropped path, so files held back by the
-				// one-second throttle still reach the list.
-				ReportProgress();
-			}
+    public void ReapplyUiResources()
+    {
+      using (ControlLocalizationHelper helper = AgentUtils.Localize(this))
+      {
+        ILocalization loc = helper.ControlLocalization;
+        loc.ApplyResources(this.panelFooter, "panelFooter");
+        loc.ApplyResources(this.lblChecked, "lblChecked");
+        loc.ApplyResources(this.lblDiscovered, "lblDiscovered");
+        loc.ApplyResources(this.lblCheckedItems, "lblCheckedItems");
+        loc.ApplyResources(this.lblDiscoveredItems, "lblDiscoveredItems");
+        loc.ApplyResources(this.btnCancel, "btnCancel", ButtonCaptions.ButtonCancelCaption);
+        loc.ApplyResources(this.btnOK, "btnOK", ButtonCaptions.ButtonOkCaption);
+        loc.ApplyResources(this.chkZIP, "chkZIP");
+        loc.ApplyResources(this.listView, "listView");
+        loc.ApplyResources(this.listView.Groups["lgUpload"], "lgUpload");
+        loc.ApplyResources(this.listView.Groups["lgDisabled"], "lgDisabled");
+        loc.ApplyResources(this.columnHeaderFileName, "columnHeaderFileName");
+        loc.ApplyResources(this.columnHeaderLastModified, "columnHeaderLastModified");
+        loc.ApplyResources(this.columnHeaderFileSize, "columnHeaderFileSize");
+        loc.ApplyResources(this, "$this");
+      }
+    }
 
-			private void ReportProgress()
-			{
-				// Sends a copy of the whole list collected so far. The UI thread then never reads
-				// the list while this thread is adding to it, and already shown keys are skipped
-				// there.
-				BgWorker.ReportProgress(0, _allFiles.ToArray());
-			}
+    private void bgLookForFiles_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    {
+      try
+      {
+        this.EnableOkButton();
+      }
+      catch (Exception err)
+      {
+        Utils.Trace(err);
+      }
+    }
 
-			private bool Cancel
-			{
-				// Stops the scan once the collected count reaches the configured maximum or the
-				// dialog asks the worker to cancel. Only Collect checks it, so a path passed
-				// straight to Run as a single file is still added.
-				get { return ((_allFiles.Count >= MigrationUtils.Instance.CurrentSettings.AgentMaxFilesToDrop) || BgWorker.CancellationPending); }
-			}
+    private void EnableOkButton()
+    {
+      // Completion can arrive after the form has been closed and disposed.
+      if (this.IsDisposed)
+      {
+        return;
+      }
 
-			public long TotalLen { get { return _totalLen; } }
+      // OK stays disabled while the scan runs and whenever no checked, uploadable file exists.
+      bool bOk = !this.bgLookForFiles.IsBusy;
+      if (bOk)
+      {
+        bool bFoundOne = false;
+        foreach (ItemInfo x in this.GetFiles(true))
+        {
+          bFoundOne = true;
+          break;
+        }
 
-			DateTime _dtReportNext = DateTime.Now;
-			readonly List<ItemInfo> _allFiles = new List<ItemInfo>();
-			readonly List<string> _allFilesKey = new List<string>();
+        if (!bFoundOne)
+        {
+          bOk = false;
+        }
+      }
 
-			private void Add(System.IO.FileInfo fi)
-			{
-				try
-				{
-					// The lower-cased full path is the duplicate key. A file dropped both alone
-					// and inside its folder is listed once, and the same key names the
-					// ListViewItem.
-					var key = fi.FullName.ToLower();
-					if (!_allFilesKey.Contains(key))
-					{
-						_allFilesKey.Add(key);
-						var itemInfo = new ItemInfo(fi);
-						_allFiles.Add(itemInfo);
-						_totalLen += itemInfo.FileLen;
-						// Limits progress reports to about one per second while many files are
-						// being added.
-						if (DateTime.Now > _dtReportNext)
-						{
-							_dtReportNext = DateTime.Now.AddSeconds(1.0);
-							ReportProgress();
-						}
-					}
-				}
-				catch (System.UnauthorizedAccessException)
-				{
-					// skip
-				}
-				catch (System.IO.IOException)
-				{
-					// skip
-				}
-			}
+      this.btnOK.Enabled = bOk;
+    }
 
-			private void Collect(System.IO.DirectoryInfo di)
-			{
-				if (Cancel) { return; }
+    public static frmConfigureDrop Create(string[] files, WCF.SessionInfo sessionInfo)
+    {
+      frmConfigureDrop f;
+      // Returns null when nothing was dropped; callers must check for it. The scan starts before
+      // the form is shown.
+      if (files == null || files.Length == 0)
+      {
+        return null;
+      }
 
-				// Listing files and listing subfolders are tried separately, so a folder whose
-				// files can't be listed is still searched below.
-				try
-				{
-					foreach (var fi in di.GetFiles())
-					{
-						if (Cancel) { return; }
-						Add(fi);
-					}
-				}
-				catch (System.UnauthorizedAccessException)
-				{
-					// skip
-				}
-				catch (System.IO.IOException)
-				{
-					// skip
-				}
-				try
-				{
-					foreach (var d in di.GetDirectories())
-					{
-						Collect(d);
-					}
-				}
-				catch (System.UnauthorizedAccessException)
-				{
-					// skip
-				}
-				catch (System.IO.IOException)
-				{
-					// skip
-				}
-			}
-		}
-		#endregion Logic
+      f = new frmConfigureDrop();
+      f.sessionInfo = sessionInfo;
+      f.chkZIP.Checked = sessionInfo.ZipFiles ?? false;
 
-		#region Data classes
+      f.bgLookForFiles.RunWorkerAsync(files);
+      return f;
+    }
 
-		[Serializable]
-		struct ItemInfo
-		{
-			readonly string name;        // displayed name
-			public readonly string FilePath;        // full path
-			public readonly long FileLen;
-			public DateTime LastEditDate;
+    protected override void OnFormClosed(FormClosedEventArgs e)
+    {
+      // Exceptions from requesting cancellation are swallowed so closing always goes on.
+      try
+      {
+        if (this.bgLookForFiles.IsBusy)
+        {
+          this.bgLookForFiles.CancelAsync();
+        }
+      }
+      catch
+      {
+      }
 
-			public ItemInfo(System.IO.FileInfo fi)
-			{
-				FileLen = fi.Length;
-				FilePath = fi.FullName;
-				name = Utils.Format(FormatString.FileNameAndFolder, fi.Name, fi.DirectoryName);
-				LastEditDate = fi.LastWriteTime;
-			}
+      base.OnFormClosed(e);
+    }
 
-			public override string ToString()
-			{
-				return name;
-			}
-		}
-		#endregion
+    [Serializable]
+    private struct ItemInfo
+    {
+      private readonly string name;
+      public readonly string FilePath;
+      public readonly long FileLen;
+      public DateTime LastEditDate;
 
-		#region Basic stuff
-		public frmConfigureDrop()
-		{
-			InitializeComponent();
-			FormUtils.FixDpi(this);
-			ReapplyUiResources();
-		}
+      public ItemInfo(FileInfo fi)
+      {
+        this.FileLen = fi.Length;
+        this.FilePath = fi.FullName;
+        this.name = Utils.Format(FormatString.FileNameAndFolder, fi.Name, fi.DirectoryName);
+        this.LastEditDate = fi.LastWriteTime;
+      }
 
-		public void ReapplyUiResources()
-		{
-			using (var helper = AgentUtils.Localize(this))
-			{
-				var loc = helper.ControlLocalization;
-				loc.ApplyResources(panelFooter, "panelFooter");
+      public override string ToString()
+      {
+        return this.name;
+      }
+    }
 
-				loc.ApplyResources(lblChecked, "lblChecked");
-				loc.ApplyResources(lblDiscovered, "lblDiscovered");
-				loc.ApplyResources(lblCheckedItems, "lblCheckedItems");
-				loc.ApplyResources(lblDiscoveredItems, "lblDiscoveredItems");
+    private void bgLookForFiles_DoWork(object sender, DoWorkEventArgs e)
+    {
+      string[] args;
+      CollectLogic clMain;
 
-				loc.ApplyResources(btnCancel, "btnCancel", WinUI.ButtonCaptions.ButtonCancelCaption);
-				loc.ApplyResources(btnOK, "btnOK", WinUI.ButtonCaptions.ButtonOkCaption);
+      args = (string[])e.Argument;
+      if (args != null)
+      {
+        clMain = new CollectLogic();
 
-				loc.ApplyResources(chkZIP, "chkZIP");
+        clMain.BgWorker = this.bgLookForFiles;
+        foreach (var arg in args)
+        {
+          if (this.bgLookForFiles.CancellationPending)
+          {
+            break;
+          }
 
-				loc.ApplyResources(listView, "listView");
-				loc.ApplyResources(listView.Groups["lgUpload"],   "lgUpload");
-				loc.ApplyResources(listView.Groups["lgDisabled"], "lgDisabled");
+          clMain.Run(arg);
+        }
+      }
+    }
 
-				loc.ApplyResources(columnHeaderFileName,    "columnHeaderFileName");
-				loc.ApplyResources(columnHeaderLastModified,"columnHeaderLastModified");
-				loc.ApplyResources(columnHeaderFileSize,    "columnHeaderFileSize");
+    private void bgLookForFiles_ProgressChanged(object sender, ProgressChangedEventArgs e)
+    {
+      // Each report carries every file found so far, not just new ones, so items already in the
+      // list are skipped by their lowercased path.
+      ItemInfo[] itemInfos = (ItemInfo[])e.UserState;
+      Dictionary<string, ListViewItem> newItems = new Dictionary<string, ListViewItem>();
+      foreach (var info in itemInfos)
+      {
+        string key = info.FilePath.ToLower();
+        if (!this.listView.Items.ContainsKey(key))
+        {
+          ListViewItem lvItem = new ListViewItem();
+          lvItem.Name = key;
+          lvItem.Tag = info;
+          lvItem.Text = info.ToString();
+          lvItem.SubItems.Add(info.LastEditDate.ToString("g"));
+          lvItem.SubItems.Add(Utils.BytesToString(info.FileLen, 1, 1));
+          lvItem.ToolTipText = info.FilePath;
+          newItems.Add(key, lvItem);
+        }
+      }
 
-				loc.ApplyResources(this, "$this");
-			}
-		}
-		#endregion
+      var newItemsLeft = new List<string>(newItems.Keys);
+      var disabledGroup = this.listView.Groups["lgDisabled"];
+      var uploadGroup = this.listView.Groups["lgUpload"];
+      var okToUpload = false;
+      var blocked = false;
 
-		private void bgLookForFiles_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
-		{
-			// We run this procedure even if lg.BgWorker.CancellationPending 
-			// because it may contain results to display.
-			try
-			{
-				EnableOkButton();
-			}
-			catch (Exception err)
-			{
-				Utils.Trace(err);
-			}
-		}
+      // While this is set, any UpdateTotals call made as items are added returns at once; both
+      // totals are refreshed once after the batch.
+      isLoading = true;
+      //put files that cannot be uploaded first
+      foreach (var each in MigrationUtils.Instance.CurrentSettings.BlockedByExtension(newItems.Keys))
+      {
+        ListViewItem lvItem = newItems[each];
+        newItemsLeft.Remove(each);
+        lvItem.Checked = false;
+        lvItem.Group = disabledGroup;
+        this.listView.Items.Add(lvItem);
+        blocked = true;
+      }
 
-		private void EnableOkButton()
-		{
-			// RunWorkerCompleted can arrive after the form has been closed and disposed.
-			if (IsDisposed)
-				return;
+      foreach (var each in newItemsLeft)
+      {
+        ListViewItem lvItem = newItems[each];
+        lvItem.Checked = true;
+        lvItem.Group = uploadGroup;
+        this.listView.Items.Add(lvItem);
+        okToUpload = true;
+      }
 
-			// OK stays disabled while scanning, and until at least one checked file is in the
-			// upload group.
-			var ok = !bgLookForFiles.IsBusy;
-			if (ok)
-			{
-				var filesChecked = false;
-				foreach (var itemInfo in GetFiles(true))
-				{
-					filesChecked = true;
-					break;
-				}
-				if (!filesChecked) ok = false;
-			}
+      this.isLoading = false;
+      // The checked total is refreshed only when uploadable files were added; the discovered total
+      // is refreshed for any new file.
+      if (okToUpload)
+      {
+        this.UpdateTotals(true);
+      }
 
-			btnOK.Enabled = ok;
-		}
+      if (okToUpload || blocked)
+      {
+        this.UpdateTotals(false);
+      }
+    }
 
-		public static frmConfigureDrop Create(string[] files, SessionInfo sessionInfo)
-		{
-			// Returns null for a null or empty drop. The scan starts before the form is shown.
-			if ((files == null) || (files.Length <= 0))
-				return null;
+    private IEnumerable<ItemInfo> GetFiles(bool checkedOnly)
+    {
+      IEnumerable ie;
 
-			var frm = new frmConfigureDrop
-			{
-				sessionInfo = sessionInfo
-			};
-			frm.bgLookForFiles.RunWorkerAsync(files);
+      if (checkedOnly)
+      {
+        ie = this.listView.CheckedItems;
+      }
+      else
+      {
+        ie = this.listView.Items;
+      }
 
-			return frm;
-		}
+      foreach (ListViewItem lvItem in ie)
+      {
+        // CheckedItems alone is not trusted here; only checked items in the upload group are
+        // returned.
+        if (!checkedOnly || OkToUpload(lvItem))
+        {
+          yield return (ItemInfo)lvItem.Tag;
+        }
+      }
+    }
 
-		protected override void OnFormClosed(System.Windows.Forms.FormClosedEventArgs e)
-		{
-			try
-			{
-				if (bgLookForFiles.IsBusy)
-				{
-					// Closing stops the scan early. Any partial results still arrive in
-					// RunWorkerCompleted.
-					bgLookForFiles.CancelAsync();
-				}
-			}
-			catch { }
-			base.OnFormClosed(e);
-		}
+    private static bool OkToUpload(ListViewItem lvItem)
+    {
+      return lvItem.Group != null && lvItem.Group.Name == "lgUpload";
+    }
 
-		private void bgLookForFiles_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
-		{
-			if (e.Argument is string[] files)
-			{
-				var lg = new CollectLogic { BgWorker = bgLookForFiles };
-				foreach (var file in files)
-				{
-					if (bgLookForFiles.CancellationPending) { break; }
-					lg.Run(file);
-				}
-			}
-		}
+    private void btnOK_Click(object sender, EventArgs e)
+    {
+      List<ItemInfo> files = new List<ItemInfo>(this.GetFiles(true));
 
-		private void bgLookForFiles_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
-		{
-			var fileSet = (ItemInfo[])e.UserState;
+      if (files.Count > 0)
+      {
+        frmViewQueue.UploadAttachments(files.ConvertAll(item => item.FilePath).ToArray(), this.sessionInfo);
+        this.DialogResult = DialogResult.OK;
+        this.Close();
+      }
+    }
 
-			var newItems = new Dictionary<string, ListViewItem>();
-			foreach (var itemInfo in fileSet)
-			{
-				var theKey = itemInfo.FilePath.ToLower();
-				if (!listView.Items.ContainsKey(theKey))
-				{
-					var lvItem = new ListViewItem();
-					lvItem.Name = theKey;
-					lvItem.Tag = itemInfo;
-					lvItem.Text = itemInfo.ToString();
-					lvItem.SubItems.Add(itemInfo.LastEditDate.ToString("g"));
-					lvItem.SubItems.Add(Utils.BytesToString(itemInfo.FileLen, 1, 1));
-					lvItem.ToolTipText = itemInfo.FilePath;
-					newItems.Add(theKey, lvItem);
-				}
-			}
+    private void listView_ItemCheck(object sender, ItemCheckEventArgs e)
+    {
+      // disable changes to items that cannot be uploaded
+      if (!OkToUpload(this.listView.Items[e.Index]))
+      {
+        e.NewValue = CheckState.Unchecked;
+      }
+    }
 
-			var newKeys = new List<string>(newItems.Keys);
-			var lgDisabled = listView.Groups["lgDisabled"];
-			var lgUpload = listView.Groups["lgUpload"];
-			var blocked = false;
-			var ok = false;
-			// Suppresses the total updates that ItemChecked would raise for each added item. The
-			// totals are recalculated once afterwards.
-			isLoading = true;
-			// Blocked extensions go to the disabled group unchecked and are removed from newKeys,
-			// so they aren't added twice.
-			foreach (var key in MigrationUtils.Instance.CurrentSettings.BlockedByExtension(newItems.Keys))
-			{
-				var lvItem = newItems[key];
-				newKeys.Remove(key);
-				lvItem.Checked = false;
-				lvItem.Group = lgDisabled;
-				listView.Items.Add(lvItem);
-				blocked = true;
-			}
-			foreach (var key in newKeys)
-			{
-				var lvItem = newItems[key];
-				lvItem.Checked = true;
-				lvItem.Group = lgUpload;
-				listView.Items.Add(lvItem);
-				ok = true;
-			}
-			isLoading = false;
+    private static void UpdateTotals(Label lbl, IEnumerable<ItemInfo> files)
+    {
+      long totalLen = 0;
+      int count = 0;
+      foreach (var fi in files)
+      {
+        totalLen += fi.FileLen;
+        count++;
+      }
 
-			// Only new uploadable items change the checked total; any new item changes the
-			// discovered total.
-			if (ok)
-			{
-				UpdateTotals(true);
-			}
-			if (ok || blocked)
-			{
-				UpdateTotals(false);
-			}
-		}
+      lbl.Text = Utils.Format(AgentUtils.GetResourceString("FilesAndSizeFound"), count, Utils.BytesToString(totalLen, 1, 1));
+    }
 
-		private IEnumerable<ItemInfo> GetFiles(bool checkedOnly)
-		{
-			// Checked items outside the upload group are skipped, so they never count or upload.
-			if (checkedOnly)
-			{
-				foreach (ListViewItem lvItem in listView.CheckedItems)
-				{
-					if (OkToUpload(lvItem))
-					{
-						yield return (ItemInfo)lvItem.Tag;
-					}
-				}
-			}
-			else
-			{
-				foreach (ListViewItem lvItem in listView.Items)
-				{
-					yield return (ItemInfo)lvItem.Tag;
-				}
-			}
-		}
-		private static bool OkToUpload(ListViewItem lvItem)
-		{
-			// Note: unable to get group by name
-			return ((lvItem.Group != null) && (lvItem.Group.Name == "lgUpload"));
-		}
+    private void UpdateTotals(bool checkedOnly)
+    {
+      if (isLoading)
+      {
+        return;
+      }
 
-		private void btnOK_Click(object sender, EventArgs e)
-		{
-			// Start upload
-			var fileNames = new List<ItemInfo>(GetFiles(true)).ConvertAll(a => a.FilePath);
-			// With nothing uploadable checked, the dialog stays open.
-			if (fileNames.Count > 0)
-			{
-				frmViewQueue.UploadAttachments(fileNames.ToArray(), sessionInfo);
-				DialogResult = DialogResult.OK;
-				Close();
-			}
-		}
+      UpdateTotals(checkedOnly ? this.lblCheckedItems : this.lblDiscoveredItems, this.GetFiles(checkedOnly));
+    }
 
-		private void listView1_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
-		{
-			var lvItem = listView.Items[e.Index];
-			if (!OkToUpload(lvItem))
-			{
-				// Items outside the upload group can't be checked.
-				e.NewValue = CheckState.Unchecked;
-			}
-		}
+    private void listView_ItemChecked(object sender, ItemCheckedEventArgs e)
+    {
+      UpdateTotals(true);
+      EnableOkButton();
+    }
 
-		private static void UpdateTotals(System.Windows.Forms.Label lbl, IEnumerable<ItemInfo> files)
-		{
-			long totalLen = 0;
-			var fileCount = 0;
-			foreach (var itemInfo in files)
-			{
-				totalLen += itemInfo.FileLen;
-				fileCount++;
-			}
-			lbl.Text = Utils.Format(AgentUtils.GetResourceString("FilesAndSizeFound"), fileCount, Utils.BytesToString(totalLen, 1, 1));
-		}
+    class CollectLogic
+    {
+      public BackgroundWorker BgWorker;
 
-		private void UpdateTotals(bool checkedOnly)
-		{
-			if (isLoading)
-				return;
+      private bool Cancel
+      {
+        get
+        {
+          // The scan stops once the file limit is reached or cancellation is requested. It is
+          // tested before each folder and each file in a folder, but a dropped path that is itself
+          // a file is added without this test.
+          return (this._allFiles.Count >= MigrationUtils.Instance.CurrentSettings.AgentMaxFilesToDrop || this.BgWorker.CancellationPending);
+        }
+      }
 
-			var label = checkedOnly ? lblCheckedItems : lblDiscoveredItems;
-			UpdateTotals(label, GetFiles(checkedOnly));
-		}
+      private DateTime _dtReportNext = DateTime.Now;
+      private readonly List<ItemInfo> _allFiles = new List<ItemInfo>();
+      private readonly List<string> _allFilesKey = new List<string>();
 
-		private void listView1_ItemChecked(object sender, ItemCheckedEventArgs e)
-		{
-			UpdateTotals(true);
-			EnableOkButton();
-		}
+      public void Run(string path)
+      {
+        FileInfo fi;
+        DirectoryInfo di;
 
-		private void chkZIP_CheckedChanged(object sender, EventArgs e)
-		{
-			// The ZIP choice is written to the session at once, even if the dialog is later
-			// cancelled.
-			sessionInfo.ZipFiles = chkZIP.Checked;
-		}
-		private void btnCancel_Click(object sender, EventArgs e)
-		{
-			DialogResult = DialogResult.Cancel;
-			Close();
-		}
-		private void listView1_DrawItem(object sender, DrawListViewItemEventArgs e)
-		{
-			// Items outside the upload group are drawn without the default look, so no checkbox is
-			// drawn for them.
-			if (OkToUpload(e.Item))
-			{
-				e.DrawDefault = true;
-			}
-			else
-			{
-				e.DrawFocusRectangle();
-				e.DrawBackground();
-				e.DrawText();
-			}
-		}
+        fi = new FileInfo(path);
+        if (fi.Exists)
+        {
+          this.Add(fi);
+        }
+        else
+        {
+          di = new DirectoryInfo(path);
+          if (di.Exists)
+          {
+            this.Collect(di);
+          }
+        }
 
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
+        // This report is not throttled, so the list always receives the full result for each
+        // dropped path.
+        this.ReportProgress();
+      }
 
-		#region Designer
+      private void ReportProgress()
+      {
+        this.BgWorker.ReportProgress(0, _allFiles.ToArray());
+      }
 
-		private void InitializeComponent()
-		{
-			var resources = new System.ComponentModel.ComponentResourceManager(typeof(frmConfigureDrop));
-			panelFooter = new System.Windows.Forms.Panel();
-			lblChecked = new System.Windows.Forms.Label();
-			lblDiscovered = new System.Windows.Forms.Label();
-			lblCheckedItems = new System.Windows.Forms.Label();
-			lblDiscoveredItems = new System.Windows.Forms.Label();
-			btnCancel = new System.Windows.Forms.Button();
-			btnOK = new System.Windows.Forms.Button();
-			chkZIP = new System.Windows.Forms.CheckBox();
-			listView = new System.Windows.Forms.ListView();
-			columnHeaderFileName = new System.Windows.Forms.ColumnHeader();
-			columnHeaderLastModified = new System.Windows.Forms.ColumnHeader();
-			columnHeaderFileSize = new System.Windows.Forms.ColumnHeader();
-			bgLookForFiles = new System.ComponentModel.BackgroundWorker();
-			panelFooter.SuspendLayout();
-			SuspendLayout();
-			// 
-			// panelFooter
-			// 
-			panelFooter.Controls.Add(lblChecked);
-			panelFooter.Controls.Add(lblDiscovered);
-			panelFooter.Controls.Add(lblCheckedItems);
-			panelFooter.Controls.Add(lblDiscoveredItems);
-			panelFooter.Controls.Add(btnCancel);
-			panelFooter.Controls.Add(btnOK);
-			panelFooter.Controls.Add(chkZIP);
-			resources.ApplyResources(panelFooter, "panelFooter");
-			panelFooter.Name = "panelFooter";
-			// 
-			// lblChecked
-			// 
-			resources.ApplyResources(lblChecked, "lblChecked");
-			lblChecked.Name = "lblChecked";
-			// 
-			// lblDiscovered
-			// 
-			resources.ApplyResources(lblDiscovered, "lblDiscovered");
-			lblDiscovered.Name = "lblDiscovered";
-			// 
-			// lblCheckedItems
-			// 
-			resources.ApplyResources(lblCheckedItems, "lblCheckedItems");
-			lblCheckedItems.Name = "lblCheckedItems";
-			// 
-			// lblDiscoveredItems
-			// 
-			resources.ApplyResources(lblDiscoveredItems, "lblDiscoveredItems");
-			lblDiscoveredItems.Name = "lblDiscoveredItems";
-			// 
-			// btnCancel
-			// 
-			resources.ApplyResources(btnCancel, "btnCancel");
-			btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			btnCancel.Name = "btnCancel";
-			btnCancel.UseVisualStyleBackColor = true;
-			btnCancel.Click += new System.EventHandler(btnCancel_Click);
-			// 
-			// btnOK
-			// 
-			resources.ApplyResources(btnOK, "btnOK");
-			btnOK.Name = "btnOK";
-			btnOK.UseVisualStyleBackColor = true;
-			btnOK.Click += new System.EventHandler(btnOK_Click);
-			// 
-			// chkZIP
-			// 
-			resources.ApplyResources(chkZIP, "chkZIP");
-			chkZIP.Name = "chkZIP";
-			chkZIP.UseVisualStyleBackColor = true;
-			chkZIP.CheckedChanged += new System.EventHandler(chkZIP_CheckedChanged);
-			// 
-			// listView
-			// 
-			listView.CheckBoxes = true;
-			listView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-				columnHeaderFileName,
-				columnHeaderLastModified,
-				columnHeaderFileSize});
-			resources.ApplyResources(listView, "listView");
-			listView.GridLines = true;
-			listView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-				((System.Windows.Forms.ListViewGroup)(resources.GetObject("listView.Groups"))),
-				((System.Windows.Forms.ListViewGroup)(resources.GetObject("listView.Groups1")))});
-			listView.Name = "listView";
-			listView.OwnerDraw = true;
-			listView.Sorting = System.Windows.Forms.SortOrder.Ascending;
-			listView.UseCompatibleStateImageBehavior = false;
-			listView.View = System.Windows.Forms.View.Details;
-			listView.DrawItem += new System.Windows.Forms.DrawListViewItemEventHandler(listView1_DrawItem);
-			listView.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(listView1_ItemCheck);
-			listView.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(listView1_ItemChecked);
-			// 
-			// columnHeaderFileName
-			// 
-			resources.ApplyResources(columnHeaderFileName, "columnHeaderFileName");
-			// 
-			// columnHeaderLastModified
-			// 
-			resources.ApplyResources(columnHeaderLastModified, "columnHeaderLastModified");
-			// 
-			// columnHeaderFileSize
-			// 
-			resources.ApplyResources(columnHeaderFileSize, "columnHeaderFileSize");
-			// 
-			// bgLookForFiles
-			// 
-			bgLookForFiles.WorkerReportsProgress = true;
-			bgLookForFiles.WorkerSupportsCancellation = true;
-			bgLookForFiles.DoWork += new System.ComponentModel.DoWorkEventHandler(bgLookForFiles_DoWork);
-			bgLookForFiles.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(bgLookForFiles_ProgressChanged);
-			bgLookForFiles.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bgLookForFiles_RunWorkerCompleted);
-			// 
-			// frmConfigureDrop
-			// 
-			AcceptButton = btnOK;
-			resources.ApplyResources(this, "$this");
-			AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-			AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
-			CancelButton = btnCancel;
-			Controls.Add(listView);
-			Controls.Add(panelFooter);
-			Name = "frmConfigureDrop";
-			TopMost = true;
-			panelFooter.ResumeLayout(false);
-			panelFooter.PerformLayout();
-			ResumeLayout(false);
-		}
+      private long _totalLen;
 
-		#endregion
+      public long TotalLen { get { return this._totalLen; } }
 
-	}
+      private void Add(FileInfo fi)
+      {
+        try
+        {
+          // Lowercased so paths that differ only in case count as one file.
+          string key = fi.FullName.ToLower();
+          if (!this._allFilesKey.Contains(key))
+          {
+            this._allFilesKey.Add(key);
+            ItemInfo x = new ItemInfo(fi);
+            this._allFiles.Add(x);
+            this._totalLen += x.FileLen;
+            // Progress is reported at most about once a second. The first file usually reports at
+            // once, because the deadline starts at construction time.
+            if (DateTime.Now > this._dtReportNext)
+            {
+              this._dtReportNext = DateTime.Now.AddSeconds(1);
+              this.ReportProgress();
+            }
+          }
+        }
+        catch (UnauthorizedAccessException)
+        {
+          return;
+        }
+        catch (IOException)
+        {
+          return;
+        }
+      }
+
+      private void Collect(DirectoryInfo di)
+      {
+        if (this.Cancel)
+        {
+          return;
+        }
+
+        // Files and subfolders are listed in separate try blocks, so a folder whose files cannot
+        // be listed still has its subfolders scanned.
+        try
+        {
+          var files = di.GetFiles();
+          foreach (FileInfo fi in files)
+          {
+            if (this.Cancel)
+            {
+              return;
+            }
+
+            this.Add(fi);
+          }
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+        catch (IOException)
+        {
+        }
+
+        try
+        {
+          DirectoryInfo[] dirs = di.GetDirectories();
+          foreach (DirectoryInfo dir in dirs)
+          {
+            this.Collect(dir);
+          }
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+        catch (IOException)
+        {
+        }
+      }
+    }
+
+    private void btnCancel_Click(object sender, EventArgs e)
+    {
+      this.DialogResult = DialogResult.Cancel;
+      this.Close();
+    }
+
+    private void listView_DrawItem(object sender, DrawListViewItemEventArgs e)
+    {
+      if (OkToUpload(e.Item))
+      {
+        e.DrawDefault = true;
+      }
+      else
+      {
+        // Items that cannot be uploaded are drawn with only a background, text and focus rectangle
+        // instead of the default drawing.
+        e.DrawFocusRectangle();
+        e.DrawBackground();
+        e.DrawText();
+      }
+    }
+
+    private void chkZIP_CheckedChanged(object sender, EventArgs e)
+    {
+      // Written straight to the session object as soon as the box changes, even if the dialog is
+      // then cancelled.
+      this.sessionInfo.ZipFiles = this.chkZIP.Checked;
+    }
+  }
 }
