@@ -1,5 +1,5 @@
 // Stand-in for the host (Add-in Express): the add-in module base class and its events, written from
-// the add-in's calls (007 AddinModule). It holds values and raises events; the host program sets the
+// the add-in's calls (SelveNor.OutlookAddin's AddinModule). It holds values and raises events; the host program sets the
 // values and calls the Raise methods where Outlook and Add-in Express would.
 using System;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stand-in for the host (Add-in Express): the component that passes on Outlook's application events,
-// written from the add-in's calls (007 AddinModule). The host program raises the events; none is
+// written from the add-in's calls (SelveNor.OutlookAddin's AddinModule). The host program raises the events; none is
 // raised while Enabled is off.
 using System;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
-// Stand-in for the host (Add-in Express, Outlook forms part), written from the add-in's calls (007
-// AddinModule's pane host).
+// Stand-in for the host (Add-in Express, Outlook forms part), written from the add-in's calls
+// (AddinModule's pane host).
 namespace AddinExpress.OL
 {
 	/// <summary>

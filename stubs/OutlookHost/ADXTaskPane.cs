@@ -1,5 +1,5 @@
 // Stand-in for the host (Add-in Express): the custom task pane and its per-window instances, written
-// from the add-in's calls (007 AddinModule). They hold what the add-in sets; the host here opens no
+// from the add-in's calls (SelveNor.OutlookAddin's AddinModule). They hold what the add-in sets; the host here opens no
 // panes in its windows, so a window has no pane instance.
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stand-in for the host (Add-in Express): the inspector menu bar with its command-bar controls (the
-// pre-ribbon Outlook) and the keyboard shortcuts, written from the add-in's calls (007 AddinModule).
+// pre-ribbon Outlook) and the keyboard shortcuts, written from the add-in's calls (SelveNor.OutlookAddin's AddinModule).
 // They hold what the add-in sets; nothing is drawn.
 using System.Collections.ObjectModel;
 using System.ComponentModel;

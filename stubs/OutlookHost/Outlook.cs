@@ -1,5 +1,5 @@
 // Stand-in for the host (Outlook's interop types): the interfaces and enums the add-in names, written
-// from the add-in's calls (007). The objects that answer them are in OutlookObjects.cs.
+// from the add-in's calls. The objects that answer them are in OutlookObjects.cs.
 namespace Microsoft.Office.Interop.Outlook
 {
 	/// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the host (Outlook): the objects that answer the add-in's calls, written from the
-// add-in's calls (007). The add-in reaches an item late-bound, by member name (Subject, Body,
+// add-in's calls. The add-in reaches an item late-bound, by member name (Subject, Body,
 // HTMLBody, Recipients, Attachments, Sent, SaveAs, Save, Send), and by the _MailItem type test; the
 // members below carry those names. They hold what the host and the add-in set; sending is left to
 // the host.

@@ -1,5 +1,5 @@
 // Stand-in for the host (Add-in Express): the ribbon components, written from the add-in's calls
-// (007 AddinModule). They hold what the add-in sets; nothing is drawn. Each joins the container it
+// (AddinModule). They hold what the add-in sets; nothing is drawn. Each joins the container it
 // is made with, which is how the host finds a control by its Id and raises its click.
 using System;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Host example for the Outlook add-in (007): it does what Outlook and Add-in Express do for the
+// Host example for the Outlook add-in (SelveNor.OutlookAddin): it does what Outlook and Add-in Express do for the
 // add-in and no more. It creates the add-in module, raises its start events and the ribbon loads,
 // opens a compose inspector on a stand-in mail and activates it, runs the steps given on the
 // command line (ribbon buttons by their control ids, send, close), then raises the shutdown

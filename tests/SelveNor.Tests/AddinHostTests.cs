@@ -11,7 +11,7 @@ using Xunit;
 namespace SelveNor.Tests
 {
     /// <summary>
-    /// The Outlook add-in (007) in its host example (bin/OutlookHostExample.exe), run as a user runs
+    /// The Outlook add-in (SelveNor.OutlookAddin) in its host example (bin/OutlookHostExample.exe), run as a user runs
     /// Outlook: the example creates AddinModule, raises its start events, opens a compose window on
     /// the mail given on its command line, runs the steps and shuts the add-in down.
     /// </summary>

@@ -12,7 +12,7 @@ namespace SelveNor
 {
     /// <summary>
     /// The progress panel beside one Outlook item, in a task pane or an external window: it
-    /// hosts 006's ProgressControl (the item's files and their upload) and raises the secure
+    /// hosts SelveNor.WinUI's ProgressControl (the item's files and their upload) and raises the secure
     /// commands of the panel's buttons. The upload state is read from the uploader service every
     /// second while files are still uploading.
     /// </summary>

@@ -494,7 +494,7 @@ namespace SelveNor
         }
 
         /// <summary>
-        /// Uploads one file as 005's Worker does; a failure becomes the file's error.
+        /// Uploads one file as ZendaRex's Worker does; a failure becomes the file's error.
         /// </summary>
         private void Upload(FileItem fileItem)
         {
