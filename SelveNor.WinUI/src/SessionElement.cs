@@ -525,7 +525,7 @@ namespace SelveNor
 
                         var settings = uploader.SettingsProvider.CurrentSettings;
 
-                        if (settings.IsFeatureSupported(SelveNorerverFeature.GetAttachmentInfo))
+                        if (settings.IsFeatureSupported(SelveNorServerFeature.GetAttachmentInfo))
                         {
                             // A missing policy setting means no length check.
                             var checkLength = settings.GetEnumPolicySetting<CheckAttachmentLengthPolicy>("CheckAttachmentLengthPolicy") ?? CheckAttachmentLengthPolicy.DoNotCheck;

@@ -39,7 +39,7 @@ namespace SelveNor
         /// </summary>
         public static bool NeedUpdateInfo(SharedSettings settings)
         {
-            return settings != null && settings.IsFeatureSupported(SelveNorerverFeature.AttachmentScanInfo);
+            return settings != null && settings.IsFeatureSupported(SelveNorServerFeature.AttachmentScanInfo);
         }
 
         /// <summary>

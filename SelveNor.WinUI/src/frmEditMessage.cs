@@ -104,7 +104,7 @@ namespace SelveNor
 			this.skinSelector.Init(settings);
 
 			System.DateTime today = System.DateTime.Today;
-            if (settings.IsFeatureSupported(SelveNorerverFeature.ShowSecureDownloads) == false || 
+            if (settings.IsFeatureSupported(SelveNorServerFeature.ShowSecureDownloads) == false || 
                 Utils.EnvironmentInfo.IsEmailClient) {
 				this.chkSendSecure.Visible = false;
 				this.chkSendSecure.Checked = false;

@@ -71,7 +71,7 @@ namespace SelveNor
         }
 
         [DependencyInjection]
-        public ISelveNorerviceRequestSettings Settings { get; set; }
+        public ISelveNorServiceRequestSettings Settings { get; set; }
 
         /// <summary>
         /// Null values are skipped rather than written as null; text is sanitized first when

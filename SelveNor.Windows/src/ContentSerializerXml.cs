@@ -54,12 +54,12 @@ namespace SelveNor
 			_writer.Write(string.Format(CultureInfo.InvariantCulture, "<{0}>", _rootElementName));
 		}
 
-		private ISelveNorerviceRequestSettings settings;
+		private ISelveNorServiceRequestSettings settings;
 		/// <summary>
 		/// Property to inject the settings into this object using dependency injection
 		/// </summary>
 		[DependencyInjection]
-		public ISelveNorerviceRequestSettings Settings
+		public ISelveNorServiceRequestSettings Settings
 		{
 			get { return settings; }
 			set { settings = value; }

@@ -126,7 +126,7 @@ namespace SelveNor
                 ISettingsProvider provider = f.SettingsProvider;
                 return provider == null ? null : provider.CurrentSettings;
             };
-            foreach (Type type in new[] { typeof(SharedSettings), typeof(ISelveNorerviceRequestSettings), typeof(ISelveNorerviceRequestSettingsData), typeof(IEmailInjectSettings) })
+            foreach (Type type in new[] { typeof(SharedSettings), typeof(ISelveNorServiceRequestSettings), typeof(ISelveNorServiceRequestSettingsData), typeof(IEmailInjectSettings) })
             {
                 registrations[type] = new Registration { Constructor = currentSettings };
             }

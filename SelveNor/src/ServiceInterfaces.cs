@@ -57,12 +57,12 @@ namespace SelveNor
 
 	#endregion
 
-	#region interface ISelveNorerviceRequestSettingsData
+	#region interface ISelveNorServiceRequestSettingsData
 
 	/// <summary>
 	/// Interface providing access to the file service data.
 	/// </summary>
-	public interface ISelveNorerviceRequestSettingsData
+	public interface ISelveNorServiceRequestSettingsData
 	{
 		string OnetimeApiKey {get; set;}
 		string PersistedApiKey {get; set;}

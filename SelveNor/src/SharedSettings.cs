@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 
 namespace SelveNor
 {
-    public sealed class SharedSettings : SharedSettingsData, ISelveNorerviceRequestSettings, ISelveNorerviceRequestSettingsData, IEmailInjectSettings
+    public sealed class SharedSettings : SharedSettingsData, ISelveNorServiceRequestSettings, ISelveNorServiceRequestSettingsData, IEmailInjectSettings
     {
         private const int overrideAttachFileDialogDefault = 2;
         private const bool allowChangeExpirationDefault = true;
@@ -67,13 +67,13 @@ namespace SelveNor
         private bool _injectPositionEnforced;
         private InjectTextPosition? injectPosition;
 
-        public bool IsFeatureSupported(SelveNorerverFeature feature)
+        public bool IsFeatureSupported(SelveNorServerFeature feature)
         {
             // A null answer (no known version) is read as unsupported.
             return IsFeatureSupportedRaw(feature) ?? false;
         }
 
-        public bool? IsFeatureSupportedRaw(SelveNorerverFeature feature)
+        public bool? IsFeatureSupportedRaw(SelveNorServerFeature feature)
         {
             // ServerVersionSequenceNumber never returns 0 or less, since its getter falls back to
             // MAX_SERVER_SEQUENCE_NUMBER, so this null branch is not reached through it.
@@ -83,38 +83,38 @@ namespace SelveNor
             }
             switch (feature)
             {
-                case SelveNorerverFeature.ValidateRecipients:
+                case SelveNorServerFeature.ValidateRecipients:
                     // Each feature is on from the given server sequence number upward; compare
                     // against ServerVersionSequenceNumber, which is 37000 when the server sent no
                     // version.
                     return ServerVersionSequenceNumber >= 20309;
-                case SelveNorerverFeature.AutoEncodeHtml:
+                case SelveNorServerFeature.AutoEncodeHtml:
                     return ServerVersionSequenceNumber >= 20310;
-                case SelveNorerverFeature.SecureMessage:
+                case SelveNorServerFeature.SecureMessage:
                     return ServerVersionSequenceNumber >= 20350;
-                case SelveNorerverFeature.PrivateMessage:
-                case SelveNorerverFeature.ShowSecureDownloads:
+                case SelveNorServerFeature.PrivateMessage:
+                case SelveNorServerFeature.ShowSecureDownloads:
                     return ServerVersionSequenceNumber >= 20461;
-                case SelveNorerverFeature.UnattachedFiles:
+                case SelveNorServerFeature.UnattachedFiles:
                     return ServerVersionSequenceNumber >= 20604;
-                case SelveNorerverFeature.FileHashSHA256:
+                case SelveNorServerFeature.FileHashSHA256:
                     return ServerVersionSequenceNumber >= 30056;
-                case SelveNorerverFeature.SupportsUtf8mb4:
+                case SelveNorServerFeature.SupportsUtf8mb4:
                     return ServerVersionSequenceNumber >= 30157;
-                case SelveNorerverFeature.AttachmentInfo:
+                case SelveNorServerFeature.AttachmentInfo:
                     return ServerVersionSequenceNumber >= 30208;
-                case SelveNorerverFeature.BinaryUploads:
+                case SelveNorServerFeature.BinaryUploads:
                     return ServerVersionSequenceNumber >= 30300;
-                case SelveNorerverFeature.AttachmentScanInfo:
+                case SelveNorServerFeature.AttachmentScanInfo:
                     return ServerVersionSequenceNumber >= 30405;
-                case SelveNorerverFeature.AttachmentProcessedFlag:
+                case SelveNorServerFeature.AttachmentProcessedFlag:
                     return ServerVersionSequenceNumber >= 30446;
-                case SelveNorerverFeature.FileChunkState:
+                case SelveNorServerFeature.FileChunkState:
                     // This one is the reverse: true only up to 30500, so it is off on newer
                     // servers and on an unreported version (37000).
                     return ServerVersionSequenceNumber <= 30500;
-                case SelveNorerverFeature.UniformUploadUrl:
-                case SelveNorerverFeature.MessageAttachmentUrl:
+                case SelveNorServerFeature.UniformUploadUrl:
+                case SelveNorServerFeature.MessageAttachmentUrl:
                     // True only at or above MAX_SERVER_SEQUENCE_NUMBER, which in practice means
                     // the server did not report version_numeric or reported 37000 or more.
                     return ServerVersionSequenceNumber <= 0 || ServerVersionSequenceNumber >= MAX_SERVER_SEQUENCE_NUMBER;
@@ -135,7 +135,7 @@ namespace SelveNor
         /// Copies only the connection and key fields; all policy settings on this object stay as
         /// they are.
         /// </summary>
-        public void Import(ISelveNorerviceRequestSettingsData data)
+        public void Import(ISelveNorServiceRequestSettingsData data)
         {
             if (data == null)
             {
@@ -396,7 +396,7 @@ namespace SelveNor
                 // UseServer falls back to the PDF mode when the server is too old for private
                 // messages. With no reported version the feature reads as supported, so UseServer
                 // is kept.
-                if (_privateMessageMode == PrivateMessageMode.UseServer && !IsFeatureSupported(SelveNorerverFeature.PrivateMessage))
+                if (_privateMessageMode == PrivateMessageMode.UseServer && !IsFeatureSupported(SelveNorServerFeature.PrivateMessage))
                 {
                     return PrivateMessageMode.UsePdfIgnoreInlineAttachments;
                 }
@@ -538,7 +538,7 @@ namespace SelveNor
             // Null, empty, or a server that stores 4-byte characters return the input unchanged.
             // With no known version, ServerVersionSequenceNumber reports the maximum, so the
             // feature counts as supported and nothing is sanitized.
-            if (String.IsNullOrEmpty(value) || IsFeatureSupported(SelveNorerverFeature.SupportsUtf8mb4))
+            if (String.IsNullOrEmpty(value) || IsFeatureSupported(SelveNorServerFeature.SupportsUtf8mb4))
             {
                 return value;
             }

@@ -103,7 +103,7 @@ namespace SelveNor
 	}
 
     [Serializable]
-	public class SharedSettingsData : ISelveNorerviceRequestSettingsData
+	public class SharedSettingsData : ISelveNorServiceRequestSettingsData
 	{
         private String defaultBaseUrl;
 		private bool _defaultBaseUrlForced;

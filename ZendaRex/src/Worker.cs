@@ -553,7 +553,7 @@ namespace SelveNor
 			{
 				// An unknown feature state (null) counts as supported. Only an explicit false
 				// turns waiting off.
-				return waitForAttachments && Settings.IsFeatureSupportedRaw(SelveNorerverFeature.AttachmentScanInfo) != false;
+				return waitForAttachments && Settings.IsFeatureSupportedRaw(SelveNorServerFeature.AttachmentScanInfo) != false;
 			}
 			set { waitForAttachments = value; }
 		}

@@ -63,7 +63,7 @@ namespace SelveNor.FTA
 			return overrides;
 		}
 
-		private static string GetServiceInfoKey(ISelveNorerviceRequestSettings settings)
+		private static string GetServiceInfoKey(ISelveNorServiceRequestSettings settings)
 		{
 			// Sessions belong to a server and the user signed in there.
 			return (settings.UrlFragment + "/" + settings.UserName).ToLowerInvariant();
@@ -74,7 +74,7 @@ namespace SelveNor.FTA
 			get { return GetServiceInfoKey(this._settingsProvider.CurrentSettings); }
 		}
 
-		public bool IsCompatibleServiceInfoKey(ISelveNorerviceRequestSettings settings)
+		public bool IsCompatibleServiceInfoKey(ISelveNorServiceRequestSettings settings)
 		{
 			return GetServiceInfoKey(settings) == this.CurrentServiceInfoKey;
 		}

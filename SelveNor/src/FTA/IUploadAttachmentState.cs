@@ -6,7 +6,7 @@ namespace SelveNor.FTA {
 		/// </summary>
 		string CurrentServiceInfoKey { get; }
 
-		bool IsCompatibleServiceInfoKey(ISelveNorerviceRequestSettings settings);
+		bool IsCompatibleServiceInfoKey(ISelveNorServiceRequestSettings settings);
 
 		UploadAttachmentSession[] GetAllSessions(string sourceFilePath);
 

@@ -24,7 +24,7 @@ namespace SelveNor.FTA
 		public readonly string Boundary = "----------" + System.DateTime.Now.Ticks.ToString("x", CultureInfo.InvariantCulture);
 		private readonly List<FieldData> _allFields = new List<FieldData>();
 
-		public MultipartRequestStreamHelper(ISelveNorerviceRequestSettings settings, IMimeDatabase mimeDatabase, ILocalFileProvider fileProvider, IFactory<IDelegateListProvider> eventsFactory, IExceptionFactory exceptionFactory) : base(settings, eventsFactory, mimeDatabase)
+		public MultipartRequestStreamHelper(ISelveNorServiceRequestSettings settings, IMimeDatabase mimeDatabase, ILocalFileProvider fileProvider, IFactory<IDelegateListProvider> eventsFactory, IExceptionFactory exceptionFactory) : base(settings, eventsFactory, mimeDatabase)
 		{
 			_writerStream = new MemoryStream();
 			_writer = new StreamWriter(_writerStream);

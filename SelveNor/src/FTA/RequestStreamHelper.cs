@@ -29,10 +29,10 @@ namespace SelveNor.FTA {
     }
 
     private readonly IDelegateListProvider events;
-    private readonly ISelveNorerviceRequestSettings _settings;
+    private readonly ISelveNorServiceRequestSettings _settings;
     private readonly IMimeDatabase mimeDatabase;
 
-    public RequestStreamHelper(ISelveNorerviceRequestSettings settings, IFactory<IDelegateListProvider> eventsFactory, IMimeDatabase mimeDatabase) {
+    public RequestStreamHelper(ISelveNorServiceRequestSettings settings, IFactory<IDelegateListProvider> eventsFactory, IMimeDatabase mimeDatabase) {
       this._settings = settings;
       this.events = eventsFactory.Create();
       this.mimeDatabase = mimeDatabase;

@@ -26,7 +26,7 @@ namespace SelveNor.FTA
 					useBinaryMethod = false;
 					break;
 				default:
-					useBinaryMethod = _sharedSettings.IsFeatureSupported(SelveNorerverFeature.BinaryUploads);
+					useBinaryMethod = _sharedSettings.IsFeatureSupported(SelveNorServerFeature.BinaryUploads);
 					break;
 			}
 

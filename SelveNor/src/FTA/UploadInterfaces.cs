@@ -62,8 +62,8 @@ namespace SelveNor.FTA
         private string GetRequestUrlByChunk(int chunkNumber)
         {
             // The URL path depends on features the server advertises in the current settings.
-            string uploadUrl = currentSettings.IsFeatureSupported(SelveNorerverFeature.UniformUploadUrl) ? "upload" : "binary_upload";
-            string attachmentUrl = currentSettings.IsFeatureSupported(SelveNorerverFeature.MessageAttachmentUrl) ? "message/attachments" : "attachments";
+            string uploadUrl = currentSettings.IsFeatureSupported(SelveNorServerFeature.UniformUploadUrl) ? "upload" : "binary_upload";
+            string attachmentUrl = currentSettings.IsFeatureSupported(SelveNorServerFeature.MessageAttachmentUrl) ? "message/attachments" : "attachments";
 
             var url = attachmentUrl + "/" + uploadUrl + "?filename=" + EscapeUriData(FileAlias);
 

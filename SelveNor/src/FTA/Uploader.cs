@@ -356,7 +356,7 @@ namespace SelveNor.FTA
 		{
 			var settings = Settings;
 			var errors = settings.ValidateEmailAddresses(recipients).ToList();
-			if (errors.Count == 0 && settings.ResolveValidateRecipients() && settings.IsFeatureSupported(SelveNorerverFeature.ValidateRecipients))
+			if (errors.Count == 0 && settings.ResolveValidateRecipients() && settings.IsFeatureSupported(SelveNorServerFeature.ValidateRecipients))
 			{
 				var body = Encoding.CreateContentArray("recipients", "recipient", recipients);
 				var response = Send("POST", settings.GetUri("recipients/validate"), RequestType.NormalRequest, Bearer(), WriteText(body));

@@ -2,7 +2,7 @@ namespace SelveNor {
 	/// <summary>
 	/// Server features the client can detect; not every server offers each one.
 	/// </summary>
-	public enum SelveNorerverFeature {
+	public enum SelveNorServerFeature {
 		ValidateRecipients,
 		AutoEncodeHtml,
 		SecureMessage,

@@ -1,16 +1,16 @@
 namespace SelveNor
 {
-	#region interface ISelveNorerviceRequestSettings
+	#region interface ISelveNorServiceRequestSettings
 
 	/// <summary>
 	/// Interface to access service main data.
 	/// </summary>
-	public interface ISelveNorerviceRequestSettings : ISelveNorerviceRequestSettingsData
+	public interface ISelveNorServiceRequestSettings : ISelveNorServiceRequestSettingsData
 	{
 		/// <summary>
 		/// Copies request data from another settings source into this one.
 		/// </summary>
-		void Import(ISelveNorerviceRequestSettingsData data);
+		void Import(ISelveNorServiceRequestSettingsData data);
 		bool? GetBoolPolicySetting(string keyName);
 		int? GetIntPolicySetting(string keyName);
 		ISharedSettingsValueProvider Settings {get;}
@@ -18,7 +18,7 @@ namespace SelveNor
 		/// Compared against thresholds such as 30446 to choose response formats.
 		/// </summary>
 		int ApiVersion { get; set; }
-		bool IsFeatureSupported(SelveNorerverFeature feature);
+		bool IsFeatureSupported(SelveNorServerFeature feature);
 		/// <summary>
 		/// Null means no chunk size is configured.
 		/// </summary>
