@@ -212,11 +212,11 @@ namespace SelveNor {
 
     private string HandleRibbonBeforeLoad(string ribbonId, string xml) {
       applyResourcesAfterRibbonLoad = false;
-      var xml2 = new XmlDocument();
-      xml2.LoadXml(xml);
+      var ribbonDoc = new XmlDocument();
+      ribbonDoc.LoadXml(xml);
       
-      var nsmgr = new XmlNamespaceManager(xml2.NameTable);
-      string customUiNs = xml2.DocumentElement.NamespaceURI;
+      var nsmgr = new XmlNamespaceManager(ribbonDoc.NameTable);
+      string customUiNs = ribbonDoc.DocumentElement.NamespaceURI;
       nsmgr.AddNamespace("ns", customUiNs);
 
       var sharedDataProvider = settingsProviderFile.SharedDataProvider;
@@ -305,17 +305,17 @@ namespace SelveNor {
             if (ribbonElement.Name != "ribbon") {
               Utils.TraceError("Xml for replacement ribbon " + ribbonId + " does not have root element ribbon");
             } else {
-              var replacedNode = xml2.SelectSingleNode("ns:customUI/ns:ribbon", nsmgr);
+              var replacedNode = ribbonDoc.SelectSingleNode("ns:customUI/ns:ribbon", nsmgr);
               if (replacedNode == null) {
                 Utils.TraceError("Unable to locate element to replace for ribbon " + ribbonId
                     + ": path ns:customUI/ns:ribbon does not resolve to an XML element with namespace " + customUiNs
                     + ". Check the namespace.");
               } else {
-                var clonedNode = xml2.ImportNode(ribbonElement, true);
+                var clonedNode = ribbonDoc.ImportNode(ribbonElement, true);
                 replacedNode.ParentNode.ReplaceChild(clonedNode, replacedNode);
                 // remove default namespace declaration
-                string newXml = xml2.OuterXml.Replace("xmlns=\"\"", "");
-                xml2.LoadXml(newXml);
+                string newXml = ribbonDoc.OuterXml.Replace("xmlns=\"\"", "");
+                ribbonDoc.LoadXml(newXml);
               }
             }
           }
@@ -324,7 +324,7 @@ namespace SelveNor {
 
       #region Outlook 2016 release compatibility
       if (ribbonId == "Microsoft.Outlook.Explorer" && HostMajorVersion < 15) {
-        var composeToolsSetNode = xml2.SelectSingleNode("ns:customUI/ns:ribbon/ns:contextualTabs/ns:tabSet[@idMso='TabComposeTools']", nsmgr);
+        var composeToolsSetNode = ribbonDoc.SelectSingleNode("ns:customUI/ns:ribbon/ns:contextualTabs/ns:tabSet[@idMso='TabComposeTools']", nsmgr);
         if (composeToolsSetNode != null) {
           var contextualTabsNode = composeToolsSetNode.ParentNode;
           contextualTabsNode.RemoveChild(composeToolsSetNode);
@@ -337,7 +337,7 @@ namespace SelveNor {
 
       #region Outlook 2010 compatibility
       if (HostMajorVersion < 16) {
-        XmlNode browseToAttachCommandNode = xml2.SelectSingleNode("ns:customUI/ns:commands/ns:command[@idMso='BrowseToAttach']", nsmgr);
+        XmlNode browseToAttachCommandNode = ribbonDoc.SelectSingleNode("ns:customUI/ns:commands/ns:command[@idMso='BrowseToAttach']", nsmgr);
         if (browseToAttachCommandNode != null) {
           var commandsNode = browseToAttachCommandNode.ParentNode;
           commandsNode.RemoveChild(browseToAttachCommandNode);
@@ -349,7 +349,7 @@ namespace SelveNor {
       #endregion
 
       // setting getVisible to "true" makes the tab container visible even if none of the tabs is actually visible
-      XmlNodeList tabs = xml2.SelectNodes("ns:customUI/ns:ribbon/ns:tabs/ns:tab", nsmgr);
+      XmlNodeList tabs = ribbonDoc.SelectNodes("ns:customUI/ns:ribbon/ns:tabs/ns:tab", nsmgr);
       if (tabs != null) {
         foreach (XmlNode tabNode in tabs) {
           XmlAttribute getVisibility = tabNode.Attributes["getVisible"];
@@ -363,7 +363,7 @@ namespace SelveNor {
         this.ApplyResources(new UpdateResourceWorker { ReloadAfterAction = true });
       }
 
-      return xml2.DocumentElement.OuterXml;
+      return ribbonDoc.DocumentElement.OuterXml;
     }
 
     private void HookInspector(Func<WindowHookTarget> targetFactory) {
@@ -386,10 +386,10 @@ namespace SelveNor {
     private static IDisposable RegisterDragDrop(IntPtr hwnd, IDropTargetCallback dropCallback) {
       IntPtr existingDropTarget = NativeMethods.GetProp(hwnd, "OleDropTargetInterface");
       if (existingDropTarget != IntPtr.Zero) {
-        var ptr = Marshal.GetObjectForIUnknown(existingDropTarget);
+        var existingTarget = Marshal.GetObjectForIUnknown(existingDropTarget);
         DropTargetPassthrough registeredTarget = null;
         try {
-          if (ptr is IOleDropTarget) {
+          if (existingTarget is IOleDropTarget) {
             registeredTarget = new DropTargetPassthrough(existingDropTarget, dropCallback);
             if (!RegisterDragDrop(hwnd, registeredTarget)) {
               registeredTarget.Dispose();
@@ -404,8 +404,8 @@ namespace SelveNor {
           throw;
         } finally {
           try {
-            if (ptr != null && Marshal.IsComObject(ptr)) {
-              Marshal.ReleaseComObject(ptr);
+            if (existingTarget != null && Marshal.IsComObject(existingTarget)) {
+              Marshal.ReleaseComObject(existingTarget);
             }
           } catch {
           }
@@ -633,8 +633,8 @@ namespace SelveNor {
         return control;
       }
 
-      if (source is IContainsProgressWindowInspector sample) {
-        return sample.GetInspector(forceCreate) as ADXOlControl;
+      if (source is IContainsProgressWindowInspector container) {
+        return container.GetInspector(forceCreate) as ADXOlControl;
       }
 
       return null;
@@ -724,12 +724,12 @@ namespace SelveNor {
     }
 
     private bool ConnectInspector(object inspector, GetProgressWindowMode allowExternal) {
-      object unknown;
-      IProgressWindowInspector progressWindow = ForceGetProgressWindow(inspector, out unknown, false, allowExternal);
-      if (unknown != null) {
-        bool result = progressWindow != null && progressWindow.Connect(unknown);
+      object currentItem;
+      IProgressWindowInspector progressWindow = ForceGetProgressWindow(inspector, out currentItem, false, allowExternal);
+      if (currentItem != null) {
+        bool result = progressWindow != null && progressWindow.Connect(currentItem);
         if (!result) {
-          OutlookProcessingLogic.ReleaseComObject(unknown);
+          OutlookProcessingLogic.ReleaseComObject(currentItem);
         }
 
         return result;

@@ -512,10 +512,10 @@ namespace SelveNor
                 // ignored.
                 try
                 { // Trace HTML
-                    var wrv = factory.TracingModule.GetWriteTraceFile("UploadHtml", "");
-                    if (wrv != null)
+                    var traceFile = factory.TracingModule.GetWriteTraceFile("UploadHtml", "");
+                    if (traceFile != null)
                     {
-                        wrv.WriteTraceContent(additionalMessageText);
+                        traceFile.WriteTraceContent(additionalMessageText);
                     }
                 }
                 catch
@@ -623,9 +623,9 @@ namespace SelveNor
 
                     if (problem != null)
                     {
-                        var ane = FormUtils.FormLogicServices.ResolveErrors(progressWindow, problem);
+                        var resolution = FormUtils.FormLogicServices.ResolveErrors(progressWindow, problem);
 
-                        switch(ane)
+                        switch(resolution)
                         {
                             case AbortRetryIgnore.Abort:
                                 e.Cancel = true;

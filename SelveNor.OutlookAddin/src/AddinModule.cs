@@ -127,15 +127,15 @@ namespace SelveNor
 
 		private void adxCommandBarButton2_Click(object sender)
 		{
-			var freef = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
-			if (freef != null)
+			var progressWindow = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
+			if (progressWindow != null)
 			{
 				// Nothing is attached or shown when the folder picker returns null or no paths.
 				var files = this.processor.SelectFolderPath(this.ActiveWindow);
 				if (files != null && files.Length > 0)
 				{
-					this.processor.ShowPanel(freef);
-					this.processor.AttachFiles(AttachFilesMode.SecureAttachFolder, freef, files);
+					this.processor.ShowPanel(progressWindow);
+					this.processor.AttachFiles(AttachFilesMode.SecureAttachFolder, progressWindow, files);
 				}
 			}
 		}
@@ -143,25 +143,25 @@ namespace SelveNor
 		private void adxCommandBarButton1_Click(object sender)
 		{
 			// Browse to select some files to mail them (attach as link)
-			var freef = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
-			if (freef != null)
+			var progressWindow = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
+			if (progressWindow != null)
 			{
 				var files = this.processor.SelectFiles(this.ActiveWindow);
 				if (files != null && files.Length > 0)
 				{
-					this.processor.ShowPanel(freef);
-					this.processor.AttachFiles(AttachFilesMode.SecureAttach, freef, files);
+					this.processor.ShowPanel(progressWindow);
+					this.processor.AttachFiles(AttachFilesMode.SecureAttach, progressWindow, files);
 				}
 			}
 		}
 
 		private void adxCommandBarButton3_Click(object sender)
 		{
-			var freef = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
-			if (freef != null)
+			var progressWindow = ForceGetProgressWindowByInspector(GetProgressWindowMode.CreateAllowExternal);
+			if (progressWindow != null)
 			{
-				this.processor.ShowPanel(freef);
-				this.processor.SecureResend(freef);
+				this.processor.ShowPanel(progressWindow);
+				this.processor.SecureResend(progressWindow);
 			}
 		}
 
@@ -372,39 +372,39 @@ namespace SelveNor
 				{
 					var adxTaskPane = this.adxTaskPane;
 					object comWindowIfInLastWindowsProcessed = null;
-					object ptrNoFail = itemContainer.InspectorWindow ?? itemContainer.ComWindow;
-					var ptrHandle = GetHandleForObject(ptrNoFail);
+					object comWindow = itemContainer.InspectorWindow ?? itemContainer.ComWindow;
+					var windowHandle = GetHandleForObject(comWindow);
 					// The task pane is consulted only for windows already recorded in
 					// lastWindowsProcessed; an unknown handle skips straight to the
 					// external-window fallback.
-					if (this.lastWindowsProcessed.Contains(ptrHandle))
+					if (this.lastWindowsProcessed.Contains(windowHandle))
 					{
-						comWindowIfInLastWindowsProcessed = ptrNoFail;
+						comWindowIfInLastWindowsProcessed = comWindow;
 					}
 					else
 						Trace.WriteLine(
 							Utils.Format("Unregistered Inspector handle: 0x{0:X}",
-								ptrHandle));
+								windowHandle));
 					if (comWindowIfInLastWindowsProcessed != null && adxTaskPane != null)
 					{
 						var taskPane = adxTaskPane[comWindowIfInLastWindowsProcessed];
 						if (taskPane != null && taskPane.Control != null)
 						{
 							var cInspector = taskPane.Control as IContainsProgressWindowInspector;
-							var ff = (IProgressWindowInspector)
+							var paneProgressWindow = (IProgressWindowInspector)
 									(cInspector != null
 										? cInspector.GetInspector(allowExternal != GetProgressWindowMode.NoCreate)
 										: taskPane.Control as IProgressWindowInspector);
 							// A disposed control left in the pane is treated as not found so a
 							// fresh one can be made.
-							if (ff != null && ff.IsDisposed) ff = null;
-							if (ff != null)
+							if (paneProgressWindow != null && paneProgressWindow.IsDisposed) paneProgressWindow = null;
+							if (paneProgressWindow != null)
 							{
 								Trace.TraceInformation("Found Instance {0}/ProgressWindow {1} by ComWindow {2:X}",
 									taskPane.GetHashCode(),
 									taskPane.Control == null ? 0 : taskPane.Control.GetHashCode(),
 									GetHandleForObject(itemContainer.ComWindow));
-								found = ff;
+								found = paneProgressWindow;
 							}
 							else
 							{

@@ -70,8 +70,8 @@ namespace SelveNor
 
                     // Inline attachments are never uploaded and are released at once, so they do
                     // not enter moveList.
-                    var delt = OutlookProcessor.IsInlineAttachment(attachment, isHtmlMessage);
-                    if (delt.GetValueOrDefault(false))
+                    var isInline = OutlookProcessor.IsInlineAttachment(attachment, isHtmlMessage);
+                    if (isInline.GetValueOrDefault(false))
                     {
                         OutlookProcessingLogic.ReleaseComObject(attachment);
                     }
@@ -364,11 +364,11 @@ namespace SelveNor
             var domainProcessor = new DomainAddressProcessor() { SubstituteExchangeAddresses = overrideExchangeDomain };
             foreach (var r in domainProcessor.GetRecipients(itemObj, true))
             {
-                foreach (var r2 in domainProcessor.GetAddresses(r.Key))
-                    if (!string.IsNullOrEmpty(r2))
+                foreach (var address in domainProcessor.GetAddresses(r.Key))
+                    if (!string.IsNullOrEmpty(address))
                     {
-                        int atSignIndex = r2.IndexOf('@');
-                        yield return (0 <= atSignIndex && atSignIndex < r2.Length - 1) ? r2.Substring(atSignIndex + 1) : r2;
+                        int atSignIndex = address.IndexOf('@');
+                        yield return (0 <= atSignIndex && atSignIndex < address.Length - 1) ? address.Substring(atSignIndex + 1) : address;
                     }
             }
         }

@@ -160,8 +160,8 @@ namespace SelveNor
             if (textPatterns != null
                 && textPatterns.Any())
             {
-                var fileName = Path.GetExtension(getAttachmentName()).TrimStart('.').ToUpperInvariant();
-                if (textPatterns.Contains(fileName))
+                var extension = Path.GetExtension(getAttachmentName()).TrimStart('.').ToUpperInvariant();
+                if (textPatterns.Contains(extension))
                 {
                     return false;
                 }
@@ -645,8 +645,8 @@ namespace SelveNor
 
         private void presenter_SecureSendCommand(object sender, ProgressWindowEventArgs e)
         {
-            object activeEditor;
-            var activeWin = _mdl.ForceGetProgressWindow(null, out activeEditor, false, GetProgressWindowMode.CreateAllowExternal);
+            object currentItem;
+            var activeWin = _mdl.ForceGetProgressWindow(null, out currentItem, false, GetProgressWindowMode.CreateAllowExternal);
             var window = EnsureProgressWindow(activeWin);
 
             var context = e.WindowContainer as IOutlookItemContainer;
@@ -658,7 +658,7 @@ namespace SelveNor
                 context = _mdl.CreateItemContainerOnActiveInlineResponse();
                 if (context != null)
                 {
-                    activeEditor = context.CurrentItem;
+                    currentItem = context.CurrentItem;
                 }
             }
 
@@ -666,15 +666,15 @@ namespace SelveNor
             // found.
             using (context)
             {
-                if (activeEditor != null)
+                if (currentItem != null)
                 {
                     try
                     {
-                        ProcessSecureSendCommandInner(activeEditor, window, context, e);
+                        ProcessSecureSendCommandInner(currentItem, window, context, e);
                     }
                     finally
                     {
-                        OutlookProcessingLogic.ReleaseComObject(activeEditor);
+                        OutlookProcessingLogic.ReleaseComObject(currentItem);
                     }
                 }
             }
@@ -693,13 +693,13 @@ namespace SelveNor
                     }
                     if (wnd != null)
                     {
-                        var taMode = MigrationUtils.Instance.CurrentSettings.PrivateMessageModeResolved;
-                        var skpmOption = wnd.ProgressHandler.Skin.PrivateMessageBox;
+                        var privateMessageMode = MigrationUtils.Instance.CurrentSettings.PrivateMessageModeResolved;
+                        var privateMessageBox = wnd.ProgressHandler.Skin.PrivateMessageBox;
                         // When the private-message box is already checked, the command only shows
                         // the panel, and only in server-side mode; otherwise it is left unhandled.
-                        if (skpmOption != null && skpmOption.Selected)
+                        if (privateMessageBox != null && privateMessageBox.Selected)
                         {
-                            if (taMode == PrivateMessageMode.ServerSide)
+                            if (privateMessageMode == PrivateMessageMode.ServerSide)
                             {
                                 OutlookProcessingLogic.GetItemId(m, AddIdMode.AddIfMissing);
                                 wnd.PanelVisibility = PanelVisibilityStates.Visible;
@@ -725,8 +725,8 @@ namespace SelveNor
                             wnd.PanelVisibility = PanelVisibilityStates.AutoLock;
                         }
 
-                        var taMode2 = MigrationUtils.Instance.CurrentSettings.PrivateMessageModeResolved;
-                        if (taMode2 != PrivateMessageMode.ServerSide)
+                        var privateMessageModeAfterConfirm = MigrationUtils.Instance.CurrentSettings.PrivateMessageModeResolved;
+                        if (privateMessageModeAfterConfirm != PrivateMessageMode.ServerSide)
                         {
                             var wordEditor = windowContainer == null ? null : windowContainer.GetWordEditor();
                             if (wordEditor == null)
@@ -748,12 +748,12 @@ namespace SelveNor
                         }
 
                         // Checking the box marks the message as a private message for later sends.
-                        if (skpmOption != null)
+                        if (privateMessageBox != null)
                         {
-                            skpmOption.Selected = true;
+                            privateMessageBox.Selected = true;
                         }
 
-                        if (taMode2 != PrivateMessageMode.ServerSide
+                        if (privateMessageModeAfterConfirm != PrivateMessageMode.ServerSide
                             && MessageBox.Show(
                             owner,
                             string.Format(System.Globalization.CultureInfo.CurrentCulture, AddinResources.PleaseConfirm, SelveNor.WinUI.ButtonCaptions.ButtonSendCaption),

@@ -50,8 +50,8 @@ namespace SelveNor
         {
             try
             {
-                var craftedSettings = MigrationUtils.Instance.CurrentSettings;
-                var blockedExtensions = craftedSettings.BlockedExtensionsArray;
+                var settings = MigrationUtils.Instance.CurrentSettings;
+                var blockedExtensions = settings.BlockedExtensionsArray;
 
                 foreach (var filename in this.openFileDialog1.FileNames)
                 {
@@ -79,10 +79,10 @@ namespace SelveNor
 
                     // A limit of 0 or less turns the size check off. The shown size is rounded
                     // down to whole MB: 5,767,168 bytes is 5.5 MB and is shown as 5.
-                    if (craftedSettings.MaxFileSizeInBytes > 0 && file.Length > craftedSettings.MaxFileSizeInBytes)
+                    if (settings.MaxFileSizeInBytes > 0 && file.Length > settings.MaxFileSizeInBytes)
                     {
                         e.Cancel = true;
-                        FormUtils.ShowEx(null, Utils.Format(Messages.MaximumFileSizeExceeded, craftedSettings.MaxMbSize, file.Name, file.Length / 1024 / 1024));
+                        FormUtils.ShowEx(null, Utils.Format(Messages.MaximumFileSizeExceeded, settings.MaxMbSize, file.Name, file.Length / 1024 / 1024));
                         break;
                     }
                 }
@@ -117,11 +117,11 @@ namespace SelveNor
                     case UploadErrorCode.AccessDenied:
                     case UploadErrorCode.InvalidEmail:
                     case UploadErrorCode.AccessTokenExpired:
-                        SharedSettingsData ssa = MigrationUtils.Instance.SettingsProvider.CurrentSettings;
+                        SharedSettingsData settings = MigrationUtils.Instance.SettingsProvider.CurrentSettings;
                         // The argument is true only for TokenExpired. The other three session
                         // errors pass false, and after logout the config dialog is shown so the
                         // user can sign in again.
-                        ssa.Logout(ex.ErrorCode == UploadErrorCode.TokenExpired);
+                        settings.Logout(ex.ErrorCode == UploadErrorCode.TokenExpired);
                         MigrationUtils.Instance.DisplayConfigDialog(false);
                         break;
                     default:
@@ -147,23 +147,23 @@ namespace SelveNor
         /// </summary>
         static string GetDefaultBrowseFilesFolder()
         {
-            string rv = MigrationUtils.Instance.CurrentSettings.DefaultBrowseFilesFolder;
-            if (!string.IsNullOrEmpty(rv))
+            string folder = MigrationUtils.Instance.CurrentSettings.DefaultBrowseFilesFolder;
+            if (!string.IsNullOrEmpty(folder))
             {
-                rv = SettingsProviderFile.ResolveEnvironmentalPath(rv);
+                folder = SettingsProviderFile.ResolveEnvironmentalPath(folder);
                 try
                 {
-                    if (!Directory.Exists(rv))
+                    if (!Directory.Exists(folder))
                     {
-                        rv = null;
+                        folder = null;
                     }
                 }
                 catch
                 {
-                    rv = null;
+                    folder = null;
                 }
             }
-            return rv;
+            return folder;
         }
 
         public static void RunRefreshInfoOnPolicy()

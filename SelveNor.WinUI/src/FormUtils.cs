@@ -165,10 +165,10 @@ namespace SelveNor
 		/// </summary>
 		public static IDisposable GetInstrumentation(this SharedSettings settings)
 		{
-			var liveOut = settings.GetStringPolicySetting("InstrumentationParameters");
-			if (!string.IsNullOrEmpty(liveOut))
+			var parameters = settings.GetStringPolicySetting("InstrumentationParameters");
+			if (!string.IsNullOrEmpty(parameters))
 			{
-				var res = InstrumentationSettings.Deserialise(liveOut);
+				var res = InstrumentationSettings.Deserialise(parameters);
 				if (!res.Disabled)
 				{
 					return new InstrumentationObject(res);
@@ -1009,9 +1009,9 @@ namespace SelveNor
 			var res = ex == null ? (T)e.Result : new T();
 			if (ex != null)
 			{
-				var haesx = res as IHasException;
-				if (haesx != null)
-					haesx.Exception = ex;
+				var hasException = res as IHasException;
+				if (hasException != null)
+					hasException.Exception = ex;
 			}
 			return res;
 		}

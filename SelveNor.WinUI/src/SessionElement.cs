@@ -138,7 +138,7 @@ namespace SelveNor
             {
                 // The archive takes the first zipped file's name with a "zip" extension, e.g.
                 // "report.docx" becomes a temp path based on "report.zip".
-                string f_path = ClassFactory.Instance.CreatePolicy<TempFileHandler>().CreateTempFilePath(System.IO.Path.ChangeExtension(zippingFiles[0].FullFileName, "zip"));
+                string zipPath = ClassFactory.Instance.CreatePolicy<TempFileHandler>().CreateTempFilePath(System.IO.Path.ChangeExtension(zippingFiles[0].FullFileName, "zip"));
 
                 using (ZipFile zip = new ZipFile())
                 {
@@ -154,10 +154,10 @@ namespace SelveNor
                         }
                     }
 
-                    zip.Save(f_path);
+                    zip.Save(zipPath);
                 }
 
-                result = new FileItem(new FileInfo(f_path));
+                result = new FileItem(new FileInfo(zipPath));
                 result.IsDynamicZip = true;
                 result.TempFile = true;
 
@@ -491,23 +491,23 @@ namespace SelveNor
             {
                 uploader.Execute(() =>
                 {
-                    FileItem cfile;
+                    FileItem pendingFile;
 
                     // Loops until no pending item is left or the returned item already has an
                     // attachment id; each pass uploads one item, including a freshly built
                     // archive.
                     while (true)
                     {
-                        cfile = this.GetPendingElement(out anyCompleted);
+                        pendingFile = this.GetPendingElement(out anyCompleted);
 
-                        if (cfile == null || !String.IsNullOrWhiteSpace(cfile.AttachmentId))
+                        if (pendingFile == null || !String.IsNullOrWhiteSpace(pendingFile.AttachmentId))
                         {
                             break;
                         }
 
                         // upload zip file
                         var s = uploader.UploadStateFactory.PickOrCreateSession(
-                            cfile.FullFileName, cfile.Alias, true);
+                            pendingFile.FullFileName, pendingFile.Alias, true);
                         uploader.UploadAttachment(s, 
                             null, // no progress for zipping at the moment
                             null /* no cancel for zipping */);
@@ -584,10 +584,10 @@ namespace SelveNor
 
                 // Removal delay defaults to 60000 ms; any value of 15000 ms or less is raised to
                 // 60000, e.g. 10000 becomes 60000 and 20000 stays.
-                int rem4s = SessionInfo.AutoRemoveInMs ?? 60000;
-                if (rem4s <= 15000)
-                    rem4s = 60000;
-                this.RemoveAtUtc = DateTime.UtcNow.AddMilliseconds(rem4s);
+                int removeDelayMs = SessionInfo.AutoRemoveInMs ?? 60000;
+                if (removeDelayMs <= 15000)
+                    removeDelayMs = 60000;
+                this.RemoveAtUtc = DateTime.UtcNow.AddMilliseconds(removeDelayMs);
             }
             catch (Exception ex)
             {

@@ -44,20 +44,20 @@ namespace SelveNor
             // The provider is kept so settings can be re-read after the dialog, which may replace
             // CurrentSettings.
             var prov = MigrationUtils.Instance.SettingsProvider;
-            SharedSettings oldSettings = prov.CurrentSettings;
-            if (!oldSettings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
+            SharedSettings settings = prov.CurrentSettings;
+            if (!settings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
             {
                 // A silent sign-in is tried before any dialog is shown.
                 MigrationUtils.Instance.AttemptAutoSignIn(false);
-                // This checks the same oldSettings object as before, so it sees the sign-in result
+                // This checks the same settings object as before, so it sees the sign-in result
                 // only if that call updated this object in place.
-                if (!oldSettings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
+                if (!settings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
                 {
                     ShowConfigResult result = MigrationUtils.Instance.DisplayConfigDialog(true);
                     // Re-read because the configuration dialog may have stored a new settings
                     // object.
-                    oldSettings = prov.CurrentSettings;
-                    if (!oldSettings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
+                    settings = prov.CurrentSettings;
+                    if (!settings.HasFullConnectionInfoAndKeys(CheckCredentialsLevel.Complete))
                     {
                         // A cancel gets its own message; any other incomplete outcome is reported
                         // as an invalid username.
@@ -72,7 +72,7 @@ namespace SelveNor
                     handler.Reset();
             }
 
-            return oldSettings;
+            return settings;
         }
 
         public static void Register()
@@ -111,15 +111,15 @@ namespace SelveNor
                         if (incompleteOnly)
                             return;
 
-                        using (frmOptions frs = new frmOptions())
+                        using (frmOptions optionsForm = new frmOptions())
                         {
                             if (forceModal)
                             {
-                                frs.TopMost = true;
+                                optionsForm.TopMost = true;
                             }
 
-                            frs.Init(settingsProvider);
-                            switch (frs.ShowDialog())
+                            optionsForm.Init(settingsProvider);
+                            switch (optionsForm.ShowDialog())
                             {
                                 case DialogResult.OK:
                                     result = ShowConfigResult.OK;
@@ -138,14 +138,14 @@ namespace SelveNor
                         }
                     }
 
-                    using (frmConfig frs = new frmConfig())
+                    using (frmConfig configForm = new frmConfig())
                     {
-                        frs.Init(new LoginController(settingsProvider.CurrentSettings));
+                        configForm.Init(new LoginController(settingsProvider.CurrentSettings));
                         // CenterParent is switched to CenterScreen because the form is shown with
                         // no owner.
-                        if (frs.StartPosition == FormStartPosition.CenterParent)
-                            frs.StartPosition = FormStartPosition.CenterScreen;
-                        if (frs.ShowDialog() == DialogResult.OK)
+                        if (configForm.StartPosition == FormStartPosition.CenterParent)
+                            configForm.StartPosition = FormStartPosition.CenterScreen;
+                        if (configForm.ShowDialog() == DialogResult.OK)
                         {
                             result = ShowConfigResult.OK;
                             return;

@@ -24,19 +24,19 @@ namespace SelveNor
     public class UploaderServiceCommon : IUploaderService, IDisposable
     {
         private static readonly ILocalization resourceLocalization = LocalizationFactory.Instance.GetLocalization(typeof(Properties.Resources));
-        private readonly UploadQueueLogic qLogic;
+        private readonly UploadQueueLogic queueLogic;
 
         private delegate void Action();
 
 
         public UploadQueueLogic Logic
         {
-            get { return qLogic; }
+            get { return queueLogic; }
         }
 
         public void CancelUpload(Guid[] elementIds)
         {
-            qLogic.CancelItems(elementIds);
+            queueLogic.CancelItems(elementIds);
         }
 
         #region IUploaderService Members
@@ -65,23 +65,23 @@ namespace SelveNor
 
         public void CancelSessions(Guid[] sessionIds)
         {
-            qLogic.CancelSessions(sessionIds);
+            queueLogic.CancelSessions(sessionIds);
         }
 
 
         public void RefreshInfo()
         {
-            qLogic.RefreshInfo();
+            queueLogic.RefreshInfo();
         }
 
         public UploadStatusSession[] QuerySessionStatus(Guid[] sessionIds)
         {
-            return qLogic.QuerySessionStatus(sessionIds);
+            return queueLogic.QuerySessionStatus(sessionIds);
         }
 
         public void DeleteAttachments(Guid[] sessionIds, string[] ids)
         {
-            qLogic.DeleteAttachments(sessionIds, ids);
+            queueLogic.DeleteAttachments(sessionIds, ids);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace SelveNor
 
         public void ReleaseSession(Guid id)
         {
-            qLogic.Release(id);
+            queueLogic.Release(id);
         }
 
         #endregion
@@ -346,12 +346,12 @@ namespace SelveNor
 
         public UploaderServiceCommon()
         {
-            qLogic = new UploadQueueLogic();
+            queueLogic = new UploadQueueLogic();
         }
 
         public void Start()
         {
-            qLogic.Start();
+            queueLogic.Start();
         }
 
 
@@ -359,7 +359,7 @@ namespace SelveNor
         {
             if (isDisposing)
             {
-                qLogic.Dispose();
+                queueLogic.Dispose();
             }
         }
 
@@ -373,7 +373,7 @@ namespace SelveNor
 
         public void RemoveAttachments(Guid[] sessionIds, string[] attachmentsIds)
         {
-            qLogic.DeleteAttachments(sessionIds, attachmentsIds);
+            queueLogic.DeleteAttachments(sessionIds, attachmentsIds);
         }
 
         public bool SendMessage(Guid sessionId, SendMessageInfo messageInfo, UploadOptions uploadOptions, bool actualSendEmail)
@@ -385,7 +385,7 @@ namespace SelveNor
                 uploadOptions.NotifyRecipientMode = NotifyRecipientMode.OnDemand;
             }
 
-            return qLogic.QueueSend(sessionId, messageInfo, uploadOptions);
+            return queueLogic.QueueSend(sessionId, messageInfo, uploadOptions);
         }
 
 
@@ -530,7 +530,7 @@ namespace SelveNor
                 {
                     Utils.TraceInformation("Adding file " + fileSourceInfo.FilePath + " with " + fileSourceInfo.ElementId);
 
-                    FileItem fileItem = qLogic.AddFile(sessionInfo, fileSourceInfo.FilePath, fileSourceInfo.ElementId);
+                    FileItem fileItem = queueLogic.AddFile(sessionInfo, fileSourceInfo.FilePath, fileSourceInfo.ElementId);
 
                     if (fileItem == null)
                     {
@@ -560,7 +560,7 @@ namespace SelveNor
                 // The queue is resumed only when at least one file was actually queued.
                 if (addedAnyFiles)
                 {
-                    qLogic.ResumeQueue();
+                    queueLogic.ResumeQueue();
                 }
             }
 
@@ -568,7 +568,7 @@ namespace SelveNor
             {
                 // The session is fetched with the flag true before resend files are added. Their
                 // status entries carry only the returned ids, with no source path.
-                IEnumerable<Guid> ids = qLogic.GetSession(sessionInfo, true).AddFiles(resendFiles);
+                IEnumerable<Guid> ids = queueLogic.GetSession(sessionInfo, true).AddFiles(resendFiles);
 
                 if (l != null)
                 {
@@ -585,14 +585,14 @@ namespace SelveNor
 
         public UploadStatusFile[] QueryFileStatus(Guid[] fileIds)
         {
-            return qLogic.QueryFileStatus(fileIds);
+            return queueLogic.QueryFileStatus(fileIds);
         }
 
 
 
         public string[] ValidateRecipients(string[] recipients)
         {
-            return qLogic.ValidateRecipients(recipients);
+            return queueLogic.ValidateRecipients(recipients);
         }
 
         public Guid CreateFileLinkSession(FileSourceInfo[] files, object statusObject)
@@ -634,7 +634,7 @@ namespace SelveNor
 
         public string CreateFileLinkUrl(CreateFileLinkParameters parameters)
         {
-            return qLogic.CreateFileLinkUrl(parameters);
+            return queueLogic.CreateFileLinkUrl(parameters);
         }
 
 

@@ -13,7 +13,7 @@ namespace SelveNor {
         private bool? noCache;
         private CultureInfo _overrideCulture;
         private readonly Dictionary<Type, CachedResourceSets> cachedLocalizations = new Dictionary<Type, CachedResourceSets>();
-        private readonly Dictionary<string, CachedResourceSet> loadedRecordSets = new Dictionary<string, CachedResourceSet>();
+        private readonly Dictionary<string, CachedResourceSet> loadedResourceSets = new Dictionary<string, CachedResourceSet>();
 
         public XmlResourceManagerLocalizationLoader(SettingsProviderFile fileSystemSettings, ILocalizationFactory localizationFactory) {
             _fileSystemSettings = fileSystemSettings;
@@ -60,8 +60,8 @@ namespace SelveNor {
 
         private CachedResourceSet GetResourceSetByFilePath(ISharedFolder folder, string fileName) {
             string key = folder.FullName + ":" + fileName;
-            if (loadedRecordSets.ContainsKey(key)) {
-                return loadedRecordSets[key];
+            if (loadedResourceSets.ContainsKey(key)) {
+                return loadedResourceSets[key];
             }
             CachedResourceSet resourceSet = null;
             string localPath = folder.GetLocalPath(fileName);
@@ -79,7 +79,7 @@ namespace SelveNor {
                 }
             }
             if (!NoCache) {
-                loadedRecordSets.Add(key, resourceSet);
+                loadedResourceSets.Add(key, resourceSet);
             }
             return resourceSet;
         }
@@ -96,15 +96,15 @@ namespace SelveNor {
             return null;
         }
 
-        private void LoadResource(CachedResourceSets localizationWorker, ISharedFolder baseInfoFolder, string resxFileName) {
+        private void LoadResource(CachedResourceSets resourceSets, ISharedFolder baseInfoFolder, string resxFileName) {
             int suffixStart = resxFileName.Length + 1;
             string baseFile = baseInfoFolder.EnumerateFiles(resxFileName, "resx").FirstOrDefault();
             if (baseFile != null) {
-                localizationWorker.Add("", GetResourceSetByFilePath(baseInfoFolder, baseFile));
+                resourceSets.Add("", GetResourceSetByFilePath(baseInfoFolder, baseFile));
             }
             foreach (string cultureFile in baseInfoFolder.EnumerateFilesWithSubExtensions(resxFileName, "resx")) {
                 string nameWithoutExtension = Path.GetFileNameWithoutExtension(cultureFile);
-                localizationWorker.Add(nameWithoutExtension.Substring(suffixStart), GetResourceSetByFilePath(baseInfoFolder, cultureFile));
+                resourceSets.Add(nameWithoutExtension.Substring(suffixStart), GetResourceSetByFilePath(baseInfoFolder, cultureFile));
             }
         }
 

@@ -20,7 +20,7 @@ namespace SelveNor
 
         // Stored results
         private Dictionary<Keys, HookKeyModifiers> hookedKeys = new Dictionary<Keys, HookKeyModifiers>();
-        private EventHandlerList ehl = new EventHandlerList();
+        private EventHandlerList eventHandlers = new EventHandlerList();
 
         // Win32 hook
         private IntPtr hhook = IntPtr.Zero;
@@ -48,8 +48,8 @@ namespace SelveNor
         /// </summary>
         public event KeyEventHandler KeyDown
         {
-            add { ehl.AddHandler(KeyDownEventKey, value); }
-            remove { ehl.RemoveHandler(KeyDownEventKey, value); }
+            add { eventHandlers.AddHandler(KeyDownEventKey, value); }
+            remove { eventHandlers.RemoveHandler(KeyDownEventKey, value); }
         }
 
         /// <summary>
@@ -57,8 +57,8 @@ namespace SelveNor
         /// </summary>
         public event KeyEventHandler KeyUp
         {
-            add { ehl.AddHandler(KeyUpEventKey, value); }
-            remove { ehl.RemoveHandler(KeyUpEventKey, value); }
+            add { eventHandlers.AddHandler(KeyUpEventKey, value); }
+            remove { eventHandlers.RemoveHandler(KeyUpEventKey, value); }
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace SelveNor
         public void Dispose()
         {
             Unhook();
-            ehl.Dispose();
+            eventHandlers.Dispose();
             GC.SuppressFinalize(this);
         }
 
@@ -130,7 +130,7 @@ namespace SelveNor
 
                             // Call this delegate
                             bool isKeyDown = (((lParam.ToInt64() & 0x80000000) >> 31) == 0);
-                            KeyEventHandler eh = (KeyEventHandler)ehl[isKeyDown ? KeyDownEventKey : KeyUpEventKey];
+                            KeyEventHandler eh = (KeyEventHandler)eventHandlers[isKeyDown ? KeyDownEventKey : KeyUpEventKey];
                             if (eh != null) eh(this, kea);
 
                             // Handled?

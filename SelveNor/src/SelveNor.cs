@@ -475,9 +475,9 @@ namespace SelveNor {
                         // A property's own DefaultValueAttribute takes precedence over the
                         // ServerConfigurableSettingAttribute default, which is used only when this
                         // one is absent or null.
-                        var lDefValue = propInfo.GetCustomAttributes(typeof(DefaultValueAttribute), false);
-                        if (lDefValue.Length > 0) {
-                            defValueAttribute = (Attribute)lDefValue[0];
+                        var defaultValueAttributes = propInfo.GetCustomAttributes(typeof(DefaultValueAttribute), false);
+                        if (defaultValueAttributes.Length > 0) {
+                            defValueAttribute = (Attribute)defaultValueAttributes[0];
                             defValue = ((DefaultValueAttribute)defValueAttribute).Value;
                         }
                         PickValue(propInfo,
@@ -603,7 +603,7 @@ namespace SelveNor {
                 // If a legacyversion existed and there is a matching version - use that value. Otherwise, continue with the server's configured value.
                 var legacyVersionData = attr.LegacyVersionData;
 
-                string legaciesXp = null;
+                string xpath = null;
                 if (string.IsNullOrEmpty(legacyVersionData)) { } // Nothing to do here
                 else {
                     var ver = state.Version;
@@ -612,18 +612,18 @@ namespace SelveNor {
                         // LegacyVersionData is a '|'-separated list of version/XPath pairs. The
                         // list must have an even number of parts; otherwise it is ignored and the
                         // plain XPath applies.
-                        var lsplit = legacyVersionData.Split('|');
-                        if (lsplit.Length % 2 == 0) {
+                        var legacyParts = legacyVersionData.Split('|');
+                        if (legacyParts.Length % 2 == 0) {
                             // Pairs are checked from the last to the first, and the first pair
                             // whose version is greater than state.Version wins. With "5|a|10|b"
                             // and version 7, the pair "10|b" is checked first and 10 > 7, so "b"
                             // is used. With version 3, "b" would still win, so later pairs take
                             // precedence.
-                            for (int i = lsplit.Length - 2; i >= 0; i -= 2) {
+                            for (int i = legacyParts.Length - 2; i >= 0; i -= 2) {
                                 // NumberStyles.None rejects signs, spaces and separators, so a
                                 // pair whose version part is not a plain digit string is skipped.
-                                if (int.TryParse(lsplit[i], NumberStyles.None, CultureInfo.InvariantCulture, out int versionGtrThanDelim) && versionGtrThanDelim > ver) {
-                                    legaciesXp = lsplit[i + 1];
+                                if (int.TryParse(legacyParts[i], NumberStyles.None, CultureInfo.InvariantCulture, out int pairVersion) && pairVersion > ver) {
+                                    xpath = legacyParts[i + 1];
                                     break;
                                 }
                             }
@@ -632,8 +632,8 @@ namespace SelveNor {
                 }
                 // With no matching legacy pair, or an empty legacy XPath, the attribute's current
                 // XPath is used.
-                if (string.IsNullOrEmpty(legaciesXp)) legaciesXp = attr.XPath;
-                valueKey = new ValueKey(propInfo.Name, legaciesXp);
+                if (string.IsNullOrEmpty(xpath)) xpath = attr.XPath;
+                valueKey = new ValueKey(propInfo.Name, xpath);
 
                 // Reset before each lookup so a conversion flag from an earlier attribute does not
                 // carry over to this one.

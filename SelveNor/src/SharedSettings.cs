@@ -54,7 +54,7 @@ namespace SelveNor
         private bool apiDefaultPrivateMessage;
         private PrivateMessageMode _privateMessageMode;
         private bool canUseFileLinks = canUseFileLinksDefault;
-        private SharedSettings.ITextSanitizerFactory useSanitizer;
+        private SharedSettings.ITextSanitizerFactory sanitizerFactory;
         private bool disableSetDownloadCount;
         private int _maxFilesToDrop;
         private int? agentKeepSelectedFilesVisibleSeconds;
@@ -543,13 +543,13 @@ namespace SelveNor
                 return value;
             }
             // The factory is created once, on first need, and kept for later calls.
-            if (useSanitizer == null)
+            if (sanitizerFactory == null)
             {
-                useSanitizer = new Utf8Mb4SanitizerFactory();
-                Utils.TraceInformation("Using sanitizer:" + useSanitizer.ToString());
+                sanitizerFactory = new Utf8Mb4SanitizerFactory();
+                Utils.TraceInformation("Using sanitizer:" + sanitizerFactory.ToString());
             }
-            var ret = useSanitizer.GetSanitizer(textMode);
-            var sanitized = ret.Sanitize(value);
+            var sanitizer = sanitizerFactory.GetSanitizer(textMode);
+            var sanitized = sanitizer.Sanitize(value);
             // Only logs when something changed, and the log holds both the original and the
             // cleaned text.
             if (sanitized != value)

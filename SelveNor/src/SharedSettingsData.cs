@@ -571,14 +571,14 @@ namespace SelveNor
 			{
 				return responseData.Data;
 			}
-			var data_ = responseData.Data;
+			var response = responseData.Data;
 			// Any status below 400 counts as success.
-			if (data_.StatusCode < (int) HttpStatusCode.BadRequest)
+			if (response.StatusCode < (int) HttpStatusCode.BadRequest)
 			{
 				return responseData.Data;
 			}
 
-			var statusCode = (HttpStatusCode) data_.StatusCode;
+			var statusCode = (HttpStatusCode) response.StatusCode;
 			if (statusCode == HttpStatusCode.NotFound && ExpectHttpStatus == ExpectHttpStatus.AllowHttp404)
 			{
 				// notfound is allowed here
@@ -591,7 +591,7 @@ namespace SelveNor
 			if (ex != null) throw ex;
 
 			var message = string.Format(CultureInfo.CurrentCulture, Properties.Resources.ErrorLocationMask, 
-				Utils.Format(Messages.InvalidResponse, statusCode, data_.StatusDescription), request.Method, request.RequestUri);
+				Utils.Format(Messages.InvalidResponse, statusCode, response.StatusDescription), request.Method, request.RequestUri);
 			throw exceptionFactory.CreateTransparentException(message, ExceptionType.TransparentException);
 		}
 

@@ -124,20 +124,20 @@ namespace SelveNor
 
 					if ( filesToSend.Count > 0 )
 					{
-						bool usedPlugin = false;
+						bool sentAsFileLinks = false;
 
 						try
 						{
-							// File links are tried first. usedPlugin is set only if the call
+							// File links are tried first. sentAsFileLinks is set only if the call
 							// returns, so any error falls back to attachments when settings allow
 							// messages.
 							if ( MigrationUtils.Instance.CurrentSettings.CanUseFileLinks )
 							{
-								using ( SelveNor.WCF.WcfHelper helper1 = ClassFactory.Instance.CreatePolicy<SelveNor.WCF.WcfHelper>() )
+								using ( SelveNor.WCF.WcfHelper fileLinkHelper = ClassFactory.Instance.CreatePolicy<SelveNor.WCF.WcfHelper>() )
 								{
-									helper1.GetCachedUploaderService().CreateFileLinkSession(filesToSend.ToArray(), null);
+									fileLinkHelper.GetCachedUploaderService().CreateFileLinkSession(filesToSend.ToArray(), null);
 								}
-								usedPlugin = true;
+								sentAsFileLinks = true;
 							}
 						}
 						catch
@@ -145,11 +145,11 @@ namespace SelveNor
 
 						try
 						{
-							if ( !usedPlugin && !(MigrationUtils.Instance.CurrentSettings.EnableOnlyPrivateMessageWithPlugin) && MigrationUtils.Instance.CurrentSettings.EnableSendMessages )
+							if ( !sentAsFileLinks && !(MigrationUtils.Instance.CurrentSettings.EnableOnlyPrivateMessageWithPlugin) && MigrationUtils.Instance.CurrentSettings.EnableSendMessages )
 							{
-								using ( SelveNor.WCF.WcfHelper helper2 = ClassFactory.Instance.CreatePolicy<SelveNor.WCF.WcfHelper>() )
+								using ( SelveNor.WCF.WcfHelper attachmentHelper = ClassFactory.Instance.CreatePolicy<SelveNor.WCF.WcfHelper>() )
 								{
-									helper2.GetCachedUploaderService().UploadAttachments(
+									attachmentHelper.GetCachedUploaderService().UploadAttachments(
 										new SelveNor.WCF.SessionInfo {
 											SessionId = Guid.NewGuid(),
 											ZipFiles = zip

@@ -143,7 +143,7 @@ namespace SelveNor
                             string keyForFiledrop = null;
                             worker.GetApiKeyParameter = null;
 
-                            var cmd = new Queue<string>(args);
+                            var pendingArgs = new Queue<string>(args);
 
                             // The verbose switch is scanned before the main loop so that extended
                             // output applies while the earlier arguments are processed, not only
@@ -155,17 +155,17 @@ namespace SelveNor
                             // Arguments are consumed in order. Mode checks in many switches
                             // compare against the mode set so far, so a command word such as
                             // "filelink" must come before the switches that depend on it.
-                            for (; cmd.Count > 0; )
+                            for (; pendingArgs.Count > 0; )
                             {
-                                var pp = cmd.Dequeue();
+                                var arg = pendingArgs.Dequeue();
                                 // Empty arguments, for example from stray quotes, are skipped.
-                                if (string.IsNullOrEmpty(pp))
+                                if (string.IsNullOrEmpty(arg))
                                     continue;
                                 string parName = null;
 
                                 // Without a leading slash the whole trimmed token is treated as a
                                 // command name.
-                                string parValue = pp.Trim();
+                                string parValue = arg.Trim();
 
                                 // Parses on/off for the current argument. The match is exact and
                                 // case-sensitive: "ON" is rejected. Returns null after reporting
@@ -177,7 +177,7 @@ namespace SelveNor
                                             case "on": return true;
                                             case "off": return false;
                                             default:
-                                                WriteError(string.Format("ERROR {0}: parameter {1} must be 'on' or 'off'", pp, parValue), ErrorCode.WrongParameters);
+                                                WriteError(string.Format("ERROR {0}: parameter {1} must be 'on' or 'off'", arg, parValue), ErrorCode.WrongParameters);
                                                 return null;
                                         }
                                     };
@@ -186,48 +186,48 @@ namespace SelveNor
                                 // themselves contain colons (URLs, drive paths). "/name" without a
                                 // colon leaves parValue as the whole trimmed token including the
                                 // slash.
-                                if (pp[0] == '/')
+                                if (arg[0] == '/')
                                 {
-                                    var colon = pp.IndexOf(':');
+                                    var colon = arg.IndexOf(':');
                                     // A colon right after the slash (colon == 1) is not treated as
                                     // a separator. The name then keeps the colon and ends up as an
                                     // unknown parameter.
                                     if (colon > 1)
                                     {
-                                        parName = pp.Substring(1, colon - 1).Trim();
-                                        parValue = pp.Substring(colon + 1).Trim();
+                                        parName = arg.Substring(1, colon - 1).Trim();
+                                        parValue = arg.Substring(colon + 1).Trim();
                                     }
                                     else
                                     {
-                                        parName = pp.Substring(1);
+                                        parName = arg.Substring(1);
                                     }
                                 }
                                 else
                                 {
                                     // Command names match case-sensitively, because FromCommand
                                     // switches on the raw string.
-                                    var pm = FromCommand(parValue);
-                                    if (pm.WorkerMode.HasValue)
+                                    var command = FromCommand(parValue);
+                                    if (command.WorkerMode.HasValue)
                                     {
-                                        worker.WorkerMode = pm.WorkerMode.Value;
+                                        worker.WorkerMode = command.WorkerMode.Value;
                                     }
-                                    else if (pm.IsHelp)
+                                    else if (command.IsHelp)
                                     {
                                         // Help ends parsing. At most one following token is looked
                                         // at, and it must be a command name. With no following
-                                        // token pm2 has no mode, and Usage(null) prints the help
+                                        // token helpTopic has no mode, and Usage(null) prints the help
                                         // for every mode.
                                         worker.WorkerMode = WorkerMode.None;
-                                        var nextParam = cmd.Count > 0 ? cmd.Peek() : null;
-                                        var pm2 = FromCommand(nextParam);
-                                        if (!string.IsNullOrEmpty(nextParam) && !pm2.WorkerMode.HasValue)
+                                        var nextParam = pendingArgs.Count > 0 ? pendingArgs.Peek() : null;
+                                        var helpTopic = FromCommand(nextParam);
+                                        if (!string.IsNullOrEmpty(nextParam) && !helpTopic.WorkerMode.HasValue)
                                         {
                                             WriteError(Format("Unknown parameter for Help command: {0}. {1}", nextParam, GetUseHelpString()),
                                                 errorCode: ErrorCode.WrongParameters);
                                         }
                                         else
                                         {
-                                            Usage(pm2.WorkerMode);
+                                            Usage(helpTopic.WorkerMode);
                                         }
                                         helpOnly = true;
                                         // Leaves the loop, not the method. The mode is None, so no
@@ -247,7 +247,7 @@ namespace SelveNor
                                 {
                                     if (parName != "save" && string.IsNullOrEmpty(parName))
                                     {
-                                        WriteError(Format("ERROR {0}: no value specified", pp), errorCode: ErrorCode.WrongParameters);
+                                        WriteError(Format("ERROR {0}: no value specified", arg), errorCode: ErrorCode.WrongParameters);
                                         return;
                                     }
 
@@ -300,7 +300,7 @@ namespace SelveNor
                                         case "r":
                                             if (string.IsNullOrEmpty(parValue))
                                             {
-                                                WriteError(Format("ERROR: attachmentID not specified with '{0}' ", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR: attachmentID not specified with '{0}' ", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             // Adds an already-uploaded attachment by ID. It counts
@@ -354,7 +354,7 @@ namespace SelveNor
                                                 }
                                                 else
                                                 {
-                                                    WriteError(Format("ERROR {1}: value '{0}' is not a valid option for /chunk switch; you need to specify size of chunk in Kb, like /chunk:1024 for chunk upload of 1024", parValue, pp), errorCode: ErrorCode.WrongParameters);
+                                                    WriteError(Format("ERROR {1}: value '{0}' is not a valid option for /chunk switch; you need to specify size of chunk in Kb, like /chunk:1024 for chunk upload of 1024", parValue, arg), errorCode: ErrorCode.WrongParameters);
                                                     return;
                                                 }
                                             }
@@ -432,7 +432,7 @@ namespace SelveNor
                                             // separators. Only plain digits parse.
                                             if (!int.TryParse(parValue, NumberStyles.None, CultureInfo.InvariantCulture, out maxLength) || maxLength <= 5 || maxLength >= 250)
                                             {
-                                                WriteError(Format("ERROR {0}: you need to specify integer value between 5 and 250 inclusive", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: you need to specify integer value between 5 and 250 inclusive", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             worker.DownloadMaxFolderLength = maxLength;
@@ -441,7 +441,7 @@ namespace SelveNor
                                         case "downloadTo":
                                             if (string.IsNullOrEmpty(parValue))
                                             {
-                                                WriteError(Format("ERROR {0}: you need to specify value", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: you need to specify value", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }   
                                             worker.DownloadLocation = parValue;
@@ -451,7 +451,7 @@ namespace SelveNor
                                                 worker.WorkerMode = WorkerMode.Download;
                                             else if (worker.WorkerMode != WorkerMode.Download)
                                             {
-                                                WriteError(Format("ERROR {0}: you can only specify /n or /downloadTo switch and not both", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: you can only specify /n or /downloadTo switch and not both", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             break;
@@ -468,7 +468,7 @@ namespace SelveNor
                                             }
                                             else
                                             {
-                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", pp, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", arg, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             break;
@@ -484,7 +484,7 @@ namespace SelveNor
                                         case "download_password":
                                             if (worker.WorkerMode != WorkerMode.FileLink)
                                             {
-                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", pp, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", arg, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             worker.FileLinkParameters.Password = parValue;
@@ -493,7 +493,7 @@ namespace SelveNor
                                         case "require_authentication":
                                             if (worker.WorkerMode != WorkerMode.FileLink)
                                             {
-                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", pp, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", arg, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             // Left null when the switch is absent, so the
@@ -507,7 +507,7 @@ namespace SelveNor
                                         case "download_receipt":
                                             if (worker.WorkerMode != WorkerMode.FileLink)
                                             {
-                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", pp, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: parameter not compatible with mode {1}", arg, worker.WorkerMode), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             worker.FileLinkParameters.RequestDownloadReceipt = GetOnOffSwitch();
@@ -545,7 +545,7 @@ namespace SelveNor
                                                     sendMessageOptions.SecureOption = SecureOption.SpecifiedAndDomainUsers;
                                                     break;
                                                 default:
-                                                    WriteError(Format("ERROR {1}: value '{0}' is not a valid option for /secure switch", parValue, pp), errorCode: ErrorCode.WrongParameters);
+                                                    WriteError(Format("ERROR {1}: value '{0}' is not a valid option for /secure switch", parValue, arg), errorCode: ErrorCode.WrongParameters);
                                                     return;
                                             }
                                             break;
@@ -569,7 +569,7 @@ namespace SelveNor
                                             }
                                             if (!expiryDate.HasValue)
                                             {
-                                                WriteError(Format("ERROR {1}: value '{0}' is not a date in YYMMDD format", parValue, pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {1}: value '{0}' is not a date in YYMMDD format", parValue, arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             // An absolute date replaces the base time, and the
@@ -588,7 +588,7 @@ namespace SelveNor
                                             // rejected.
                                             if (!int.TryParse(parValue, out downloads) || downloads <= 0)
                                             {
-                                                WriteError(Format("ERROR {1}: value '{0}' is not a positive number", parValue, pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {1}: value '{0}' is not a positive number", parValue, arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             sendMessageOptions.ExpiresAfterDownloads = downloads;
@@ -601,7 +601,7 @@ namespace SelveNor
                                             // time itself (now, or the /expires date).
                                             if (!int.TryParse(parValue, out days) || days < 0)
                                             {
-                                                WriteError(Format("ERROR {1}: value '{0}' is not a non-negative number", parValue, pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {1}: value '{0}' is not a non-negative number", parValue, arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             expiresAfter = TimeSpan.FromDays(days);
@@ -625,7 +625,7 @@ namespace SelveNor
                                             // noted.
                                             if (foundFiles.Length == 0)
                                             {
-                                                WriteError(Format("ERROR {1}: file '{0}' not found", parValue, pp), errorCode: ErrorCode.FileNotFound);
+                                                WriteError(Format("ERROR {1}: file '{0}' not found", parValue, arg), errorCode: ErrorCode.FileNotFound);
                                                 return;
                                             }
                                             foreach (string s in foundFiles)
@@ -722,7 +722,7 @@ namespace SelveNor
                                             // last of them gets the alias.
                                             if (files.Count == 0)
                                             {
-                                                WriteError(Format("ERROR {0}: no file has been specified. Use /f before /a", pp), errorCode: ErrorCode.FileNotFound);
+                                                WriteError(Format("ERROR {0}: no file has been specified. Use /f before /a", arg), errorCode: ErrorCode.FileNotFound);
                                                 return;
                                             }
                                             var fi = files[files.Count - 1];
@@ -730,7 +730,7 @@ namespace SelveNor
                                             // a new /f in between is rejected.
                                             if (!string.IsNullOrEmpty(fi.Alias))
                                             {
-                                                WriteError(Format("ERROR {0}: file alias {1} has already been specified for source file '{2}'. Use /f before /a, and /a can only be used once per /f", pp, fi.Alias, fi.SourceFilePath), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: file alias {1} has already been specified for source file '{2}'. Use /f before /a, and /a can only be used once per /f", arg, fi.Alias, fi.SourceFilePath), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             fi.Alias = parValue;
@@ -782,7 +782,7 @@ namespace SelveNor
                                             // An empty /msg value does not count as set.
                                             if (!string.IsNullOrEmpty(worker.Message))
                                             {
-                                                WriteError(Format("ERROR {0}: message has already been specified. Use /msg or /msgfile only once", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: message has already been specified. Use /msg or /msgfile only once", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             worker.Message = parValue;
@@ -790,12 +790,12 @@ namespace SelveNor
                                         case "msgfile":
                                             if (!string.IsNullOrEmpty(worker.Message))
                                             {
-                                                WriteError(Format("ERROR {0}: message has already been specified. Use /msg or /msgfile only once", pp), errorCode: ErrorCode.WrongParameters);
+                                                WriteError(Format("ERROR {0}: message has already been specified. Use /msg or /msgfile only once", arg), errorCode: ErrorCode.WrongParameters);
                                                 return;
                                             }
                                             if (!File.Exists(parValue))
                                             {
-                                                WriteError(Format("ERROR {1}: file '{0}' not found", parValue, pp), errorCode: ErrorCode.FileNotFound);
+                                                WriteError(Format("ERROR {1}: file '{0}' not found", parValue, arg), errorCode: ErrorCode.FileNotFound);
                                                 return;
                                             }
                                             // Read with File.ReadAllText's default encoding
@@ -813,7 +813,7 @@ namespace SelveNor
                                             // printed before the error.
                                             if( worker.IsVerbose )
                                                 Usage(worker.WorkerModeRaw);
-                                            WriteError(Format("ERROR: unknown parameter {0}", pp), errorCode: ErrorCode.WrongParameters);
+                                            WriteError(Format("ERROR: unknown parameter {0}", arg), errorCode: ErrorCode.WrongParameters);
                                             return;
                                     }
                                 }
@@ -950,9 +950,9 @@ namespace SelveNor
                                 // The NoSave choice reaches the provider only if it supports
                                 // ISettingsNoSave. Otherwise the provider's own saving behavior
                                 // applies.
-                                var settings2 = settingsProvider as ISettingsNoSave;
-                                if (settings2 != null)
-                                    settings2.NoSave = worker.NoSave;
+                                var noSaveProvider = settingsProvider as ISettingsNoSave;
+                                if (noSaveProvider != null)
+                                    noSaveProvider.NoSave = worker.NoSave;
                                 // The worker gets a factory bound to the possibly replaced
                                 // settings provider, not the global instance.
                                 var factory2 = ((ClassFactory)ClassFactory.Instance).CloneWithSettings(settingsProvider);
@@ -995,10 +995,10 @@ namespace SelveNor
                 WriteError(we.Message, ErrorCode.ServerConnectionError);
                 helpOnly = true;
             }
-            catch (Exception we)
+            catch (Exception ex)
             {
-                Trace.TraceError(we.ToString());
-                WriteError(we.Message, ErrorCode.RuntimeError);
+                Trace.TraceError(ex.ToString());
+                WriteError(ex.Message, ErrorCode.RuntimeError);
                 helpOnly = true;
             }
             if (!helpOnly)

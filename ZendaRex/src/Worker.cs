@@ -227,7 +227,7 @@ namespace SelveNor
 					}
 					break;
 				case WorkerMode.FileRequest:
-					string fr = uploader.CreateFileRequest( new FileRequestParameters
+					string fileRequestUrl = uploader.CreateFileRequest( new FileRequestParameters
 											 {
 												 Recipient = EmailTo[0],
 												 Subject = Subject ?? "",
@@ -238,7 +238,7 @@ namespace SelveNor
 												 Multiuse = Multiuse
 											 } );
 					if ( Mode != ConsoleOutputMode.Silent )
-						Console.Out.Write( fr );
+						Console.Out.Write( fileRequestUrl );
 					break;
 				case WorkerMode.FileDropAuthenticated:
 					throw new NotSupportedException( "Authenticated filedrop is no longer supported. Please use filedrop command." );
@@ -251,9 +251,9 @@ namespace SelveNor
 					foreach ( var fileInfo in files )
 					{
 						var attachmentId = UploadAttachment( fileInfo );
-						var nfInfo = uploader.CreateFileLink( attachmentId, SendMessageOptions.ExpiresAt, FileLinkParameters );
+						var fileLinkUrl = uploader.CreateFileLink( attachmentId, SendMessageOptions.ExpiresAt, FileLinkParameters );
 						if ( IsVerbose || Mode == ConsoleOutputMode.MessageOnly )
-							Console.Out.Write( nfInfo );
+							Console.Out.Write( fileLinkUrl );
 					}
 					break;
 				case WorkerMode.FileDropAnonymous:
@@ -303,8 +303,8 @@ namespace SelveNor
 								// full message is fetched only when the list has none.
 								if ( attachments == null || attachments.Length == 0 )
 								{
-									XmlMessage mif = uploader.GetMessage( mi.MessageId, false );
-									attachments = mif != null ? mif.Attachments : null;
+									XmlMessage fullMessage = uploader.GetMessage( mi.MessageId, false );
+									attachments = fullMessage != null ? fullMessage.Attachments : null;
 								}
 								if ( attachments != null && attachments.Length > 0 )
 								{
@@ -600,12 +600,12 @@ namespace SelveNor
 		{
 			if ( IsVerbose )
 			{
-				long chunkLength = fileInfo.ChunkUploadedBytes;
+				long uploadedBytes = fileInfo.ChunkUploadedBytes;
 				long totalLength = fileInfo.FileLength;
 				// A zero-length file reports 100% instead of dividing by zero. For example, 512 of
 				// 2,048 bytes gives "Uploaded 512/2,048 bytes (25%)".
-				double progress = totalLength > 0 ? (double)chunkLength / totalLength : 1d;
-				string report = string.Format( CultureInfo.InvariantCulture, "Uploaded {0:#,##0}/{1:#,##0} bytes ({2:0%})", chunkLength, totalLength, progress );
+				double progress = totalLength > 0 ? (double)uploadedBytes / totalLength : 1d;
+				string report = string.Format( CultureInfo.InvariantCulture, "Uploaded {0:#,##0}/{1:#,##0} bytes ({2:0%})", uploadedBytes, totalLength, progress );
 				// Repeated callbacks with unchanged numbers print nothing, so the output gets a
 				// new line only when the text changes.
 				if ( report != lastUploadAttachmentReport )

@@ -99,9 +99,9 @@ namespace SelveNor.FTA {
                 finally{
                     // Runs on success and failure alike and sets the next allowed time to one
                     // minute after this attempt ends. It never moves that time earlier.
-                    var tooManyTimes = DateTime.UtcNow.AddMinutes(1);
-                    if (nextAllowedSignInAttempt < tooManyTimes)
-                        nextAllowedSignInAttempt = tooManyTimes;
+                    var nextAllowedAttempt = DateTime.UtcNow.AddMinutes(1);
+                    if (nextAllowedSignInAttempt < nextAllowedAttempt)
+                        nextAllowedSignInAttempt = nextAllowedAttempt;
                 }
             }
         }

@@ -122,8 +122,8 @@ namespace SelveNor.Settings.ValueProviders {
                     try{
                         // Accepts DWORD values and numeric strings such as "12". Any conversion
                         // failure yields an empty result instead of an exception.
-                        var boolAns = Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
-                        return new ValueSet<int?>(boolAns, vs.SourceInfo);
+                        var intValue = Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
+                        return new ValueSet<int?>(intValue, vs.SourceInfo);
                     }
                     catch{}
                 }
@@ -301,9 +301,9 @@ namespace SelveNor.Settings.ValueProviders {
                                     return new ValueSet<bool?>(false, vs.SourceInfo);
                             }
                         }
-                        var boolAns = Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
-                        if (boolAns < 9)
-                            return new ValueSet<bool?>(boolAns != 0, vs.SourceInfo);
+                        var number = Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
+                        if (number < 9)
+                            return new ValueSet<bool?>(number != 0, vs.SourceInfo);
                     }
                 }
             }
