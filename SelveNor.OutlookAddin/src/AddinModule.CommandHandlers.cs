@@ -38,8 +38,8 @@ namespace SelveNor
         #endregion
 
         /// <summary>
-        /// Button id mapped to two strings; which strings those are is not visible from what this
-        /// class does here.
+        /// Split-button id mapped to its default button's id from the ribbon XML and the id that
+        /// default button maps to among the known ids (the same id when none is known).
         /// </summary>
         private static readonly Dictionary<string, Tuple<string, string>> defaultRibbonButtons = new Dictionary<string, Tuple<string, string>>();
 
