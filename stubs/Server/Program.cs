@@ -16,8 +16,9 @@
 // Names the client code fixes: the upload URL and query
 // (message/attachments/upload?filename=&name=[&chunks=&chunk=&content_type=]; under a drop
 // filedrop/DROPID/attachments/upload; the settings send no version_numeric, so no other upload URL
-// is used), the attachment fields (attachment/id, filename, size, content_type, checksum,
-// assembled, available, processed, av_scanned), the settings document {"user":{...}} with user/*
+// is used; the body is the file's bytes, and one labelled JSON is refused with 400), the attachment
+// fields (attachment/id, filename, size, content_type, checksum, assembled, available, processed,
+// content_blocked, as api_version 30446 names them), the settings document {"user":{...}} with user/*
 // names, the message list and message documents ({"messages":[...]}, {"message":{...}} with id,
 // sender, recipients, subject, message, size, created_at "yyyy-MM-dd HH:mm:ss", expires_at
 // "yyyy-MM-dd", authorization, attachments[].url).

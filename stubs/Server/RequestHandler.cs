@@ -306,6 +306,8 @@ namespace SelveNor.StubServer
         private void Upload(HttpListenerContext context, string owner)
         {
             var query = context.Request.QueryString;
+            // The body is the file's bytes: one labelled JSON would be parsed as JSON, and refused.
+            if ((context.Request.ContentType ?? "").Contains("json")) throw new HttpError(400, "The upload body is labelled JSON");
             var fileName = query["filename"];
             if (string.IsNullOrEmpty(fileName)) throw new HttpError(422, "filename is missing");
             int chunks, chunk;
@@ -414,7 +416,7 @@ namespace SelveNor.StubServer
                 { "assembled", record["assembled"] },
                 { "available", record["assembled"] },
                 { "processed", record["assembled"] },
-                { "av_scanned", false },
+                { "content_blocked", false },
             };
         }
 

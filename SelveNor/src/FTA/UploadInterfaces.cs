@@ -100,7 +100,7 @@ namespace SelveNor.FTA
 
         public void UpdateRequest(IHttpRequestService request)
         {
-            request.ContentType = "application/json";
+            request.ContentType = "application/octet-stream";
             request.Method = "POST";
         }
 

@@ -86,15 +86,15 @@ namespace SelveNor.FTA
 					case AttachmentInfoVersion.V30446:
 						{
 							infoMessage = parser.GetData("attachment/content_blocked_message");
-							//av_scanned is not in response if upload is done to storage 
-							av_infected = ParseBool(parser.GetData("attachment/av_scanned")) == true ? ParseBool(parser.GetData("attachment/av_infected")) : null;
+							av_infected = ParseBool(parser.GetData("attachment/content_blocked"));
 							break;
 						}
 
 					default:
 						{
 							infoMessage = parser.GetData("attachment/av_info");
-							av_infected = ParseBool(parser.GetData("attachment/content_blocked"));
+							//av_scanned is not in response if upload is done to storage 
+							av_infected = ParseBool(parser.GetData("attachment/av_scanned")) == true ? ParseBool(parser.GetData("attachment/av_infected")) : null;
 							break;
 						}
 			}
