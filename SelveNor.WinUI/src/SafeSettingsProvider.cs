@@ -132,6 +132,7 @@ namespace SelveNor
 					// are not fetched.
 					m_SettingsXML.XmlResolver = null;
                     bool loaded = false;
+                    bool unreadable = false;
                     try
 					{
                         string fp = XmlPath;
@@ -144,11 +145,15 @@ namespace SelveNor
                             }
                         }
                     }
-					catch
+					catch (XmlException)
 					{
                     }
+					catch
+					{
+                        unreadable = true;
+                    }
 					// A missing or unparsable file is replaced right away with an empty Settings
-					// document.
+					// document; one that could not be read now (locked, say) is not saved over.
 					if (!loaded)
 					{
 						//No fils was loaded. Either does not exist or not valid xml
@@ -156,7 +161,8 @@ namespace SelveNor
 						m_SettingsXML.AppendChild(xmldecl);
 						XmlNode root = m_SettingsXML.CreateNode(XmlNodeType.Element, SETTINGSROOT, "");
 						m_SettingsXML.AppendChild(root);
-						SaveXml();
+						if (!unreadable)
+							SaveXml();
 					}
 				}
 				return m_SettingsXML;

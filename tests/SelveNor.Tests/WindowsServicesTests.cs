@@ -103,6 +103,30 @@ namespace SelveNor.Tests
         }
 
         [Fact]
+        public void UiSettingsFileThatCannotBeReadNowIsNotSavedOver()
+        {
+            var path = Path.Combine(configHome, "SelveNor", "SelveNor.settings");
+            var saved = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            var text = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Settings><ProgressControlSkinType>Skin</ProgressControlSkinType></Settings>";
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, text);
+                var properties = new System.Configuration.SettingsPropertyCollection { new System.Configuration.SettingsProperty("ProgressControlSkinType") { PropertyType = typeof(string), DefaultValue = "" } };
+                // Another program holds the file and lets no one read it for now.
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Write))
+                {
+                    Assert.Equal("", new SafeSettingsProvider().GetPropertyValues(null, properties)["ProgressControlSkinType"].SerializedValue);
+                }
+                Assert.Equal(text, File.ReadAllText(path));
+            }
+            finally
+            {
+                if (saved == null) File.Delete(path); else File.WriteAllBytes(path, saved);
+            }
+        }
+
+        [Fact]
         public void ServerSettingsDocumentAppliesThroughAttributes()
         {
             var provider = new SettingsProviderFile(new SettingsProviderWorker());
