@@ -79,12 +79,14 @@ namespace SelveNor.HtmlEditor {
 		}
 
 		public TextRange GetCurrentTextRange() {
-			IHTMLSelectionObject selection = _doc.selection;
+			// Before a document is captured there is no selection, and the range is not valid.
+			IHTMLSelectionObject selection = _doc != null ? _doc.selection : null;
 			TextRange range = new TextRange( selection );
 			try {
 				// The TextRange keeps what it needs from the selection, so if releasing fails it
 				// is disposed before the error propagates.
-				Marshal.ReleaseComObject( selection );
+				if( selection != null )
+					Marshal.ReleaseComObject( selection );
 				return range;
 			} catch {
 				range.Dispose();

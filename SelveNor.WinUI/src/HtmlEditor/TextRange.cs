@@ -190,8 +190,8 @@ namespace SelveNor.HtmlEditor
 
         public void InsertLink()
         {
-            // With showUI false and no URL given, the command has nothing to link to.
-            Range.execCommand("CreateLink", false, null);
+            // No URL is given here: showUI true lets the browser ask for it in its own link dialog.
+            Range.execCommand("CreateLink", true, null);
         }
         #endregion Editing
         #region Paragraph Alignment
