@@ -19,6 +19,7 @@ namespace SelveNor.Tests
         private readonly List<string> arguments = new List<string>();
         private readonly JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         private Process process;
+        private Task[] drains;
 
         public StubServer()
         {
@@ -64,8 +65,7 @@ namespace SelveNor.Tests
                 throw new InvalidOperationException("The server stand-in did not start: " + firstLine.Result);
             }
             // Keep draining its log so it never blocks on a full pipe.
-            Task.Run(() => process.StandardOutput.ReadToEnd());
-            Task.Run(() => process.StandardError.ReadToEnd());
+            drains = new[] { Task.Run(() => process.StandardOutput.ReadToEnd()), Task.Run(() => process.StandardError.ReadToEnd()) };
             return this;
         }
 
@@ -108,6 +108,8 @@ namespace SelveNor.Tests
                 {
                     if (!process.HasExited) process.Kill();
                     process.WaitForExit(5000);
+                    // The drains end before the handles close, so that no read goes to a reused handle.
+                    if (drains != null) Task.WaitAll(drains, 5000);
                 }
                 catch (InvalidOperationException)
                 {

@@ -24,6 +24,7 @@ namespace SelveNor.Tests
         protected readonly string home = Path.Combine(Path.GetTempPath(), "selvenor-agent-" + Guid.NewGuid().ToString("N"));
         protected readonly int port;
         protected Process agent;
+        private readonly System.Collections.Generic.List<Process> hosts = new System.Collections.Generic.List<Process>();
 
         protected UserProcessTests(bool signIn = true, string policies = "", bool fileLinks = true)
         {
@@ -76,6 +77,13 @@ namespace SelveNor.Tests
                 catch (Exception e) when (e is IOException || e is ArgumentException || e is InvalidOperationException || e is UnauthorizedAccessException)
                 {
                 }
+            }
+            // A host's output ends with the agent it started: only then is it disposed, as the reader
+            // of a disposed host would go on reading whatever file takes the handle's number.
+            foreach (var host in hosts)
+            {
+                host.WaitForExit();
+                host.Dispose();
             }
             server.Dispose();
             Directory.Delete(home, true);
@@ -130,13 +138,11 @@ namespace SelveNor.Tests
         /// <summary>
         /// Waits for the host example to end and returns what it printed.
         /// </summary>
-        protected static string EndOf(Process host, StringBuilder output)
+        protected string EndOf(Process host, StringBuilder output)
         {
-            using (host)
-            {
-                Assert.True(host.WaitForExit(120000), "the host example did not end");
-                Assert.Equal(0, host.ExitCode);
-            }
+            hosts.Add(host);
+            Assert.True(host.WaitForExit(120000), "the host example did not end");
+            Assert.Equal(0, host.ExitCode);
             // An agent the add-in started keeps the output open, so the lines are taken as they are.
             Thread.Sleep(500);
             lock (output) return output.ToString().Replace("\r", "");
