@@ -24,7 +24,7 @@ namespace SelveNor.Tests
         /// </summary>
         protected void PickFile(string file)
         {
-            Answer("Select files", "type --window %1 \"" + Path.Combine(home, file) + "\"", "key --window %1 Return");
+            Answer("Select files", "windowfocus --sync", "type --window %1 \"" + Path.Combine(home, file) + "\"", "key --window %1 Return");
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace SelveNor.Tests
         [Fact]
         public void SecureAttachedFilesAreUploadedAndSentAsLinks()
         {
-            var output = AttachAndSend("SelveNor_button_OptionAttach", "Select files", "windowactivate",
+            var output = AttachAndSend("SelveNor_button_OptionAttach", "Select files", "windowfocus --sync",
                 "type \"\\\"" + Path.Combine(home, "f1.txt") + "\\\" \\\"" + Path.Combine(home, "f2.bin") + "\\\"\"", "key Return");
 
             AssertSentWithLinksTo(output, home, "f1.txt", "f2.bin");

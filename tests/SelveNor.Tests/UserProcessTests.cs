@@ -202,7 +202,8 @@ namespace SelveNor.Tests
 
         /// <summary>
         /// Runs xdotool on the window the title names, once its controls take input: one run for
-        /// each of the actions.
+        /// each of the actions. With no window manager, keys reach a dialog reliably only once
+        /// windowfocus has given it the input focus (the pointer may rest on another window).
         /// </summary>
         protected static void Answer(string title, params string[] actions)
         {
